@@ -1,0 +1,20 @@
+using MediatR;
+using ClaimsManagement.Client.Utils;
+using ClaimsManagement.Shared.Features.Layout.Notifications;
+using ClaimsManagement.Client.Features.Shared;
+using Microsoft.Extensions.Options;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.SignalR.Client;
+using ClaimsManagement.Shared.Features.Layout;
+
+namespace ClaimsManagement.Client.Features.Layout.Notifications
+{
+    public interface INotificationService
+    {
+        /// <summary>
+        /// Starts the notification service. Callers should await it before depending on
+        /// notifications arriving.
+        /// </summary>
+        Task Start();
+    }
+}

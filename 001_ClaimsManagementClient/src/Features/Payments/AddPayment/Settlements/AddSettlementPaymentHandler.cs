@@ -1,0 +1,54 @@
+using MediatR;
+using Microsoft.Extensions.Logging;
+using System.Net;
+using System.Net.Http.Json;
+using ClaimsManagement.Shared;
+using ClaimsManagement.Shared.Features.Payments.AddPayment.Settlements;
+
+namespace ClaimsManagement.Client.Features.Payments.AddPayment.Settlements;
+
+using ClaimsManagement.Languages.Features.Payments;
+
+/// <summary>
+/// Sends a settlement payment to the server and turns the outcome into a Result whose error text is
+/// ready for display to the user.
+/// </summary>
+public class AddSettlementPaymentHandler : IRequestHandler<AddSettlementPaymentRequest, Result<Guid, string>>
+{
+    private readonly HttpClient _httpClient;
+    private readonly ILogger<AddSettlementPaymentHandler> _logger;
+
+    public AddSettlementPaymentHandler(HttpClient httpClient, ILogger<AddSettlementPaymentHandler> logger)
+    {
+        _httpClient = httpClient;
+        _logger = logger;
+    }
+
+    public async Task<Result<Guid, string>> Handle(AddSettlementPaymentRequest request, CancellationToken cancellationToken)
+    {
+        try
+        {
+            var response = await _httpClient.PutAsJsonAsync("api/payments/add-settlement-payment", request, cancellationToken);
+            if (response.IsSuccessStatusCode)
+            {
+                // Only the payload of the server's Result is passed on; a success response whose
+                // body carries an error is still reported as success.
+                var result = await response.Content.ReadFromJsonAsync<Result<Guid, string>>(cancellationToken)!;
+                return Result<Guid, string>.Success(result.Payload);
+            }
+
+            // A 409 Conflict is read as a duplicate payment reference; every other non-success
+            // status gets the generic save error.
+            var message = response.StatusCode == HttpStatusCode.Conflict
+                ? Payments.DuplicatePaymentReferenceNotification
+                : Payments.ErrorSavingPayment;
+
+            return Result<Guid,string>.Error(message);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, $"Error dispatching {nameof(AddSettlementPaymentRequest)}");
+            return Result<Guid,string>.Error(Payments.ErrorSavingPayment);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using ClaimsManagement.Shared;
+using ClaimsManagement.Shared.Features.PermissionGroups.ManagePermissionGroup;
+using MediatR;
+using Microsoft.Extensions.Logging;
+using System.Net.Http.Json;
+
+namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGroup;
+/// <summary>
+/// MediatR handler that asks the server whether a new permission group name is already taken during
+/// an update; the payload carries the answer.
+/// </summary>
+public class CheckDuplicatePermissionGroupNameOnUpdateHandler : IRequestHandler<CheckDuplicatePermissionGroupNamesOnUpdateRequest , Result<bool>>
+{
+    private readonly HttpClient _httpClient;
+    private readonly ILogger<CheckDuplicatePermissionGroupNameOnUpdateHandler> _logger;
+
+    public CheckDuplicatePermissionGroupNameOnUpdateHandler(HttpClient httpClient, ILogger<CheckDuplicatePermissionGroupNameOnUpdateHandler> logger)
+    {
+        _httpClient = httpClient;
+        _logger = logger;
+    }
+
+    public async Task<Result<bool>> Handle(CheckDuplicatePermissionGroupNamesOnUpdateRequest request, CancellationToken cancellationToken)
+    {
+        try
+        {
+            // The route is a plain string, so the braces are sent literally and no group id is
+            // substituted; the id can only reach the server inside the posted body.
+            var response = await _httpClient.PostAsJsonAsync("api/permission-group/check-duplicate-names-on-update/{permissionGroupId}", request, cancellationToken);
+            // On success only the payload is kept and rewrapped; the server's own result state is
+            // dropped.
+            if (response.IsSuccessStatusCode)
+                return Result<bool>.Success((await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken: cancellationToken)).Payload);
+            else
+                return Result<bool>.Error();
+        }
+        catch (Exception ex)
+        {
+            // Exceptions and cancellation are logged and reported as an error result rather than
+            // thrown.
+            _logger.LogError(ex, $"Error dispatching {nameof(CheckDuplicatePermissionGroupNamesOnUpdateRequest)}");
+            return Result<bool>.Error();
+        }
+    }
+}

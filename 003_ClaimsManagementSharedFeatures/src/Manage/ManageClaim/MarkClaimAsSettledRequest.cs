@@ -1,0 +1,16 @@
+using MediatR;
+
+namespace ClaimsManagement.Shared.Features.Manage.ManageClaim;
+
+/// <summary>
+/// The result carries either a bool or a string error message.
+/// </summary>
+public record MarkClaimAsSettledRequest(Guid ClaimId) : IRequest<Result<bool, string>>
+{
+    /// <summary>
+    /// Gives e.g. "api/claim/abc/settle" once the placeholder is replaced.
+    /// </summary>
+    public const string RouteTemplate = "api/claim/{claimId}/settle";
+    private const string RouteTemplateParameter = "{claimId}";
+    public static string GetRoute(string claimId) => RouteTemplate.Replace(RouteTemplateParameter, claimId);
+}
