@@ -363,6 +363,15 @@ namespace ClaimsManagement.Languages.General {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to .
+        /// </summary>
+        public static string Empty {
+            get {
+                return ResourceManager.GetString("Empty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to edited the claim name.
         /// </summary>
         public static string EditedTheClaimName {

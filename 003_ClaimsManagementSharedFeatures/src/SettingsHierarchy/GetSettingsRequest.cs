@@ -1,6 +1,4 @@
-using ClaimsManagement.Localization.Resources;
 using ClaimsManagement.Shared.Features.Shared;
-using Enable.Common.Argument;
 
 using MediatR;
 

@@ -1,4 +1,3 @@
-using ClaimsManagement.Shared.Features.Contracts;
 using ClaimsManagement.Shared.Features.Shared;
 using MediatR;
 

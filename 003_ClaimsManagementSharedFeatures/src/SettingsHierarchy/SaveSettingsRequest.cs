@@ -1,4 +1,3 @@
-using ClaimsManagement.Shared.Features.Contracts;
 using MediatR;
 
 namespace ClaimsManagement.Shared.Features.SettingsHierarchy;

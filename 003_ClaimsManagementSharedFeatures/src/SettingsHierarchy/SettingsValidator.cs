@@ -1,4 +1,4 @@
-using ClaimsManagement.Languages;
+using General = ClaimsManagement.Languages.General;
 using FluentValidation;
 
 namespace ClaimsManagement.Shared.Features.SettingsHierarchy;

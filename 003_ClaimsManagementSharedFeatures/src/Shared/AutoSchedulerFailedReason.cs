@@ -1,7 +1,7 @@
-using ClaimsManagement.Languages.Features.AgreementsListing;
 using Enable.EnumDisplayName;
 
 namespace ClaimsManagement.Shared.Features.Shared;
+using ClaimsManagement.Languages.Features.AgreementsListing;
 
 /// <summary>
 /// Each member maps to a localized message keyed by the same name in the listing resources.

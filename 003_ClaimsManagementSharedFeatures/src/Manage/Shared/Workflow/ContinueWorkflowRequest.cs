@@ -1,8 +1,8 @@
 using FluentValidation;
 using MediatR;
-using ClaimsManagement.Languages.Features.ManageClaim;
 
 namespace ClaimsManagement.Shared.Features.Manage.Shared.Workflow;
+using ClaimsManagement.Languages.Features.ManageClaim;
 
 /// <summary>
 /// Continue workflow request
