@@ -48,7 +48,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "header");
-        builder.OpenComponent<Enable.Design.Layout.Navigation>(1);
+        builder.OpenComponent<Enable.Design.Layout.Navigation.Navigation>(1);
         builder.AddComponentParameter(2, "NavigationLinks", _navigationLinks);
         builder.AddComponentParameter(3, "EnableAppsUrl", HeaderSettings.EnableAppsUrl);
         builder.AddComponentParameter(4, "CurrentPageName", BreadcrumbsState.CurrentPage);
@@ -206,7 +206,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
         // Collaborators never see agreements or payments.
         if (permissions.UserType != UserType.Collaborator)
-            claimsLinks.Add(Breadcrumbs.Agreements, $"{_tenantIdentifier}/new-claim-agreements");
+            claimsLinks.Add(Breadcrumbs.Agreements, $"{_tenantIdentifier}/claim-agreements-listing");
 
         // Payments need the flag, a non-collaborator user and write permission.
         var claimsPaymentsFeatureEnabled = await FeatureFlagService.IsEnabled(FeatureFlagNames.ClaimsPayments);

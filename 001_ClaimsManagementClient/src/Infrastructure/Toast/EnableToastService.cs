@@ -28,10 +28,8 @@ public class EnableToastService
     private void RaiseToast(string message, ToastStatus status)
     {
         var parameters = new ToastParameters()
-        {
-            { "Status", status },
-            { "Message", message }
-        };
+            .Add("Status", status)
+            .Add("Message", message);
 
         // Timeout is in seconds, so each toast closes itself after five seconds with no progress
         // bar.

@@ -225,7 +225,7 @@ public partial class GenerateSettlement : ComponentBase
 
     private void NavigateToClaimsVersionOfGenerate()
     {
-        NavManager.NavigateTo($"/{TenantIdentifier}/generate-claims");
+        NavManager.NavigateTo($"/{TenantIdentifier}/generate");
     }
     
     private void NavigateToHomePage()

@@ -570,7 +570,7 @@ public class SettlementsPaymentsListingPage : ComponentBase
             builder.OpenElement(111, "a");
             // With exactly one settlement, `First` is always safe here. Settlement ids are used
             // directly as claim route ids.
-            builder.AddAttribute(112, "href", $"/{TenantIdentifier}/claims/{payment.Settlements.Select(o => o.Id).First()}");
+            builder.AddAttribute(112, "href", $"/{TenantIdentifier}/settlement/{payment.Settlements.Select(o => o.Id).First()}");
             builder.AddAttribute(113, "class", "text-green-50 hover:text-green-60");
             builder.OpenElement(114, "span");
             builder.AddAttribute(115, "class", "truncate max-w-[30ch] inline_block align-middle");
