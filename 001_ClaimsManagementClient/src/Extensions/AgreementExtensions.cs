@@ -5,16 +5,16 @@ namespace ClaimsManagement.Client.Extensions
     public static class AgreementExtensions
     {
         /// <summary>
-        /// Returns an empty string for unknown types and for rebates with no external id, never
+        /// Returns an empty string for unknown types and for program lines with no external id, never
         /// null.
         /// </summary>
         public static string GetAgreementIdentifierString(this AgreementType type, string? externalId, int internalId)
         {
             string id = type switch
             {
-                AgreementType.Rebate => externalId ?? string.Empty,
+                AgreementType.ProgramLine => externalId ?? string.Empty,
                 AgreementType.Promotion => GeneratePromotionExternalId(internalId),
-                AgreementType.Claim => internalId.ToString(),
+                AgreementType.Spa => internalId.ToString(),
                 _ => string.Empty
             };
 

@@ -11,12 +11,12 @@ public static class AgreementTypeColourHelper
     {
         return type switch
         {
-            // Green for Claim
-            AgreementType.Claim => numberColour ? "bg-green-60" : "bg-green-40",
-            // Teal for Initial 
-            AgreementType.Initial => numberColour ? "bg-teal-60" : "bg-teal-40",
-            // Orange for Appeal
-            AgreementType.Appeal => numberColour ? "bg-orange-60" : "bg-orange-40",
+            // Green for Spa
+            AgreementType.Spa => numberColour ? "bg-green-60" : "bg-green-40",
+            // Teal for ProgramLine 
+            AgreementType.ProgramLine => numberColour ? "bg-teal-60" : "bg-teal-40",
+            // Orange for Promotion
+            AgreementType.Promotion => numberColour ? "bg-orange-60" : "bg-orange-40",
             // Default to green
             _ => numberColour ? "bg-green-60" : "bg-green-40"
         };

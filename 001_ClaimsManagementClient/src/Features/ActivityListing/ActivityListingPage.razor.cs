@@ -326,10 +326,10 @@ public class ActivityListingPage : ComponentBase
     {
         _userPermissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
 
-        // Only TenantAdmin and SuperAdmin may stay; every other user type is sent to the tenant
+        // Only TenantAdmin and PlatformAdmin may stay; every other user type is sent to the tenant
         // home page. The search that follows still runs, since navigation does not stop this
         // method.
-        if (_userPermissions.UserType is not UserType.TenantAdmin and not UserType.SuperAdmin)
+        if (_userPermissions.UserType is not UserType.TenantAdmin and not UserType.PlatformAdmin)
         {
             NavigateToHomePage();
         }
@@ -380,9 +380,8 @@ public class ActivityListingPage : ComponentBase
 
     private void GetEvents()
     {
-        // AttachmentFailed is left out of the event filter options; the dictionary key is the
-        // enum's string key, parsed back to an int in HandleEventSelected.
-        foreach (var kvp in EnumHelpers.GetAsDictionary<ActivityLogEvent>().Where(o => o.Value is not ActivityLogEvent.AttachmentFailed))
+        // The dictionary key is the enum's string key, parsed back to an int in HandleEventSelected.
+        foreach (var kvp in EnumHelpers.GetAsDictionary<ActivityLogEvent>())
         {
             _events.Add(kvp.Key, kvp.Value.GetDisplayName());
         }
@@ -432,27 +431,19 @@ public class ActivityListingPage : ComponentBase
         switch (activity.Event)
         {
             case ActivityLogEvent.ClaimCreated:
-            case ActivityLogEvent.ClaimUpdated:
-            case ActivityLogEvent.ReviewerAssigned:
-            case ActivityLogEvent.ReviewerAccessUntilSet:
-            case ActivityLogEvent.ReviewerCommentUpdated:
+            case ActivityLogEvent.ClaimEdited:
                 NavManager.NavigateTo($"/{TenantIdentifier}/claims-listing?{activity.UrlData}", false);
                 break;
 
             case ActivityLogEvent.SettlementCreated:
-            case ActivityLogEvent.SettlementUpdated:
-            case ActivityLogEvent.SettlementStatusSet:
-            case ActivityLogEvent.SettlementCommentUpdated:
-            case ActivityLogEvent.SettlementBudgetApproved:
                 NavManager.NavigateTo($"/{TenantIdentifier}/settlements-listing?{activity.UrlData}", false);
                 break;
 
-            case ActivityLogEvent.EventCalendarCreated:
+            case ActivityLogEvent.CustomCalendarCreated:
                 NavManager.NavigateTo($"/{TenantIdentifier}/calendars", false);
                 break;
 
-            case ActivityLogEvent.EventCreated:
-            case ActivityLogEvent.EventUpdated:
+            case ActivityLogEvent.CustomCalendarEdited:
                 NavManager.NavigateTo($"/{TenantIdentifier}/calendar/{activity.UrlData}", false);
                 break;
 
@@ -471,7 +462,7 @@ public class ActivityListingPage : ComponentBase
 
         // An event that applies to both claims and settlements cannot pick one page, so the click
         // does nothing.
-        if (permissionMode == PermissionMode.Both)
+        if (permissionMode == PermissionMode.None)
         {
             return;
         }

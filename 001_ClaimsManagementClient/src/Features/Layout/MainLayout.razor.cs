@@ -182,7 +182,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
         _userType = permissions.UserType;
         // Only administrators and owners get the configuration menu.
-        if (permissions.UserType is UserType.Administrator or UserType.Owner)
+        if (permissions.UserType is UserType.PlatformAdmin or UserType.TenantAdmin)
         {
             navigationLinks.Add(GetConfigLinks(permissions.UserType));
         }
@@ -270,7 +270,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         };
 
         // Administrators also get the admin users page; owners do not.
-        if (userType == UserType.Administrator)
+        if (userType == UserType.PlatformAdmin)
         {
             configLinks.Add(Breadcrumbs.AdminUsers, $"{_tenantIdentifier}/admin-users");
         }
@@ -295,9 +295,9 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
         switch (_userType)
         {
-            // Relies on the enum order: values from Administrator up to, but not including,
+            // Relies on the enum order: values from PlatformAdmin up to, but not including,
             // Collaborator are reported as "Owner". Any other value sends an empty type.
-            case >= UserType.Administrator and < UserType.Collaborator:
+            case >= UserType.PlatformAdmin and < UserType.Collaborator:
                 userType = "Owner";
                 break;
             case UserType.Collaborator:

@@ -197,9 +197,9 @@ public class ManageCollaboratorsPage : ComponentBase
     private async Task NavigateToHomeIfNotAdmin()
     {
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-        // Only Administrator and SuperUser may stay; every other user type, including any added
+        // Only PlatformAdmin and TenantAdmin may stay; every other user type, including any added
         // later, is sent home.
-        if (permissions.UserType is not UserType.Administrator and not UserType.SuperUser)
+        if (permissions.UserType is not UserType.PlatformAdmin and not UserType.TenantAdmin)
         {
             NavigateToHome();
         }

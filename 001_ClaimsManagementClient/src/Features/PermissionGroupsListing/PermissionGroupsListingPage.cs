@@ -65,11 +65,11 @@ public partial class PermissionGroupsListingPage
     private async Task GetPermissions()
     {
         _isLoading = true;
-        // With no cached permissions, the default organisation viewer type fails the check below,
+        // With no cached permissions, the default User type fails the check below,
         // which sends the user away.
         UserPermissions userPermissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-        // Only Organization Administrator or Collaborators are allowed in this page
-        if(userPermissions.UserType is not (UserType.OrganizationAdministrator or UserType.CollaboratorAdministrator))
+        // Only Platform Admin or Tenant Admin are allowed in this page
+        if(userPermissions.UserType is not (UserType.PlatformAdmin or UserType.TenantAdmin))
         {
             NavigateToHomePage();
         }

@@ -8,7 +8,7 @@ namespace ClaimsManagement.Client.Features.Permissions;
 
 /// <summary>
 /// Caches one tenant's permissions. Until a fetch succeeds, callers get a default with every
-/// permission false and the organisation viewer type.
+/// permission false and the User type.
 /// </summary>
 public class PermissionsService : IPermissionsService
 {
@@ -27,7 +27,7 @@ public class PermissionsService : IPermissionsService
     public PermissionsService(IMediator mediator)
     {
         _mediator = mediator;
-        _permissionsForTenant = new UserPermissions(viewTradingPartnerClaimFormPermission: false, editTradingPartnerClaimFormPermission: false, canModifyUserPermissions: false, canSubmitClaims: false, userType: UserType.OrganizationViewer);
+        _permissionsForTenant = new UserPermissions(hasAnyClaimsPermissions: false, hasClaimsWritePermission: false, hasAnySettlementsPermissions: false, hasSettlementsWritePermission: false, userType: UserType.User);
     }
 
     private async Task<Result> UpdatePermissions(Guid tenantKey)

@@ -877,10 +877,10 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            // Automatic is removed from the frequency options, so the scheduling select never
+            // OneOff is removed from the frequency options, so the scheduling select never
             // offers it on this page and every save carries an explicit frequency or a custom
             // calendar.
-            _frequencies.Remove(((int)GenerationFrequency.Automatic).ToString());
+            _frequencies.Remove(((int)GenerationFrequency.OneOff).ToString());
             var configurableErpColumnsEnabledTask =
                 FeatureFlagService.IsEnabled(FeatureFlagNames.ConfigurableErpColumns);
             var enableAutoSchedulerTask = FeatureFlagService.IsEnabled(FeatureFlagNames.EnableAutoScheduler);
@@ -924,7 +924,7 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
         private async Task GetPermissions()
         {
             var result = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-            if (result.UserType is not (UserType.Manager or UserType.Admin))
+            if (result.UserType is not (UserType.PlatformAdmin or UserType.TenantAdmin))
             {
                 NavigateToHome();
             }
@@ -1154,24 +1154,24 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
         {
             _groupingLevels = GetAsDictionary<GroupingLevel>();
 
-            // Cost transfer grouping is offered only at the level that has no agreement type.
+            // Agreement type grouping is offered only at the level that has no agreement type.
             if (_selectedAgreementType is not null && !_inheritSchedulingSettings)
             {
-                _groupingLevels.Remove(((int)GroupingLevel.CostTransfer).ToString());
+                _groupingLevels.Remove(((int)GroupingLevel.AgreementType).ToString());
             }
 
-            // Mechanic level grouping is dropped once a specific sub-type is chosen.
+            // Agreement sub-type grouping is dropped once a specific sub-type is chosen.
             if (_selectedAgreementSubType is not null && !_inheritSchedulingSettings)
             {
-                _groupingLevels.Remove(((int)GroupingLevel.MechanicLevel).ToString());
+                _groupingLevels.Remove(((int)GroupingLevel.AgreementSubType).ToString());
             }
 
-            // Consolidated is kept only for ProgramLine. This includes the case with no agreement
+            // TradingProgram is kept only for ProgramLine. This includes the case with no agreement
             // type, where null is not equal to ProgramLine, so tenant-level and partner-only rows
             // lose it too.
             if (_selectedAgreementType != AgreementType.ProgramLine && !_inheritSchedulingSettings)
             {
-                _groupingLevels.Remove(((int)GroupingLevel.Consolidated).ToString());
+                _groupingLevels.Remove(((int)GroupingLevel.TradingProgram).ToString());
             }
         }
 
@@ -1462,7 +1462,7 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
             }
             // This checks against the list currently offered, so a grouping level valid at one
             // scope but removed for the current selection blocks the save. For example,
-            // Consolidated is rejected once the agreement type is Promotion.
+            // TradingProgram is rejected once the agreement type is Promotion.
             if (!_groupingLevels.ContainsValue((GroupingLevel)_selectedGroupingLevel))
             {
                 ToastService.RaiseWarning(Languages.Features.SettingsHierarchy.SettingsHierarchy.InvalidGroupingLevelSelected);
@@ -1474,12 +1474,12 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
 
         private bool UseDimensionGranularity(int granularityLevel)
         {
-            return granularityLevel == (int)GranularityLevel.DimensionGranularity;
+            return granularityLevel == (int)GranularityLevel.Dimension;
         }
 
         private bool UseCustomCalendarInsteadOfFrequency(int frequency)
         {
-            return frequency == (int)GenerationFrequency.Custom;
+            return frequency == (int)GenerationFrequency.UseCustomCalendar;
         }
 
         /// <summary>

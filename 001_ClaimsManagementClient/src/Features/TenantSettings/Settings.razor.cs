@@ -94,7 +94,7 @@ public partial class Settings
         var userType = permissions.UserType;
         // Only admins and owners may stay. Everyone else is sent to the tenant home page, although
         // GetTenantSettings still runs after the redirect.
-        if (userType != UserType.Admin && userType != UserType.Owner)
+        if (userType != UserType.PlatformAdmin && userType != UserType.TenantAdmin)
         {
             NavigateToHome();
         }

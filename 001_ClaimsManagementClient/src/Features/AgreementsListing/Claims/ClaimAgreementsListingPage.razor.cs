@@ -105,7 +105,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
         /// Both admin types count here, while the tenant-admin check is used only for the
         /// scheduling limit.
         /// </summary>
-        private bool UserTypeIsAdmin => _userType is UserType.SuperAdmin or UserType.TenantAdmin;
+        private bool UserTypeIsAdmin => _userType is UserType.PlatformAdmin or UserType.TenantAdmin;
         private bool UserTypeIsTenantAdmin => _userType is UserType.TenantAdmin;
 
         private readonly MultiSelectFilter.FilterRecord[] _errorStates = [.. Enum.GetValues(typeof(AutoSchedulerFailedReason))
@@ -215,9 +215,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
 
             _userType = permissionsForTenant.UserType;
 
-            // Trading partners and users with no claims permissions are sent home; _userType is
+            // Collaborators and users with no claims permissions are sent home; _userType is
             // still stored before the redirect.
-            if (permissionsForTenant.UserType == UserType.TradingPartner ||
+            if (permissionsForTenant.UserType == UserType.Collaborator ||
                 !permissionsForTenant.HasAnyClaimsPermissions)
             {
                 NavigateToHomePage();

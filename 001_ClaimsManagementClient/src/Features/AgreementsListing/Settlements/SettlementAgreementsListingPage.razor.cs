@@ -65,7 +65,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
         private AgreementListingMode? SelectedMode { get; set; }
         private AgreementType? SelectedAgreementType { get; set; }
         
-        private bool UserTypeIsAdmin => _userType is UserType.CrossTenantAdmin or UserType.TenantAdmin;
+        private bool UserTypeIsAdmin => _userType is UserType.PlatformAdmin or UserType.TenantAdmin;
         private bool UserTypeIsTenantAdmin => _userType is UserType.TenantAdmin;
         public bool IsInitiallyLoading { get; set; } = true;
         private bool _isSearching;
@@ -170,9 +170,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
             var userPermissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
             _userType = userPermissions.UserType;
             
-            // Sub-admins and users with no settlements permissions are sent home; the mode pruning
+            // Collaborators and users with no settlements permissions are sent home; the mode pruning
             // and currency load below are skipped for them.
-            if (userPermissions.UserType == UserType.SubAdmin || !userPermissions.HasAnySettlementsPermissions)
+            if (userPermissions.UserType == UserType.Collaborator || !userPermissions.HasAnySettlementsPermissions)
             {
                 NavigateToHomePage();
 

@@ -79,9 +79,9 @@ public partial class CreateCustomCalendar
 
         var userType = permissions.UserType;
         
-        // Only account managers and system administrators may stay on this page; everyone else is
+        // Only tenant and platform administrators may stay on this page; everyone else is
         // sent home.
-        if (userType is not UserType.AccountManager and not UserType.SystemAdministrator)
+        if (userType is not UserType.TenantAdmin and not UserType.PlatformAdmin)
         {
             NavigateToHomePage();
         }

@@ -57,9 +57,9 @@ public partial class CustomCalendarsListingPage : ComponentBase
     private async Task GetPermissions()
     {
         var permission = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
-        // Only administrators and limited administrators may stay; others are sent home, though
+        // Only platform and tenant administrators may stay; others are sent home, though
         // loading still continues after the redirect.
-        if (permission.UserType is not UserType.Administrator and not UserType.LimitedAdministrator)
+        if (permission.UserType is not UserType.PlatformAdmin and not UserType.TenantAdmin)
         {
             NavigateToHomePage();
         }

@@ -47,7 +47,7 @@ public class EditCustomCalendar : ComponentBase
   private readonly Dictionary<string, GenerationFrequency> _frequencies = EnumHelpers.GetAsDictionary<GenerationFrequency>();
   private CustomCalendar _calendar = new();
   private List<CalendarPeriod> _selectedPeriods = [];
-  private int _selectedFrequency = (int)GenerationFrequency.Custom;
+  private int _selectedFrequency = (int)GenerationFrequency.UseCustomCalendar;
   private bool _improveCalendarDeletion;
 
   public const string EditCalendarFormId = "edit-calendar-form";
@@ -84,7 +84,7 @@ public class EditCustomCalendar : ComponentBase
   private bool CalendarHasTooManyUsages => _dataForCalendarReplacement is not null &&
                                            _dataForCalendarReplacement.NumberOfReferences >= 50;
   
-  private bool SelectedFrequencyIsCustomCalendar => _selectedFrequency == (int)GenerationFrequency.Custom;
+  private bool SelectedFrequencyIsCustomCalendar => _selectedFrequency == (int)GenerationFrequency.UseCustomCalendar;
   /// <summary>
   /// A null payload, a null count and a count of zero all mean nothing links to this calendar. In
   /// those cases the delete request sends no new frequency.
@@ -447,9 +447,9 @@ public class EditCustomCalendar : ComponentBase
       NavigateToListing();
     }
 
-    // Daily is removed from the replacement frequency options. The key is the enum's integer value
+    // OneOff is removed from the replacement frequency options. The key is the enum's integer value
     // as a string, which matches how the options are keyed when they are rendered.
-    _frequencies.Remove(((int)GenerationFrequency.Daily).ToString());
+    _frequencies.Remove(((int)GenerationFrequency.OneOff).ToString());
     
     BreadcrumbsState.SetCurrentPage(
       Languages.General.Breadcrumbs.EditCustomCalendar,
@@ -486,9 +486,9 @@ public class EditCustomCalendar : ComponentBase
   private async Task GetPermissions()
   {
     var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-    // Only super users and admins may stay on this page; every other user type is sent to the
+    // Only platform and tenant admins may stay on this page; every other user type is sent to the
     // tenant home page.
-    var tenantUser = permissions.UserType is UserType.SuperUser or UserType.Admin;
+    var tenantUser = permissions.UserType is UserType.PlatformAdmin or UserType.TenantAdmin;
     if (!tenantUser)
     {
       NavigateToHomePage();

@@ -118,8 +118,8 @@ public partial class GenerateClaim
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
 
         // A null permissions object does not redirect; only a loaded permission set lacking claims
-        // write access, or a viewer user type, sends the user home.
-        if (permissions is not null && (!permissions.HasClaimsWritePermission || permissions.UserType == UserType.Viewer))
+        // write access, or a collaborator user type, sends the user home.
+        if (permissions is not null && (!permissions.HasClaimsWritePermission || permissions.UserType == UserType.Collaborator))
         {
             NavigateToHomePage();
         }
@@ -310,7 +310,7 @@ public partial class GenerateClaim
             _claimGeneration.EarliestStartDate = null;
             _claimGeneration.OneOffEndDate = null;
         }
-        if (_claimGeneration.Frequency != GenerationFrequency.CustomCalendar)
+        if (_claimGeneration.Frequency != GenerationFrequency.UseCustomCalendar)
         {
             _claimGeneration.CalendarId = null;
         }
@@ -428,7 +428,7 @@ public partial class GenerateClaim
     }
 
     private bool SelectedFrequencyIsOneOff => _claimGeneration.Frequency == GenerationFrequency.OneOff;
-    private bool SelectedFrequencyIsCustomCalendar => _claimGeneration.Frequency == GenerationFrequency.CustomCalendar;
+    private bool SelectedFrequencyIsCustomCalendar => _claimGeneration.Frequency == GenerationFrequency.UseCustomCalendar;
     /// <summary>
     /// Non-calendar frequencies always count as covered; a calendar counts only if one of its
     /// prospective end dates reaches the latest agreement end date.

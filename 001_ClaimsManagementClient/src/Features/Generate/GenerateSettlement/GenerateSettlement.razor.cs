@@ -105,8 +105,8 @@ public partial class GenerateSettlement : ComponentBase
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
         
         // Null permissions leave the user on the page. Only a known lack of write permission, or a
-        // supplier user, redirects home.
-        if (permissions is not null && (!permissions.HasSettlementsWritePermission || permissions.UserType is UserType.Supplier))
+        // collaborator user, redirects home.
+        if (permissions is not null && (!permissions.HasSettlementsWritePermission || permissions.UserType is UserType.Collaborator))
         {
             NavigateToHomePage();
         }
@@ -278,7 +278,7 @@ public partial class GenerateSettlement : ComponentBase
         }
 
         // The calendar id is likewise only sent for custom-calendar frequency.
-        if (_settlementGeneration.Frequency != GenerationFrequency.CustomCalendar)
+        if (_settlementGeneration.Frequency != GenerationFrequency.UseCustomCalendar)
         {
             _settlementGeneration.CalendarId = null;
         }
@@ -410,7 +410,7 @@ public partial class GenerateSettlement : ComponentBase
     }
 
     private bool SelectedFrequencyIsOneOff => _settlementGeneration.Frequency == GenerationFrequency.OneOff;
-    private bool SelectedFrequencyIsCustomCalendar => _settlementGeneration.Frequency == GenerationFrequency.CustomCalendar;
+    private bool SelectedFrequencyIsCustomCalendar => _settlementGeneration.Frequency == GenerationFrequency.UseCustomCalendar;
     /// <summary>
     /// Outside custom-calendar frequency this is always true. With a calendar, it requires at least
     /// one prospective end date on or after the latest agreement end date.

@@ -133,9 +133,9 @@ public class ClaimsHomePage : ComponentBase
         builder.CloseRegion();
 
         // The failed-to-schedule tile appears only when all three hold: the caller grants
-        // rescheduling, the tenant has auto-scheduling on, and the user is not a supplier.
+        // rescheduling, the tenant has auto-scheduling on, and the user is not a collaborator.
         // Otherwise the grid shows just the four claim tiles.
-        if (CanRescheduleAgreements && ActiveTenant.EnableAutoScheduling && UserType != UserType.Supplier)
+        if (CanRescheduleAgreements && ActiveTenant.EnableAutoScheduling && UserType != UserType.Collaborator)
         {
             builder.OpenRegion(19);
             RenderHeadlineTile(builder, "agreements-failed-to-schedule-count",

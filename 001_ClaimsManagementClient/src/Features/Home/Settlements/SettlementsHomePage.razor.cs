@@ -109,7 +109,7 @@ public class SettlementsHomePage : ComponentBase
         // ActiveTenant is dereferenced here without a null check, unlike the currency properties;
         // the tile appears only for internal users with reschedule rights on tenants with
         // auto-scheduling enabled.
-        if (CanRescheduleAgreements && ActiveTenant.EnableAutoScheduling && UserType != UserType.External)
+        if (CanRescheduleAgreements && ActiveTenant.EnableAutoScheduling && UserType != UserType.Collaborator)
         {
             // Sequence 19 is used inside a conditional; it stays unique so adding or removing the
             // tile does not shift matching of the tiles around it.

@@ -405,10 +405,10 @@ public class ClaimAgreements : ComponentBase
 
     private string GetExternalId(int number) => number.ToString().PadWithZeros();
     /// <summary>
-    /// &amp;&amp; binds tighter than ||, so Credit agreements always show an id. Outbound
+    /// &amp;&amp; binds tighter than ||, so Spa agreements always show an id. Program line
     /// agreements show one only when ExternalId is non-empty.
     /// </summary>
-    private bool ShowAgreementId(Agreement agreement) => agreement.Type == AgreementType.OutboundAgreement && !string.IsNullOrEmpty(agreement.ExternalId) || agreement.Type == AgreementType.Credit;
+    private bool ShowAgreementId(Agreement agreement) => agreement.Type == AgreementType.ProgramLine && !string.IsNullOrEmpty(agreement.ExternalId) || agreement.Type == AgreementType.Spa;
 
     private void OpenModalPanel(Agreement agreement)
     {

@@ -339,7 +339,7 @@ public class ClaimDetails : ComponentBase
 
     private void BuildPaymentTile(RenderTreeBuilder builder)
     {
-        var paidStatusName = PaymentStatus.Paid.GetDisplayName();
+        var paidStatusName = PaymentStatus.Allocated.GetDisplayName();
 
         builder.OpenElement(114, "div");
         builder.AddAttribute(115, "id", "payment-tile");

@@ -69,11 +69,11 @@ public class ManageClaim : ComponentBase
         // markup between them.
         AddView(viewsBuilder, 5, userType => userType == UserType.Collaborator, ManageClaimContent<CollaboratorManageClaim>());
         viewsBuilder.AddMarkupContent(8, "\n    ");
-        AddView(viewsBuilder, 9, userType => userType == UserType.InternalUser, ManageClaimContent<InternalUserManageClaim>());
+        AddView(viewsBuilder, 9, userType => userType == UserType.User, ManageClaimContent<InternalUserManageClaim>());
         viewsBuilder.AddMarkupContent(12, "\n    ");
         // Admins and super admins get the same content as internal users; only collaborators get a
         // separate component.
-        AddView(viewsBuilder, 13, userType => userType is UserType.SuperAdmin or UserType.Admin, ManageClaimContent<InternalUserManageClaim>());
+        AddView(viewsBuilder, 13, userType => userType is UserType.PlatformAdmin or UserType.TenantAdmin, ManageClaimContent<InternalUserManageClaim>());
       }));
       loadedBuilder.CloseComponent();
     }));

@@ -393,8 +393,8 @@ public class SettlementAgreements : ComponentBase
 
     private bool ShowAgreementId(Agreement agreement)
     {
-        return agreement.Type == AgreementType.SUB && !string.IsNullOrEmpty(agreement.ExternalId)
-               || agreement.Type == AgreementType.NSA;
+        return agreement.Type == AgreementType.ProgramLine && !string.IsNullOrEmpty(agreement.ExternalId)
+               || agreement.Type == AgreementType.Spa;
     }
 
     private void OpenModalPanel(Agreement agreement)

@@ -506,7 +506,7 @@ public class CreatePermissionGroup : ComponentBase
     {
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
 
-        if (permissions.UserType is not (UserType.Admin or UserType.PowerUser))
+        if (permissions.UserType is not (UserType.TenantAdmin or UserType.PlatformAdmin))
         {
             NavigateToHome();
         }

@@ -629,7 +629,7 @@ namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGrou
         {
             var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
             
-            if (permissions.UserType is not (UserType.Admin or UserType.Owner))
+            if (permissions.UserType is not (UserType.PlatformAdmin or UserType.TenantAdmin))
             {
                 NavigateToHome();
             }

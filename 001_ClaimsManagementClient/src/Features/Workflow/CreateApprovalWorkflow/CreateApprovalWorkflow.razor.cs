@@ -50,9 +50,9 @@ public partial class CreateApprovalWorkflow
 
         var userType = result.UserType;
 
-        // Only administrators and super-admins may build workflows; anyone else is sent to the
+        // Only tenant and platform admins may build workflows; anyone else is sent to the
         // tenant home page.
-        if (userType != UserType.Administrator && userType != UserType.SuperAdmin)
+        if (userType != UserType.TenantAdmin && userType != UserType.PlatformAdmin)
             NavigateToHome();
     }
 

@@ -79,7 +79,7 @@ public partial class CreateWorkflowGroup
 	{
 		var result = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
 		var userType = result.UserType;
-		if (userType != ClaimsManagement.Shared.Features.Permissions.UserType.HeadOfFaculty && userType != ClaimsManagement.Shared.Features.Permissions.UserType.Administrator)
+		if (userType != ClaimsManagement.Shared.Features.Permissions.UserType.TenantAdmin && userType != ClaimsManagement.Shared.Features.Permissions.UserType.PlatformAdmin)
 		{
 			// Navigation does not stop this method's caller, so GetUsers still runs after a
 			// redirect.

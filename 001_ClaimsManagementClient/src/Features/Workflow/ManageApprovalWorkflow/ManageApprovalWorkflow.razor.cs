@@ -85,7 +85,7 @@ public partial class ManageApprovalWorkflow : ComponentBase {
 
     private async Task GetPermissions() {
         UserPermissionsResponse permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-        if (permissions.UserType is not (UserType.Client or UserType.Workflow)) {
+        if (permissions.UserType is not (UserType.PlatformAdmin or UserType.TenantAdmin)) {
             NavigateToHome();
         }
     }

@@ -299,11 +299,11 @@ public class ManageWorkflowGroup : ComponentBase
 
     private async Task GetPermissions()
     {
-        // Only Admin and BranchAdmin may stay on this page. Everyone else is sent to the tenant
+        // Only TenantAdmin and PlatformAdmin may stay on this page. Everyone else is sent to the tenant
         // home page, but the loads that follow still run.
         var settingChanged = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
         UserType type = settingChanged.UserType;
-        if (type != UserType.BranchAdmin && type != UserType.Admin)
+        if (type != UserType.PlatformAdmin && type != UserType.TenantAdmin)
             NavigateToHome();
     }
 

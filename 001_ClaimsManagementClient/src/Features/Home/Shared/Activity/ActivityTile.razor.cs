@@ -75,9 +75,9 @@ public class ActivityTile : ComponentBase
                 // Metadata is optional; it is parsed only when present and stays null otherwise.
                 var metaData = activity.ActivityMetaData != null ? JsonNode.Parse(activity.ActivityMetaData) : null;
                 // A status change with no old status, or whose old and new status match, is
-                // skipped. The null-forgiving access assumes every ClaimStatusChanged entry
+                // skipped. The null-forgiving access assumes every ClaimAdvanced entry
                 // carries metadata with "newStatus"; without it this line throws.
-                var isUnchangedStatus = activity.Type == ActivityLogEvent.ClaimStatusChanged
+                var isUnchangedStatus = activity.Type == ActivityLogEvent.ClaimAdvanced
                     && (metaData!["oldStatus"] == null || (int)metaData["oldStatus"]! == (int)metaData["newStatus"]!);
                 if (isUnchangedStatus)
                 {
@@ -108,7 +108,7 @@ public class ActivityTile : ComponentBase
             }
 
             // Only admins and super admins get the link to the full activity listing.
-            if (_userType is UserType.SuperAdmin or UserType.Admin)
+            if (_userType is UserType.PlatformAdmin or UserType.TenantAdmin)
             {
                 builder.OpenElement(27, "div");
                 builder.AddAttribute(28, "class", "w-12 flex items-center justify-center h-3/4");

@@ -91,43 +91,28 @@ public class ActivityTileText : ComponentBase
         switch (ActivityData.Type)
         {
             case ActivityLogEvent.ClaimCreated:
-            case ActivityLogEvent.ClaimUpdated:
+            case ActivityLogEvent.ClaimEdited:
             case ActivityLogEvent.ClaimDeleted:
-            case ActivityLogEvent.ClaimSubmitted:
             case ActivityLogEvent.ClaimApproved:
-            case ActivityLogEvent.ClaimRejected:
+            case ActivityLogEvent.ClaimWorkflowStopped:
             case ActivityLogEvent.ClaimCommentAdded:
-            case ActivityLogEvent.ClaimDocumentUploaded:
-            case ActivityLogEvent.ClaimDocumentDeleted:
-            case ActivityLogEvent.ClaimAssigned:
-            case ActivityLogEvent.ClaimUnassigned:
-            case ActivityLogEvent.ClaimReopened:
-            case ActivityLogEvent.ClaimClosed:
-            case ActivityLogEvent.ClaimArchived:
-            case ActivityLogEvent.ClaimRestored:
-            case ActivityLogEvent.ClaimDuplicated:
-            case ActivityLogEvent.ClaimExported:
-            case ActivityLogEvent.ClaimSentToPartner:
-            case ActivityLogEvent.AllocationRemoved:
-            case ActivityLogEvent.PaymentRemoved:
-            case ActivityLogEvent.ClaimCancelled:
+            case ActivityLogEvent.ClaimFileUploaded:
+            case ActivityLogEvent.ClaimFileDeleted:
+            case ActivityLogEvent.ClaimAdvancedToClosedState:
             case ActivityLogEvent.SettlementCreated:
-            case ActivityLogEvent.SettlementUpdated:
             case ActivityLogEvent.SettlementDeleted:
-            case ActivityLogEvent.SettlementSubmitted:
             case ActivityLogEvent.SettlementApproved:
-            case ActivityLogEvent.SettlementRejected:
+            case ActivityLogEvent.SettlementWorkflowStopped:
             case ActivityLogEvent.SettlementCommentAdded:
-            case ActivityLogEvent.SettlementDocumentUploaded:
-            case ActivityLogEvent.SettlementDocumentDeleted:
-            case ActivityLogEvent.SettlementClosed:
+            case ActivityLogEvent.SettlementFileUploaded:
+            case ActivityLogEvent.SettlementFileDeleted:
+            case ActivityLogEvent.SettlementAdvancedToClosedState:
                 RenderSpacedText(builder, 7, activityTileTextSingular);
                 break;
 
-            case ActivityLogEvent.ClaimsCreated:
-            case ActivityLogEvent.ClaimsCreatedFromTemplate:
-            case ActivityLogEvent.ClaimsImported:
-            case ActivityLogEvent.SettlementsCreated:
+            case ActivityLogEvent.ClaimsGeneratedForAgreement:
+            case ActivityLogEvent.ClaimsScheduledForAgreement:
+            case ActivityLogEvent.SettlementsGeneratedForAgreement:
                 // For bulk creation, a count of 1 keeps the single-record link. Any other count, 0
                 // included, points to a listing filtered by partner and name template.
                 _numberOfClaims = (int)data!["claimsCreated"]!;
@@ -142,9 +127,9 @@ public class ActivityTileText : ComponentBase
                 }
                 break;
 
-            case ActivityLogEvent.AgreementsAdded:
-            case ActivityLogEvent.AgreementsRemoved:
-            case ActivityLogEvent.SettlementAgreementsAdded:
+            case ActivityLogEvent.AgreementsAddedToClaim:
+            case ActivityLogEvent.ClaimAgreementsRemoved:
+            case ActivityLogEvent.AgreementsAddedToSettlement:
             case ActivityLogEvent.SettlementAgreementsRemoved:
                 // Agreement counts only change the wording; the link stays as set from UrlData.
                 _numberOfAgreements = (int)data!["count"]!;
@@ -160,10 +145,10 @@ public class ActivityTileText : ComponentBase
 
             // The singular format receives just the agreement count. The plural one receives
             // claims first, then agreements: 3 claims with 5 agreements gives arguments (3, 5).
-            case ActivityLogEvent.ClaimsCreatedWithAgreements:
-            case ActivityLogEvent.ClaimsCreatedFromTemplateWithAgreements:
-            case ActivityLogEvent.SettlementsCreatedWithAgreements:
-            case ActivityLogEvent.SettlementsCreatedFromTemplateWithAgreements:
+            case ActivityLogEvent.ClaimsGeneratedForAgreements:
+            case ActivityLogEvent.ClaimsScheduledForAgreements:
+            case ActivityLogEvent.SettlementsGeneratedForAgreements:
+            case ActivityLogEvent.SettlementsScheduledForAgreements:
             {
                 _numberOfClaims = (int)data!["claimsCreated"]!;
                 _numberOfAgreements = (int)data["count"]!;
@@ -189,8 +174,8 @@ public class ActivityTileText : ComponentBase
                 break;
             }
 
-            case ActivityLogEvent.AllocationAdded:
-            case ActivityLogEvent.SettlementAllocationAdded:
+            case ActivityLogEvent.ClaimPaymentAllocated:
+            case ActivityLogEvent.SettlementPaymentAllocated:
             {
                 var currency = (string?)data!["currency"];
                 var allocationValue = (decimal)data["allocationValue"]!;
@@ -200,8 +185,8 @@ public class ActivityTileText : ComponentBase
                 break;
             }
 
-            case ActivityLogEvent.PaymentAdded:
-            case ActivityLogEvent.SettlementPaymentAdded:
+            case ActivityLogEvent.ClaimPaymentCreated:
+            case ActivityLogEvent.SettlementPaymentCreated:
             {
                 var paymentReference = (string?)data!["paymentReference"];
                 var paymentCurrency = (string?)data["paymentCurrency"];
@@ -216,8 +201,8 @@ public class ActivityTileText : ComponentBase
                 break;
             }
 
-            case ActivityLogEvent.ClaimStatusChanged:
-            case ActivityLogEvent.SettlementStatusChanged:
+            case ActivityLogEvent.ClaimAdvanced:
+            case ActivityLogEvent.SettlementAdvanced:
             {
                 var wasInDraftStep = (bool)data!["wasInDraftStep"]!;
                 // The plural resource string is reused here as the wording for a record leaving

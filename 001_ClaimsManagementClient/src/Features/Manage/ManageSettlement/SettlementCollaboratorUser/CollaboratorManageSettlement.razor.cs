@@ -197,11 +197,10 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             builder.OpenElement(67, "div");
             builder.AddAttribute(68, "class", "space-x-4");
 
-            // Only a settlement that is rejected, approved, deleted or queried is locked from
+            // Only a settlement that is closed, deleted or queried is locked from
             // further action on this page.
-            var canAct = _settlement.Status != ClaimStatus.Rejected
-                && _settlement.Status != ClaimStatus.Approved
-                && _settlement.Status != ClaimStatus.Deleted
+            var canAct = _settlement.Status != ClaimStatus.Closed
+                && _settlement.DeletedOn == null
                 && _settlement.Status != ClaimStatus.Queried;
 
             // Query and Approve appear only while the settlement is open, has a value, and the

@@ -72,40 +72,30 @@ public class ActivityTileText : ComponentBase
         {
             case ActivityLogEvent.ClaimCreated:
             case ActivityLogEvent.ClaimDeleted:
-            case ActivityLogEvent.ClaimSubmitted:
-            case ActivityLogEvent.ClaimArchived:
-            case ActivityLogEvent.ClaimRestored:
-            case ActivityLogEvent.ClaimAssigned:
-            case ActivityLogEvent.ClaimUnassigned:
-            case ActivityLogEvent.ClaimLocked:
-            case ActivityLogEvent.ClaimUnlocked:
             case ActivityLogEvent.SettlementCreated:
             case ActivityLogEvent.SettlementDeleted:
-            case ActivityLogEvent.SettlementSubmitted:
-            case ActivityLogEvent.SettlementArchived:
-            case ActivityLogEvent.SettlementRestored:
                 AddText(builder, 0, activityTileTextSingular);
                 break;
 
-            case ActivityLogEvent.ClaimStatusChanged:
+            case ActivityLogEvent.ClaimStatusEdited:
                 AddText(builder, 1, alternativeSingularText);
                 AddChange(builder, 2, null, StatusName(data!["oldStatus"]), StatusName(data!["newStatus"]));
                 break;
 
-            case ActivityLogEvent.ClaimRenamed:
-            case ActivityLogEvent.SettlementRenamed:
+            case ActivityLogEvent.ClaimNameEdited:
+            case ActivityLogEvent.SettlementNameEdited:
                 AddText(builder, 3, alternativeSingularText);
                 AddChange(builder, 4, null, (string?)data!["oldName"], (string?)data!["newName"]);
                 break;
 
             case ActivityLogEvent.ClaimCommentAdded:
-            case ActivityLogEvent.ClaimRejected:
+            case ActivityLogEvent.ClaimWorkflowStopped:
             case ActivityLogEvent.ClaimQueried:
-            case ActivityLogEvent.ClaimQueryResponded:
+            case ActivityLogEvent.ClaimWorkflowContinued:
             case ActivityLogEvent.SettlementCommentAdded:
-            case ActivityLogEvent.SettlementRejected:
+            case ActivityLogEvent.SettlementWorkflowStopped:
             case ActivityLogEvent.SettlementQueried:
-            case ActivityLogEvent.SettlementQueryResponded:
+            case ActivityLogEvent.SettlementWorkflowContinued:
                 AddText(builder, 5, activityTileTextSingular);
                 AddDetail(builder, 6, (string?)data!["comment"]);
                 break;
@@ -118,26 +108,21 @@ public class ActivityTileText : ComponentBase
                 AddDetail(builder, 8, (string?)data!["fileName"]);
                 break;
 
-            case ActivityLogEvent.ClaimReopened:
-            case ActivityLogEvent.ClaimClosed:
-            case ActivityLogEvent.ClaimCancelled:
-            case ActivityLogEvent.ClaimWithdrawn:
+            case ActivityLogEvent.ClaimAdvancedToClosedState:
                 AddText(builder, 9, activityTileTextSingular);
                 AddChange(builder, 10, ActivityTileStrings.Status, StatusName(data!["oldStatus"]), StatusName(data!["newStatus"]));
                 break;
 
-            case ActivityLogEvent.ClaimAgreementAdded:
+            case ActivityLogEvent.AgreementAddedToClaim:
             case ActivityLogEvent.ClaimAgreementRemoved:
-            case ActivityLogEvent.ClaimAgreementChanged:
-            case ActivityLogEvent.SettlementAgreementChanged:
                 // Kept in a field as well as passed to string.Format; the format string from the
                 // attribute is expected to have a {0} placeholder for the agreement name.
                 _agreementName = (string?)data!["agreementName"];
                 AddText(builder, 11, string.Format(activityTileTextSingular, _agreementName));
                 break;
 
-            case ActivityLogEvent.ClaimStepChanged:
-            case ActivityLogEvent.SettlementStepChanged:
+            case ActivityLogEvent.ClaimAdvanced:
+            case ActivityLogEvent.SettlementAdvanced:
             {
                 // The explicit cast throws when "wasInDraftStep" is missing or is not a boolean,
                 // so step-change metadata must always carry it.
@@ -163,13 +148,13 @@ public class ActivityTileText : ComponentBase
                 AddApprovers(builder, 18, data!["approvers"]!.AsArray());
                 break;
 
-            case ActivityLogEvent.ClaimValueChanged:
-            case ActivityLogEvent.SettlementValueChanged:
+            case ActivityLogEvent.ClaimAdjusted:
+            case ActivityLogEvent.SettlementAdjusted:
                 AddText(builder, 19, activityTileTextSingular);
                 // The label follows the permission mode of the event type, not which of the two
                 // case labels matched.
                 AddChange(builder, 20,
-                    _permissionMode == PermissionMode.Settlement ? ActivityTileStrings.SettlementValue : ActivityTileStrings.ClaimValue,
+                    _permissionMode == PermissionMode.Settlements ? ActivityTileStrings.SettlementValue : ActivityTileStrings.ClaimValue,
                     (decimal)data!["oldValue"]!,
                     (decimal)data!["newValue"]!);
 
@@ -191,14 +176,14 @@ public class ActivityTileText : ComponentBase
                 }
                 break;
 
-            case ActivityLogEvent.ClaimPaid:
-            case ActivityLogEvent.SettlementPaid:
+            case ActivityLogEvent.ClaimSettled:
+            case ActivityLogEvent.SettlementSettled:
                 AddText(builder, 27, activityTileTextSingular);
                 AddChange(builder, 28, ActivityTileStrings.Status, StatusName(data!["oldStatus"]), StatusName(data!["newStatus"]));
                 break;
 
-            case ActivityLogEvent.ClaimAllocated:
-            case ActivityLogEvent.SettlementAllocated:
+            case ActivityLogEvent.ClaimPaymentAllocated:
+            case ActivityLogEvent.SettlementPaymentAllocated:
             {
                 var currency = (string?)data!["currency"];
                 var allocationValue = (decimal)data!["allocationValue"]!;

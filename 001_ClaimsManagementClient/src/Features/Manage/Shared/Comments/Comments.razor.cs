@@ -55,9 +55,9 @@ public partial class Comments : ComponentBase
 
     private bool ShowCommentsToggle
     {
-        // The toggle appears only when internal comments are enabled, the user is not a claims
-        // handler, and the panel is not in query mode.
-        get => _internalComments && _userType != UserType.ClaimsHandler && !IsQuerying;
+        // The toggle appears only when internal comments are enabled, the user is not a
+        // collaborator, and the panel is not in query mode.
+        get => _internalComments && _userType != UserType.Collaborator && !IsQuerying;
     }
 
     protected override async Task OnInitializedAsync()
@@ -118,10 +118,10 @@ public partial class Comments : ComponentBase
 
     private async Task SaveComment(bool isExternal)
     {
-        // Claims handlers, and all users when the internal comments flag is off, can only post
+        // Collaborators, and all users when the internal comments flag is off, can only post
         // external comments. The toggle is hidden for them too, so this overrides whatever
         // `_isExternalComment` holds.
-        if (!_internalComments || _userType == UserType.ClaimsHandler)
+        if (!_internalComments || _userType == UserType.Collaborator)
         {
             isExternal = true;
         }

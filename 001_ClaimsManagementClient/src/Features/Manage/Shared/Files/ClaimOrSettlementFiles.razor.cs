@@ -120,7 +120,7 @@ namespace ClaimsManagement.Client.Features.Manage.Shared.Files
             // The upload area appears only while there are fewer than six uploaded files, the
             // record is not deleted and the user has full rights. Six is the most that can be
             // added through this panel.
-            if (Files.Count < 6 && !IsDeletedClaimOrSettlement && UserPermissionType == PermissionType.Full)
+            if (Files.Count < 6 && !IsDeletedClaimOrSettlement && UserPermissionType == PermissionType.Write)
             {
                 builder.OpenElement(10, "div");
                 builder.AddAttribute(11, "id", "file-upload-area");
@@ -198,7 +198,7 @@ namespace ClaimsManagement.Client.Features.Manage.Shared.Files
             builder.CloseElement();
             builder.CloseElement();
 
-            AttachmentCard.AttachmentCardVariant uploadedFileVariant = !IsDeletedClaimOrSettlement && UserPermissionType == PermissionType.Full
+            AttachmentCard.AttachmentCardVariant uploadedFileVariant = !IsDeletedClaimOrSettlement && UserPermissionType == PermissionType.Write
                 ? AttachmentCard.AttachmentCardVariant.Deletable
                 : AttachmentCard.AttachmentCardVariant.ReadOnly;
 
@@ -222,7 +222,7 @@ namespace ClaimsManagement.Client.Features.Manage.Shared.Files
             // they can unhide them.
             foreach (Attachment attachment in Attachments.Where(a => a.Type == "Evidence").OrderBy(a => a.RequestedAt))
             {
-                if (UserPermissionType != PermissionType.Full && attachment.Hidden)
+                if (UserPermissionType != PermissionType.Write && attachment.Hidden)
                 {
                     continue;
                 }
@@ -243,7 +243,7 @@ namespace ClaimsManagement.Client.Features.Manage.Shared.Files
 
         private AttachmentCard.AttachmentCardVariant GetEvidenceFileAttachmentVariant()
         {
-            return !IsDeletedClaimOrSettlement && UserPermissionType == PermissionType.Full
+            return !IsDeletedClaimOrSettlement && UserPermissionType == PermissionType.Write
                 ? AttachmentCard.AttachmentCardVariant.Hidable
                 : AttachmentCard.AttachmentCardVariant.ReadOnly;
         }
@@ -412,7 +412,7 @@ namespace ClaimsManagement.Client.Features.Manage.Shared.Files
         {
             // Permission is checked again here, not just through the card variant, so the request
             // is only sent for full-rights users.
-            if (ClaimId is null || UserPermissionType != PermissionType.Full)
+            if (ClaimId is null || UserPermissionType != PermissionType.Write)
             {
                 return;
             }

@@ -10,9 +10,9 @@ public static class PaymentStatusColourHelper
     public static string GetPaymentStatusPillColour(PaymentStatus status) =>
         status switch
         {
-            PaymentStatus.FullyAllocated => "bg-green-10 border border-green-40",
-            PaymentStatus.PartialAllocated => "bg-blue-10 border border-blue-40",
-            PaymentStatus.NotAllocated => "border border-steel-20",
+            PaymentStatus.Allocated => "bg-green-10 border border-green-40",
+            PaymentStatus.PartiallyAllocated => "bg-blue-10 border border-blue-40",
+            PaymentStatus.Unallocated => "border border-steel-20",
             _ => "bg-green-10 border border-green-40"
         };
 }

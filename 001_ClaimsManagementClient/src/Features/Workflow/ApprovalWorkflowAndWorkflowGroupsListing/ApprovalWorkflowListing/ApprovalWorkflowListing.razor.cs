@@ -59,10 +59,10 @@ public partial class ApprovalWorkflowListing
 
         var permission = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
 
-        // Only Admin and SuperAdmin stay on the page. Any other user type is sent back to the
+        // Only TenantAdmin and PlatformAdmin stay on the page. Any other user type is sent back to the
         // tenant home page.
-        if (permission.UserType is not UserType.Admin
-            and not UserType.SuperAdmin)
+        if (permission.UserType is not UserType.TenantAdmin
+            and not UserType.PlatformAdmin)
         {
             NavigateToHomePage();
         }

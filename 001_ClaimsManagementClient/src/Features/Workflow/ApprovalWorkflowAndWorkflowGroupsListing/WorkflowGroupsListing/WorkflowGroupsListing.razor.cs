@@ -63,9 +63,9 @@ public partial class WorkflowGroupsListing
     {
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
 
-        // Only tenant administrators and claims group administrators may stay; every other user
+        // Only tenant administrators and platform administrators may stay; every other user
         // type is redirected.
-        if (permissions.UserType is not (UserType.TenantAdmin or UserType.ClaimsGroupAdmin))
+        if (permissions.UserType is not (UserType.TenantAdmin or UserType.PlatformAdmin))
         {
             NavigateToHomePage();
         }
