@@ -50,7 +50,7 @@ public static class FormatValueHelper
         return $"{value:F0}";
     }
     
-    public static string FormatValueWithPrecisionTwo(decimal? value)
+    public static string FormatValueWithPrecisionTwo(this decimal? value)
     {
         return $"{value:N2}";
     }

@@ -6,7 +6,7 @@ using ClaimsManagement.Client.Features.Permissions;
 using ClaimsManagement.Client.Features.Shared;
 using ClaimsManagement.Client.Helpers;
 using ClaimsManagement.Client.State;
-using ClaimsManagement.Languages;
+using General = ClaimsManagement.Languages.General;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Extensions;
 using ClaimsManagement.Shared.Features.ActivityListing;

@@ -39,7 +39,7 @@ public partial class HomePage
     private string _firstName;
 
     private HomeData _homeData;
-    private Activity.ActivityData[] _activities;
+    private Shared.Activity.ActivityData[] _activities;
     private UserType _userType;
     private bool _canRescheduleAgreements;
     
@@ -149,7 +149,7 @@ public partial class HomePage
         {
             _homeData = homeDataResult.Payload;
             _activities = _homeData.ActivityData?.Select(a =>
-                new Activity.ActivityData(a.TimeStamp, a.Type, a.Item, a.Person, a.UrlData, a.Id, a.ActivityMetaData)).ToArray();
+                new Shared.Activity.ActivityData(a.TimeStamp, a.Type, a.Item, a.Person, a.UrlData, a.Id, a.ActivityMetaData)).ToArray();
         }
         else
         {

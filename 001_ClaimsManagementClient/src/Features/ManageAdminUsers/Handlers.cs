@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Features.ManageAdminUsers;
 using static ClaimsManagement.Shared.Features.ManageAdminUsers.SearchUsersRequest;
+using User = ClaimsManagement.Shared.Features.ManageAdminUsers.SearchUsersRequest.User;
 
 namespace ClaimsManagement.Client.Features.ManageAdminUsers;
 

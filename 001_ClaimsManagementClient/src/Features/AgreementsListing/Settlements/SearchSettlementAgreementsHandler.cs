@@ -8,6 +8,7 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 
 namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements;
+using Shared = ClaimsManagement.Shared;
 public class SearchSettlementAgreementsHandler : IRequestHandler<SearchSettlementAgreementsRequest, Result<Shared.Features.AgreementsListing.Shared.Agreement[]>>
 {
     private readonly ILogger<SearchSettlementAgreementsHandler> _logger;

@@ -6,6 +6,8 @@ using System.Net.Http.Json;
 
 namespace ClaimsManagement.Client.Features.CustomCalendars.EditCustomCalendar;
 
+using Shared = ClaimsManagement.Shared;
+
 /// <summary>
 /// Sends a delete request for a custom calendar to the server and reports only success or failure;
 /// the response body is never read.

@@ -10,7 +10,7 @@ using ClaimsManagement.Client.Infrastructure.Toast;
 using ClaimsManagement.Client.State;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Features.Generate.Shared;
-using ClaimsManagement.Shared.Features.Generate.Shared.GetCustomCalendarsRequest;
+using static ClaimsManagement.Shared.Features.Generate.Shared.GetCustomCalendarsRequest;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Shared.Features.Generate.GenerateClaim;
 using MediatR;

@@ -31,6 +31,8 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace ClaimsManagement.Client.Features.Generate.GenerateSettlement;
 
+using GenerateClaim = ClaimsManagement.Languages.Features.GenerateClaim.GenerateClaim;
+
 [Authorize]
 [Route("/{TenantIdentifier}/generate-settlements")]
 public partial class GenerateSettlement : ComponentBase

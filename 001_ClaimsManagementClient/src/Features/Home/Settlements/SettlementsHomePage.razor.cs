@@ -16,6 +16,8 @@ using ClaimsManagement.Languages.General;
 
 namespace ClaimsManagement.Client.Features.Home.Settlements;
 
+using HomePage = ClaimsManagement.Languages.Features.Home.HomePage;
+
 /// <summary>
 /// Page component built by hand in BuildRenderTree: a two-column grid that widens to four columns
 /// at the 3xl breakpoint, holding activity, carousels, headline tiles and the generate-settlements
@@ -63,7 +65,7 @@ public class SettlementsHomePage : ComponentBase
 
         builder.OpenElement(2, "div");
         builder.AddAttribute(3, "class", "col-start-1 3xl:row-start-1 row-start-2 md:row-start-3");
-        builder.OpenComponent<ActivityTile>(4);
+        builder.OpenComponent<Shared.Activity.ActivityTile>(4);
         builder.AddComponentParameter(5, "ActivityData", Activities);
         builder.CloseComponent();
         builder.CloseElement();

@@ -12,6 +12,8 @@ using Microsoft.AspNetCore.Components.Authorization;
 
 namespace ClaimsManagement.Client.Features.Layout.TenantSelection;
 
+using MainLayout = ClaimsManagement.Languages.Features.Layout.MainLayout;
+
 [Authorize]
 public partial class TenantPicker : ComponentBase
 {

@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using ClaimsManagement.Client.Features.Manage.Shared.Files;
 using ClaimsManagement.Client.Helpers;
 using ClaimsManagement.Client.Infrastructure.FeatureFlags;
-using ClaimsManagement.Shared.Features.Layout.TenantSelection.GetUserTenantsRequest;
+using static ClaimsManagement.Shared.Features.Layout.TenantSelection.GetUserTenantsRequest;
 using ClaimsManagement.Shared.Features.Manage.ManageClaim.ClaimAgreementDetails;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Permissions;

@@ -30,7 +30,7 @@ public class GetClaimHandler : IRequestHandler<GetClaimRequest, Result<MappedCla
 
             // GetFromJsonAsync throws on a non-success status, so server errors reach the catch
             // block; the server's own Result is passed through as-is.
-            Result<MappedClaimOrSettlement>? response = await  _httpClient.GetFromJsonAsync<Result<MappedClaimOrSettlement>>(route, cancellationToken);
+            Result<MappedClaimOrSettlement> response = await  _httpClient.GetFromJsonAsync<Result<MappedClaimOrSettlement>>(route, cancellationToken);
 
             return response;
         }

@@ -14,6 +14,8 @@ using ClaimsManagement.Shared.Extensions;
 
 namespace ClaimsManagement.Client.Features.Manage.ManageSettlement;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 [Authorize]
 [Route("/{TenantIdentifier}/settlement/{SettlementId:guid}")]
 public partial class ManageSettlement

@@ -6,6 +6,8 @@ using System.Net.Http.Json;
 
 namespace ClaimsManagement.Client.Features.Manage.ManageSettlement;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 /// <summary>
 /// Sends the mark-as-posted PATCH and turns every outcome into a Result, so callers never see an
 /// exception from this handler.

@@ -6,6 +6,8 @@ using System.Net.Http.Json;
 
 namespace ClaimsManagement.Client.Features.Manage.ManageSettlement;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 /// <summary>
 /// Same shape as the posted handler, but it targets the settled route and reports the settled error
 /// message.

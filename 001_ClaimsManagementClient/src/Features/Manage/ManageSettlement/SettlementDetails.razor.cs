@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClaimsManagement.Client.Helpers;
-using ClaimsManagement.Shared.Features.Layout.TenantSelection.GetUserTenantsRequest;
+using static ClaimsManagement.Shared.Features.Layout.TenantSelection.GetUserTenantsRequest;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Permissions;
 using Enable.EnumDisplayName;

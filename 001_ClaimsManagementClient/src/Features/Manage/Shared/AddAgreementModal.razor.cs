@@ -18,6 +18,8 @@ using Enable.Design.Modal;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared
 {
+    using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
     [Authorize]
     public partial class AddAgreementModal
     {

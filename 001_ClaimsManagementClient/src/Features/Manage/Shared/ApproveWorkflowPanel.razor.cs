@@ -12,6 +12,8 @@ using Microsoft.AspNetCore.Components;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 [Authorize]
 public partial class ApproveWorkflowPanel
 {

@@ -12,6 +12,8 @@ using Enable.Extensions.StringExtensions;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 [Authorize]
 public partial class ResolveWorkflowQueryModal
 {

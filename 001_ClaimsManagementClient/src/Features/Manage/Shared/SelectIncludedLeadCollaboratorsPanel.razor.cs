@@ -8,6 +8,8 @@ using Microsoft.AspNetCore.Components;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared
 {
+    using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
     [Authorize]
     public partial class SelectIncludedLeadCollaboratorsPanel : ComponentBase
     {

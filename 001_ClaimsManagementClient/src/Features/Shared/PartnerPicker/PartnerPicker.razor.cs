@@ -1,5 +1,5 @@
 using ClaimsManagement.Client.Infrastructure.Toast;
-using ClaimsManagement.Languages;
+using General = ClaimsManagement.Languages.General;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Features.Shared.PartnerPicker;
 using ClaimsManagement.Shared.Features.Shared.PartnerPicker.AdminPartnerPicker;

@@ -84,7 +84,7 @@ public partial class ManageApprovalWorkflow : ComponentBase {
     }
 
     private async Task GetPermissions() {
-        UserPermissionsResponse permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
+        UserPermissions permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
         if (permissions.UserType is not (UserType.PlatformAdmin or UserType.TenantAdmin)) {
             NavigateToHome();
         }

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using MediatR;
 using ClaimsManagement.Shared.Features.Workflow.ManageWorkflowGroup;
 using static ClaimsManagement.Shared.Features.Workflow.ManageWorkflowGroup.GetWorkflowGroupRequest;
+using WorkflowGroup = ClaimsManagement.Shared.Features.Workflow.ManageWorkflowGroup.GetWorkflowGroupRequest.WorkflowGroup;
 
 namespace ClaimsManagement.Client.Features.Workflow.ManageWorkflowGroup;
 

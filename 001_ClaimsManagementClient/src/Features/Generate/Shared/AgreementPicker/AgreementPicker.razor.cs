@@ -20,6 +20,8 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace ClaimsManagement.Client.Features.Generate.Shared.AgreementPicker;
 
+using GenerateClaim = ClaimsManagement.Languages.Features.GenerateClaim.GenerateClaim;
+
 /// <summary>
 /// A component that allows users to select agreements.
 /// </summary>

@@ -8,6 +8,8 @@ using Humanizer;
 
 namespace ClaimsManagement.Client.Features.Home.Shared.Extensions;
 
+using HomePage = ClaimsManagement.Languages.Features.Home.HomePage;
+
 public static class HomeDataExtensions
 {
     /// <summary>

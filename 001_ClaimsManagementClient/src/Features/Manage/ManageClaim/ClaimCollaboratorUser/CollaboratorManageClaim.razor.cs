@@ -181,7 +181,7 @@ public partial class CollaboratorManageClaim {
             }
 
             var comments = claim.Comments
-                .Select(o => new Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
+                .Select(o => new ClaimsManagement.Shared.Features.Manage.Shared.Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
                 .OrderBy(o => o.CreatedAt).ToList();
 
             var files = claim.Files

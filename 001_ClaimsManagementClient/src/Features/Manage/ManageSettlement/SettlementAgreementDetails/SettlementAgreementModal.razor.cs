@@ -14,6 +14,8 @@ using ClaimsManagement.Languages.Features.ManageClaim;
 
 namespace ClaimsManagement.Client.Features.Manage.ManageSettlement.SettlementAgreementDetails;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 [Authorize]
 public partial class SettlementAgreementModal
 {

@@ -29,6 +29,8 @@ using SettlementDetails = ClaimsManagement.Client.Features.Manage.ManageSettleme
 
 namespace ClaimsManagement.Client.Features.Manage.ManageSettlement.SettlementCollaboratorUser;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 [Authorize]
 public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
 {
@@ -166,7 +168,7 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             // Both panels are always rendered and only hidden with CSS, so switching tabs keeps
             // each component's state, including a comment being written.
             builder.AddAttribute(52, "class", "inline fs-exclude " + (_activityLogVisible ? "" : "hidden"));
-            builder.OpenComponent<ActivityTile>(53);
+            builder.OpenComponent<Shared.Activity.ActivityTile>(53);
             builder.AddComponentParameter(54, "ActivityData", _activityData);
             builder.CloseComponent();
             builder.CloseElement();
@@ -408,11 +410,11 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             }
 
             var comments = settlement.Comments
-                .Select(o => new Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
+                .Select(o => new ClaimsManagement.Shared.Features.Manage.Shared.Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
                 .OrderBy(o => o.CreatedAt)
                 .ToList();
 
-            var files = settlement.Files.Select(o => new File(o.Name, o.Bytes)).ToList();
+            var files = settlement.Files.Select(o => new ClaimsManagement.Shared.Features.Manage.Shared.File(o.Name, o.Bytes)).ToList();
 
             var settlementAgreements = settlement.Agreements != null
                 ? settlement.Agreements

@@ -20,6 +20,7 @@ using ClaimsManagement.Shared.Features.Manage.Shared.Workflow;
 using ClaimsManagement.Shared.Features.Permissions;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
 using CommentsText = ClaimsManagement.Languages.Features.ManageClaim.Comments;
+using Comment = ClaimsManagement.Shared.Features.Manage.Shared.Comment;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared.Comments;
 
@@ -92,7 +93,7 @@ public partial class Comments : ComponentBase
 
     private async Task GetPermissions()
     {
-        DataPermissions permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
+        UserPermissions permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
         _userType = permissions.UserType;
     }
     

@@ -34,13 +34,13 @@ public class AdjustClaimOrSettlementHandler(HttpClient httpClient, ILogger<Adjus
         }
     }
 
-    private Result Log(Result? result, Exception e)
+    private Result Log(Result result, Exception e)
     {
         logger.LogError(e, "Error dispatching AdjustClaimOrSettlementRequest");
         return result!;
     }
 
-    private Result Log(Result? result)
+    private Result Log(Result result)
     {
         logger.LogError("Error dispatching AdjustClaimOrSettlementRequest");
         return result!;

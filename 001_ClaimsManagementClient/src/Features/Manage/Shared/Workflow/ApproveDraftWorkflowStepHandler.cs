@@ -47,13 +47,13 @@ public class ApproveDraftWorkflowStepHandler(
         }
     }
 
-    private Result<bool, string> Log(Result<bool, string>? result, Exception e)
+    private Result<bool, string> Log(Result<bool, string> result, Exception e)
     {
         logger.LogError(e, "Error dispatching ApproveDraftWorkflowRequest");
         return result!;
     }
 
-    private Result<bool, string> Log(Result<bool, string>? result)
+    private Result<bool, string> Log(Result<bool, string> result)
     {
         logger.LogError("Error dispatching ApproveDraftWorkflowRequest");
         return result!;

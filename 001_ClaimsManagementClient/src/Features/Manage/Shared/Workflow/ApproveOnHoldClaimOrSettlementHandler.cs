@@ -39,13 +39,13 @@ public class ApproveOnHoldClaimOrSettlementHandler(
         }
     }
 
-    private Result<bool, string> Log(Result<bool, string>? result, Exception e)
+    private Result<bool, string> Log(Result<bool, string> result, Exception e)
     {
         logger.LogError(e, "Error dispatching ApproveOnHoldClaimOrSettlementRequest");
         return result!;
     }
 
-    private Result<bool, string> Log(Result<bool, string>? result)
+    private Result<bool, string> Log(Result<bool, string> result)
     {
         logger.LogError("Error dispatching ApproveOnHoldClaimOrSettlementRequest");
         return result!;

@@ -6,6 +6,8 @@ using MediatR;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared.Workflow;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 /// <summary>
 /// MediatR handler that asks the server to approve the open workflow step; the bool result is only
 /// ever true on success.

@@ -37,7 +37,7 @@ public class
             {
                 // The server replies with its own Result envelope, so the payload is unwrapped
                 // here and rewrapped as a fresh success.
-                Result<SearchClaimsPaymentsRequest.Payment[]>? result =
+                Result<SearchClaimsPaymentsRequest.Payment[]> result =
                     await response.Content.ReadFromJsonAsync<Result<SearchClaimsPaymentsRequest.Payment[]>>(
                         cancellationToken: cancellationToken);
                 // A null payload becomes an empty array, so callers can enumerate without a null

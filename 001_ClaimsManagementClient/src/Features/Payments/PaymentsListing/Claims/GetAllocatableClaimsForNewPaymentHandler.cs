@@ -36,7 +36,7 @@ public class GetAllocatableClaimsForNewPaymentHandler : IRequestHandler<GetAlloc
             if (response.IsSuccessStatusCode)
             {
                 // The response is the server's Result envelope; only its payload is kept.
-                Result<ClaimForPaymentAllocation[]>? result =
+                Result<ClaimForPaymentAllocation[]> result =
                     await response.Content.ReadFromJsonAsync<Result<ClaimForPaymentAllocation[]>>(
                         cancellationToken: cancellationToken);
                 // A null payload becomes an empty array, so an empty list and a missing payload

@@ -37,7 +37,7 @@ public class GetAllocatableClaimsForPaymentHandler : IRequestHandler<GetAllocata
             if (response.IsSuccessStatusCode)
             {
                 // The server's Result envelope is unwrapped so only its payload is passed on.
-                Result<ClaimForPaymentAllocation[]>? result =
+                Result<ClaimForPaymentAllocation[]> result =
                     await response.Content.ReadFromJsonAsync<Result<ClaimForPaymentAllocation[]>>(
                         cancellationToken: cancellationToken);
                 // A null payload becomes an empty array, so callers can always iterate the result.
