@@ -4,7 +4,6 @@ using ClaimsManagement.Client.Features.Shared;
 using ClaimsManagement.Client.Features.Shared.PartnerPicker;
 using ClaimsManagement.Client.Infrastructure.FeatureFlags;
 using ClaimsManagement.Client.Infrastructure.Toast;
-using ClaimsManagement.Client.Services;
 using ClaimsManagement.Client.State;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Features.Permissions;

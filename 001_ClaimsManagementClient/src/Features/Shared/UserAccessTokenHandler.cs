@@ -1,5 +1,4 @@
 using ClaimsManagement.Shared;
-using ClaimsManagement.Shared.Features.Notifications;
 using ClaimsManagement.Shared.Features.Shared;
 using MediatR;
 using System.Net.Http.Json;

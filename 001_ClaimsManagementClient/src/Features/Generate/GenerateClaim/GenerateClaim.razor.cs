@@ -21,10 +21,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Claims = ClaimsManagement.Languages.Features.GenerateClaim.GenerateClaim;
 using General = ClaimsManagement.Languages.General.General;
 using Breadcrumbs = ClaimsManagement.Languages.General.Breadcrumbs;
-using ClaimsManagement.Client.Layout;
 using ClaimsManagement.Shared.Features.Layout.TenantSelection;
 using ClaimsManagement.Shared.Features.Permissions;
-using ClaimsManagement.Shared.Features.Generate.GenerateClaim.GetEndDatesBasedOnAgreementsRequest;
 using GetExistingClaimsRequest = ClaimsManagement.Shared.Features.Generate.GenerateClaim.GetExistingClaimsRequest;
 
 namespace ClaimsManagement.Client.Features.Generate.GenerateClaim;

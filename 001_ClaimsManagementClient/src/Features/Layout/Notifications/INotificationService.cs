@@ -1,6 +1,4 @@
 using MediatR;
-using ClaimsManagement.Client.Utils;
-using ClaimsManagement.Shared.Features.Layout.Notifications;
 using ClaimsManagement.Client.Features.Shared;
 using Microsoft.Extensions.Options;
 using Microsoft.AspNetCore.Components;

@@ -18,7 +18,6 @@ using ClaimsManagement.Shared.Features.Manage.ManageClaim.ClaimAgreementDetails;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Permissions;
 using ClaimsManagement.Shared.Features.Shared;
-using ClaimsManagement.Shared.Infrastructure.Constants;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;

@@ -5,7 +5,6 @@ using ClaimsManagement.Client.Infrastructure.FeatureFlags;
 using ClaimsManagement.Client.Infrastructure.Toast;
 using ClaimsManagement.Shared.Features.Manage.ManageSettlement;
 using ClaimsManagement.Shared.Features.Manage.Shared;
-using ClaimsManagement.Shared.Features.Manage.Shared.ConfigurableErpColumns;
 using ClaimsManagement.Shared.Features.Manage.ManageSettlement.SettlementAgreementDetails;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;

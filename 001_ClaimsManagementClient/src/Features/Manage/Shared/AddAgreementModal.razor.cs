@@ -1,5 +1,4 @@
 using ClaimsManagement.Client.Extensions;
-using ClaimsManagement.Client.Features.Identity.Shared;
 using ClaimsManagement.Client.Features.Shared;
 using ClaimsManagement.Client.Helpers;
 using ClaimsManagement.Languages.Features.ManageClaim;
@@ -8,10 +7,8 @@ using Enable.EnumDisplayName;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
-using ClaimsManagement.Shared.Features.Manage.Shared.Constants;
 using MediatR;
 using Enable.Design.Grids.Listing;
-using ClaimsManagement.Languages.Features.Identity;
 using ClaimsManagement.Languages.General;
 using Enable.Design.Grids.Shared;
 using Enable.Design.Modal;

@@ -3,7 +3,6 @@ using ClaimsManagement.Client.Features.Shared;
 using ClaimsManagement.Client.Infrastructure.Toast;
 using ClaimsManagement.Client.State;
 using ClaimsManagement.Languages.General;
-using ClaimsManagement.Languages.Features.Workflow.CreateWorkflowGroup;
 using ClaimsManagement.Shared.Features.Workflow.CreateWorkflowGroup;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;
@@ -120,13 +119,13 @@ public partial class CreateWorkflowGroup
 		if (duplicateNameResult.IsError)
 		{
 			_isSaving = false;
-			ToastService.RaiseError(ClaimsManagement.Languages.Features.Workflow.CreateWorkflowGroup.CreateWorkflowGroup.WorkflowGroupNameValidationErrorMessage);
+			ToastService.RaiseError(ClaimsManagement.Languages.Features.Workflow.ManageWorkflowGroup.ManageWorkflowGroup.WorkflowGroupNameValidationErrorMessage);
 			return;
 		}
 		if (duplicateNameResult.IsSuccess && duplicateNameResult.Payload)
 		{
 			_isSaving = false;
-			ToastService.RaiseError(ClaimsManagement.Languages.Features.Workflow.CreateWorkflowGroup.CreateWorkflowGroup.WorkflowGroupNameExistsMessage);
+			ToastService.RaiseError(ClaimsManagement.Languages.Features.Workflow.ManageWorkflowGroup.ManageWorkflowGroup.WorkflowGroupNameExistsMessage);
 			return;
 		}
 		var result = await Mediator.Send(new CreateWorkflowGroupRequest(_workflowGroup));
@@ -135,12 +134,12 @@ public partial class CreateWorkflowGroup
 		_isSaving = false;
 		if (result.IsSuccess)
 		{
-			ToastService.RaiseSuccess(ClaimsManagement.Languages.Features.Workflow.CreateWorkflowGroup.CreateWorkflowGroup.WorkflowGroupSavedMessage);
+			ToastService.RaiseSuccess(ClaimsManagement.Languages.Features.Workflow.ManageWorkflowGroup.ManageWorkflowGroup.WorkflowGroupSavedMessage);
 			NavigateToListing();
 		}
 		else
 		{
-			ToastService.RaiseError(ClaimsManagement.Languages.Features.Workflow.CreateWorkflowGroup.CreateWorkflowGroup.UnableToSaveWorkflowGroupMessage);
+			ToastService.RaiseError(ClaimsManagement.Languages.Features.Workflow.ManageWorkflowGroup.ManageWorkflowGroup.UnableToSaveWorkflowGroupMessage);
 		}
 	}
 

@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Features.Workflow.ManageWorkflowGroup;
-using ClaimsManagement.Shared.Features.Workflow.ManageWorkflows;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;

@@ -16,22 +16,18 @@ using Enable.Design.Workflow;
 using WorkflowStep = Enable.Design.Workflow.WorkflowStep;
 using File = ClaimsManagement.Shared.Features.Manage.Shared.File;
 
-using ClaimsManagement.Client.Features.Manage.Shared.InPageNavigation;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 
-using ClaimsManagement.Client.Components;
 using ClaimsManagement.Client.State;
 using ClaimsManagement.Client.Features.Permissions;
 
 using Enable.Design.Dialog;
 using Enable.Design.Info;
 
-using ClaimsManagement.Client.Features.Manage.Settlement.Files;
-using ClaimsManagement.Client.Features.Manage.Shared.Attachments;
 using ClaimsManagement.Client.Infrastructure.FeatureFlags;
 using Microsoft.AspNetCore.Components.Authorization;
 

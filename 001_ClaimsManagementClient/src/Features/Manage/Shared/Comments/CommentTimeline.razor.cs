@@ -1,6 +1,5 @@
 using ClaimsManagement.Client.Infrastructure;
 using ClaimsManagement.Shared.Features.Manage.Shared;
-using ClaimsManagement.Shared.Infrastructure.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 

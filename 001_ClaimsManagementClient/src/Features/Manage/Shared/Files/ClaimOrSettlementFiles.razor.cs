@@ -1,17 +1,11 @@
-using ClaimsManagement.Client.Features.Manage.CustomErpExports.ClaimExports.Mappers;
 using ClaimsManagement.Client.Features.Manage.Shared.Files.Card;
 using ClaimsManagement.Client.Features.Shared;
-using ClaimsManagement.Client.Features.Shared.Claims;
 using ClaimsManagement.Client.Infrastructure.Toast;
 using ClaimsManagement.Shared;
-using ClaimsManagement.Shared.Features.Manage.ClaimExports;
-using ClaimsManagement.Shared.Features.Manage.CustomErpExports.ClaimExports;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Manage.Shared.Files;
-using ClaimsManagement.Shared.Features.Manage.Shared.Queue;
 using ClaimsManagement.Shared.Features.Permissions;
 using ClaimsManagement.Shared.Features.Shared;
-using ClaimsManagement.Shared.Features.Shared.Tenants;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
