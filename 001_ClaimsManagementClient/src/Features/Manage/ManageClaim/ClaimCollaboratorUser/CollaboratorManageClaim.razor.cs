@@ -45,6 +45,7 @@ public partial class CollaboratorManageClaim {
     private readonly Dictionary<string, ClaimStatus> _statuses = EnumHelpers.GetAsDictionary<ClaimStatus>();
 
     private ClaimOrSettlementModel _claim = new ClaimOrSettlementModel();
+    private bool IsDeletedClaim => _claim.DeletedOn != null;
     private TenantDetails? _tenantDetails;
 
     private EditContext _editContext = null!;

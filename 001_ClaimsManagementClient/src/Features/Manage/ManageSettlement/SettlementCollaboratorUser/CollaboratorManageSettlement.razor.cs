@@ -35,6 +35,7 @@ using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
 public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
 {
     private ClaimOrSettlementModel _settlement = new ClaimOrSettlementModel();
+    private bool IsDeletedSettlement => _settlement.DeletedOn != null;
     private EditContext _editContext;
 
     #region Inject Services
