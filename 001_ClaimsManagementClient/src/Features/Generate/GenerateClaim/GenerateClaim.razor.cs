@@ -10,7 +10,7 @@ using ClaimsManagement.Client.Infrastructure.Toast;
 using ClaimsManagement.Client.State;
 using ClaimsManagement.Shared;
 using ClaimsManagement.Shared.Features.Generate.Shared;
-using ClaimsManagement.Shared.Features.Generate.Shared.GetCustomCalendarsRequest;
+using static ClaimsManagement.Shared.Features.Generate.Shared.GetCustomCalendarsRequest;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Shared.Features.Generate.GenerateClaim;
 using MediatR;
@@ -21,10 +21,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Claims = ClaimsManagement.Languages.Features.GenerateClaim.GenerateClaim;
 using General = ClaimsManagement.Languages.General.General;
 using Breadcrumbs = ClaimsManagement.Languages.General.Breadcrumbs;
-using ClaimsManagement.Client.Layout;
 using ClaimsManagement.Shared.Features.Layout.TenantSelection;
 using ClaimsManagement.Shared.Features.Permissions;
-using ClaimsManagement.Shared.Features.Generate.GenerateClaim.GetEndDatesBasedOnAgreementsRequest;
 using GetExistingClaimsRequest = ClaimsManagement.Shared.Features.Generate.GenerateClaim.GetExistingClaimsRequest;
 
 namespace ClaimsManagement.Client.Features.Generate.GenerateClaim;
@@ -73,6 +71,8 @@ public partial class GenerateClaim
         || !_agreements.Any()
         || !CanGenerateClaims;
 
+    private bool CanGenerateClaims => _selectedAgreements is { Length: > 0 } && _validAgreementsSelection;
+
     private bool MultipleAgreementsWithoutClaims =>
         _selectedAgreements.Length > 1 && _existingClaims is not null && !_existingClaims.Any();
 
@@ -118,8 +118,8 @@ public partial class GenerateClaim
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
 
         // A null permissions object does not redirect; only a loaded permission set lacking claims
-        // write access, or a viewer user type, sends the user home.
-        if (permissions is not null && (!permissions.HasClaimsWritePermission || permissions.UserType == UserType.Viewer))
+        // write access, or a collaborator user type, sends the user home.
+        if (permissions is not null && (!permissions.HasClaimsWritePermission || permissions.UserType == UserType.Collaborator))
         {
             NavigateToHomePage();
         }
@@ -310,7 +310,7 @@ public partial class GenerateClaim
             _claimGeneration.EarliestStartDate = null;
             _claimGeneration.OneOffEndDate = null;
         }
-        if (_claimGeneration.Frequency != GenerationFrequency.CustomCalendar)
+        if (_claimGeneration.Frequency != GenerationFrequency.UseCustomCalendar)
         {
             _claimGeneration.CalendarId = null;
         }
@@ -428,7 +428,7 @@ public partial class GenerateClaim
     }
 
     private bool SelectedFrequencyIsOneOff => _claimGeneration.Frequency == GenerationFrequency.OneOff;
-    private bool SelectedFrequencyIsCustomCalendar => _claimGeneration.Frequency == GenerationFrequency.CustomCalendar;
+    private bool SelectedFrequencyIsCustomCalendar => _claimGeneration.Frequency == GenerationFrequency.UseCustomCalendar;
     /// <summary>
     /// Non-calendar frequencies always count as covered; a calendar counts only if one of its
     /// prospective end dates reaches the latest agreement end date.

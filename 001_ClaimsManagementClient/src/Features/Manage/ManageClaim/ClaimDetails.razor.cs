@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using ClaimsManagement.Client.Features.Manage.Shared.Files;
 using ClaimsManagement.Client.Helpers;
 using ClaimsManagement.Client.Infrastructure.FeatureFlags;
-using ClaimsManagement.Shared.Features.Layout.TenantSelection.GetUserTenantsRequest;
+using static ClaimsManagement.Shared.Features.Layout.TenantSelection.GetUserTenantsRequest;
 using ClaimsManagement.Shared.Features.Manage.ManageClaim.ClaimAgreementDetails;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Permissions;
@@ -339,7 +339,7 @@ public class ClaimDetails : ComponentBase
 
     private void BuildPaymentTile(RenderTreeBuilder builder)
     {
-        var paidStatusName = PaymentStatus.Paid.GetDisplayName();
+        var paidStatusName = PaymentStatus.Allocated.GetDisplayName();
 
         builder.OpenElement(114, "div");
         builder.AddAttribute(115, "id", "payment-tile");

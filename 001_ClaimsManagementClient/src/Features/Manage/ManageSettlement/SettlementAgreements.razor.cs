@@ -5,7 +5,6 @@ using ClaimsManagement.Client.Infrastructure.FeatureFlags;
 using ClaimsManagement.Client.Infrastructure.Toast;
 using ClaimsManagement.Shared.Features.Manage.ManageSettlement;
 using ClaimsManagement.Shared.Features.Manage.Shared;
-using ClaimsManagement.Shared.Features.Manage.Shared.ConfigurableErpColumns;
 using ClaimsManagement.Shared.Features.Manage.ManageSettlement.SettlementAgreementDetails;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
@@ -393,8 +392,8 @@ public class SettlementAgreements : ComponentBase
 
     private bool ShowAgreementId(Agreement agreement)
     {
-        return agreement.Type == AgreementType.SUB && !string.IsNullOrEmpty(agreement.ExternalId)
-               || agreement.Type == AgreementType.NSA;
+        return agreement.Type == AgreementType.ProgramLine && !string.IsNullOrEmpty(agreement.ExternalId)
+               || agreement.Type == AgreementType.Spa;
     }
 
     private void OpenModalPanel(Agreement agreement)

@@ -84,8 +84,8 @@ public partial class ManageApprovalWorkflow : ComponentBase {
     }
 
     private async Task GetPermissions() {
-        UserPermissionsResponse permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-        if (permissions.UserType is not (UserType.Client or UserType.Workflow)) {
+        UserPermissions permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
+        if (permissions.UserType is not (UserType.PlatformAdmin or UserType.TenantAdmin)) {
             NavigateToHome();
         }
     }

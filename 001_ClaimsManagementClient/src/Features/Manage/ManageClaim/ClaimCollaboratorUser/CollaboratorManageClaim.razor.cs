@@ -16,22 +16,18 @@ using Enable.Design.Workflow;
 using WorkflowStep = Enable.Design.Workflow.WorkflowStep;
 using File = ClaimsManagement.Shared.Features.Manage.Shared.File;
 
-using ClaimsManagement.Client.Features.Manage.Shared.InPageNavigation;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 
-using ClaimsManagement.Client.Components;
 using ClaimsManagement.Client.State;
 using ClaimsManagement.Client.Features.Permissions;
 
 using Enable.Design.Dialog;
 using Enable.Design.Info;
 
-using ClaimsManagement.Client.Features.Manage.Settlement.Files;
-using ClaimsManagement.Client.Features.Manage.Shared.Attachments;
 using ClaimsManagement.Client.Infrastructure.FeatureFlags;
 using Microsoft.AspNetCore.Components.Authorization;
 
@@ -49,6 +45,7 @@ public partial class CollaboratorManageClaim {
     private readonly Dictionary<string, ClaimStatus> _statuses = EnumHelpers.GetAsDictionary<ClaimStatus>();
 
     private ClaimOrSettlementModel _claim = new ClaimOrSettlementModel();
+    private bool IsDeletedClaim => _claim.DeletedOn != null;
     private TenantDetails? _tenantDetails;
 
     private EditContext _editContext = null!;
@@ -181,7 +178,7 @@ public partial class CollaboratorManageClaim {
             }
 
             var comments = claim.Comments
-                .Select(o => new Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
+                .Select(o => new ClaimsManagement.Shared.Features.Manage.Shared.Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
                 .OrderBy(o => o.CreatedAt).ToList();
 
             var files = claim.Files

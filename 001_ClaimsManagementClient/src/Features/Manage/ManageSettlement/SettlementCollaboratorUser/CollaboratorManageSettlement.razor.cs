@@ -29,10 +29,13 @@ using SettlementDetails = ClaimsManagement.Client.Features.Manage.ManageSettleme
 
 namespace ClaimsManagement.Client.Features.Manage.ManageSettlement.SettlementCollaboratorUser;
 
+using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
+
 [Authorize]
 public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
 {
     private ClaimOrSettlementModel _settlement = new ClaimOrSettlementModel();
+    private bool IsDeletedSettlement => _settlement.DeletedOn != null;
     private EditContext _editContext;
 
     #region Inject Services
@@ -166,7 +169,7 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             // Both panels are always rendered and only hidden with CSS, so switching tabs keeps
             // each component's state, including a comment being written.
             builder.AddAttribute(52, "class", "inline fs-exclude " + (_activityLogVisible ? "" : "hidden"));
-            builder.OpenComponent<ActivityTile>(53);
+            builder.OpenComponent<Shared.Activity.ActivityTile>(53);
             builder.AddComponentParameter(54, "ActivityData", _activityData);
             builder.CloseComponent();
             builder.CloseElement();
@@ -197,11 +200,10 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             builder.OpenElement(67, "div");
             builder.AddAttribute(68, "class", "space-x-4");
 
-            // Only a settlement that is rejected, approved, deleted or queried is locked from
+            // Only a settlement that is closed, deleted or queried is locked from
             // further action on this page.
-            var canAct = _settlement.Status != ClaimStatus.Rejected
-                && _settlement.Status != ClaimStatus.Approved
-                && _settlement.Status != ClaimStatus.Deleted
+            var canAct = _settlement.Status != ClaimStatus.Closed
+                && _settlement.DeletedOn == null
                 && _settlement.Status != ClaimStatus.Queried;
 
             // Query and Approve appear only while the settlement is open, has a value, and the
@@ -409,11 +411,11 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             }
 
             var comments = settlement.Comments
-                .Select(o => new Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
+                .Select(o => new ClaimsManagement.Shared.Features.Manage.Shared.Comment(o.Id, o.CreatedAt, o.UserId, o.UserName, o.CommentText, o.CommentType, o.IsExternal))
                 .OrderBy(o => o.CreatedAt)
                 .ToList();
 
-            var files = settlement.Files.Select(o => new File(o.Name, o.Bytes)).ToList();
+            var files = settlement.Files.Select(o => new ClaimsManagement.Shared.Features.Manage.Shared.File(o.Name, o.Bytes)).ToList();
 
             var settlementAgreements = settlement.Agreements != null
                 ? settlement.Agreements

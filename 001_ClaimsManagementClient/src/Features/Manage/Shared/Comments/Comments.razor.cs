@@ -20,6 +20,7 @@ using ClaimsManagement.Shared.Features.Manage.Shared.Workflow;
 using ClaimsManagement.Shared.Features.Permissions;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
 using CommentsText = ClaimsManagement.Languages.Features.ManageClaim.Comments;
+using Comment = ClaimsManagement.Shared.Features.Manage.Shared.Comment;
 
 namespace ClaimsManagement.Client.Features.Manage.Shared.Comments;
 
@@ -55,9 +56,9 @@ public partial class Comments : ComponentBase
 
     private bool ShowCommentsToggle
     {
-        // The toggle appears only when internal comments are enabled, the user is not a claims
-        // handler, and the panel is not in query mode.
-        get => _internalComments && _userType != UserType.ClaimsHandler && !IsQuerying;
+        // The toggle appears only when internal comments are enabled, the user is not a
+        // collaborator, and the panel is not in query mode.
+        get => _internalComments && _userType != UserType.Collaborator && !IsQuerying;
     }
 
     protected override async Task OnInitializedAsync()
@@ -92,7 +93,7 @@ public partial class Comments : ComponentBase
 
     private async Task GetPermissions()
     {
-        DataPermissions permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
+        UserPermissions permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
         _userType = permissions.UserType;
     }
     
@@ -118,10 +119,10 @@ public partial class Comments : ComponentBase
 
     private async Task SaveComment(bool isExternal)
     {
-        // Claims handlers, and all users when the internal comments flag is off, can only post
+        // Collaborators, and all users when the internal comments flag is off, can only post
         // external comments. The toggle is hidden for them too, so this overrides whatever
         // `_isExternalComment` holds.
-        if (!_internalComments || _userType == UserType.ClaimsHandler)
+        if (!_internalComments || _userType == UserType.Collaborator)
         {
             isExternal = true;
         }
