@@ -14,6 +14,6 @@ namespace ClaimsManagement.Client;
 /// Carries the same Authorize attribute as the other components; it has no members of its own.
 /// </summary>
 [Authorize]
-public partial class _Imports : ComponentBase
+public partial class _Imports
 {
 }
