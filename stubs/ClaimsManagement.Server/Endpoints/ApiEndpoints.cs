@@ -17,6 +17,10 @@ public static class ApiEndpoints
         api.MapPermissionsEndpoints();
         api.MapHomeEndpoints();
         api.MapNotificationsEndpoints();
+        api.MapWorkflowEndpoints();
+        api.MapActivityListingEndpoints();
+        api.MapManageAdminUsersEndpoints();
+        api.MapManageCollaboratorsEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
