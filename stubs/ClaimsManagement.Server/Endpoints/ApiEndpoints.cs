@@ -19,6 +19,10 @@ public static class ApiEndpoints
         api.MapNotificationsEndpoints();
         api.MapPaymentsEndpoints();
         api.MapPermissionGroupsEndpoints();
+        api.MapWorkflowEndpoints();
+        api.MapActivityListingEndpoints();
+        api.MapManageAdminUsersEndpoints();
+        api.MapManageCollaboratorsEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
