@@ -19,6 +19,7 @@ public static class ApiEndpoints
         api.MapNotificationsEndpoints();
         api.MapTenantSettingsEndpoints();
         api.MapSettingsHierarchyEndpoints();
+        api.MapCustomCalendarsEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
