@@ -20,6 +20,8 @@ public static class ApiEndpoints
         api.MapTenantSettingsEndpoints();
         api.MapSettingsHierarchyEndpoints();
         api.MapCustomCalendarsEndpoints();
+        api.MapGenerateEndpoints();
+        api.MapCalculationEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());

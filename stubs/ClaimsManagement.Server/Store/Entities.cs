@@ -145,6 +145,8 @@ public class AgreementEntity
     public bool IsActive { get; set; } = true;
     public string ExternalId { get; set; } = "";
     public Dictionary<string, string> References { get; set; } = [];
+    /// <summary>Agreed value for a full year (365 days); the generation calculation prorates it per period.</summary>
+    public decimal? AnnualValue { get; set; }
 }
 
 /// <summary>
