@@ -23,6 +23,11 @@ public static class ApiEndpoints
         api.MapActivityListingEndpoints();
         api.MapManageAdminUsersEndpoints();
         api.MapManageCollaboratorsEndpoints();
+        api.MapTenantSettingsEndpoints();
+        api.MapSettingsHierarchyEndpoints();
+        api.MapCustomCalendarsEndpoints();
+        api.MapGenerateEndpoints();
+        api.MapCalculationEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
