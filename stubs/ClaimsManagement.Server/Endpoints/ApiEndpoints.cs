@@ -28,6 +28,7 @@ public static class ApiEndpoints
         api.MapCustomCalendarsEndpoints();
         api.MapGenerateEndpoints();
         api.MapCalculationEndpoints();
+        api.MapManageEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
