@@ -17,6 +17,8 @@ public static class ApiEndpoints
         api.MapPermissionsEndpoints();
         api.MapHomeEndpoints();
         api.MapNotificationsEndpoints();
+        api.MapListingEndpoints();
+        api.MapAgreementsListingEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
