@@ -29,6 +29,8 @@ public static class ApiEndpoints
         api.MapGenerateEndpoints();
         api.MapCalculationEndpoints();
         api.MapManageEndpoints();
+        api.MapListingEndpoints();
+        api.MapAgreementsListingEndpoints();
 
         // Unknown api paths are 404, never the client's index.html.
         app.MapFallback("api/{**path}", () => Results.NotFound());
