@@ -107,9 +107,10 @@ public partial class TenantPicker : ComponentBase
             {
                 await TriggerOnTenantChanged(true);
             }
-            // Runs after the single-tenant case too, so the active tenant still ends up blank even
-            // though the callback already received the first tenant's mapping.
-            _activeTenant = new ActiveTenant(Guid.Empty, string.Empty, string.Empty, string.Empty);
+            else
+            {
+                _activeTenant = new ActiveTenant(Guid.Empty, string.Empty, string.Empty, string.Empty);
+            }
         }
         else
         {
