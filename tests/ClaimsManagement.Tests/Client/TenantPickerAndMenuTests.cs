@@ -1,0 +1,63 @@
+using Bunit;
+using ClaimsManagement.Client.Features.Permissions;
+using ClaimsManagement.Client.Features.Shared;
+using ClaimsManagement.Client.Infrastructure.FeatureFlags;
+using ClaimsManagement.Shared.Features.Permissions;
+using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
+using ClaimsManagement.Tests.Infrastructure;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace ClaimsManagement.Tests.Client;
+
+public class TenantPickerAndMenuTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public void Picker_lists_the_users_tenants_and_the_menu_follows_permissions()
+    {
+        using (var platformAdmin = new AppHarness("Paula Platform"))
+        {
+            var page = platformAdmin.Open("/");
+            page.WaitForAssertion(() => page.Find(".profile-menu__toggle").Click(), Wait);
+
+            var tenants = page.FindAll(".profile-menu__tenants button");
+            Assert.Equal(["Harbour Wholesale", "Meadow Grocers"], tenants.Select(t => t.TextContent));
+            tenants[1].Click();
+            page.WaitForAssertion(() => Assert.EndsWith("/meadow", platformAdmin.Navigation.Uri), Wait);
+        }
+
+        using var reader = new AppHarness("Rita Reader");
+        var home = reader.Open("/");
+        home.WaitForAssertion(() => home.FindAll(".navigation__links button").Single(b => b.TextContent == "Claims").Click(), Wait);
+
+        var claimsMenu = home.FindAll(".navigation__submenu a").Select(a => a.TextContent).ToList();
+        Assert.Contains("Listing", claimsMenu);
+        Assert.DoesNotContain("Generate", claimsMenu);
+        Assert.DoesNotContain(home.FindAll(".navigation__links button"), b => b.TextContent == "Config");
+        home.WaitForAssertion(() => Assert.Contains("Harbour Wholesale", home.Find(".profile-menu__toggle").TextContent), Wait);
+    }
+
+    [Fact]
+    public void Permissions_and_flags_fall_back_when_the_stand_in_refuses()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var permissions = app.Services.GetRequiredService<IPermissionsService>();
+        var (harbour, meadow) = app.Store.Read(d => (d.Tenants.Single(t => t.TenantIdentifier == "harbour").Key, d.Tenants.Single(t => t.TenantIdentifier == "meadow").Key));
+        TenantSettingMapping Tenant(Guid key) => new(key, false, null, null, false);
+
+        // Not a member of Meadow: the stand-in answers 403, and the nothing-allowed default stays.
+        var refused = permissions.GetPermissionsForTenant(Tenant(meadow)).GetAwaiter().GetResult();
+        Assert.Equal(UserType.User, refused.UserType);
+        Assert.False(refused.HasAnyClaimsPermissions);
+
+        // A later refusal keeps the permissions last fetched.
+        Assert.Equal(UserType.TenantAdmin, permissions.GetPermissionsForTenant(Tenant(harbour)).GetAwaiter().GetResult().UserType);
+        Assert.Equal(UserType.TenantAdmin, permissions.GetPermissionsForTenant(Tenant(meadow)).GetAwaiter().GetResult().UserType);
+
+        // Signed out, no token can be had: every flag reads as off.
+        using var anonymous = new AppHarness(null);
+        Assert.True(app.Services.GetRequiredService<IFeatureFlagService>().IsEnabled(FeatureFlagNames.EnableSettlements).GetAwaiter().GetResult());
+        Assert.False(anonymous.Services.GetRequiredService<IFeatureFlagService>().IsEnabled(FeatureFlagNames.EnableSettlements).GetAwaiter().GetResult());
+    }
+}
