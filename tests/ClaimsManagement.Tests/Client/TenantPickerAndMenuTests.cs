@@ -25,10 +25,13 @@ public class TenantPickerAndMenuTests
             Assert.Equal(["Harbour Wholesale", "Meadow Grocers"], tenants.Select(t => t.TextContent));
             tenants[1].Click();
             page.WaitForAssertion(() => Assert.EndsWith("/meadow", platformAdmin.Navigation.Uri), Wait);
+            // Permissions are fetched one at a time across the app: let Meadow's land before the harness goes.
+            page.WaitForAssertion(() => Assert.Contains("Hello Paula", page.Markup), Wait);
         }
 
         using var reader = new AppHarness("Rita Reader");
         var home = reader.Open("/");
+        home.WaitForAssertion(() => Assert.Contains("Hello Rita", home.Markup), Wait);
         home.WaitForAssertion(() => home.FindAll(".navigation__links button").Single(b => b.TextContent == "Claims").Click(), Wait);
 
         var claimsMenu = home.FindAll(".navigation__submenu a").Select(a => a.TextContent).ToList();
