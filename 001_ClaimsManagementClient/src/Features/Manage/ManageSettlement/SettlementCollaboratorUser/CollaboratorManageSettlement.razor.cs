@@ -200,9 +200,9 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             builder.OpenElement(67, "div");
             builder.AddAttribute(68, "class", "space-x-4");
 
-            // Only a settlement that is closed, deleted or queried is locked from
-            // further action on this page.
-            var canAct = _settlement.Status != ClaimStatus.Closed
+            // Only a settlement that is approved (closed and every status after it), deleted or
+            // queried is locked from further action on this page.
+            var canAct = _settlement.Status is not (ClaimStatus.Closed or ClaimStatus.ReadyToPost or ClaimStatus.Posted or ClaimStatus.ReadyToAllocate or ClaimStatus.Settled)
                 && _settlement.DeletedOn == null
                 && _settlement.Status != ClaimStatus.Queried;
 
