@@ -196,7 +196,8 @@ public static partial class ManageEndpoints
             item.StartDate,
             item.EndDate,
             item.Status,
-            item.Value,
+            // The page adds the adjustments itself, so the value it gets is the calculated one.
+            item.Value - item.Agreements.Sum(a => a.AdjustmentValue),
             item.DeletedOn,
             data.Activities
                 .Where(a => a.TenantKey == item.TenantKey && a.ClaimOrSettlementId == item.Id && visibleEvents.Contains(a.Event))
