@@ -30,7 +30,7 @@ namespace ClaimsManagement.Client.Features.Manage.ManageClaim.ClaimInternalUser;
 /// need the Write permission on the claim and a claim that is not deleted.
 /// </summary>
 [Authorize]
-public partial class InternalUserManageClaim : IDisposable
+public partial class InternalUserManageClaim
 {
     [CascadingParameter] private TenantSettingMapping ActiveTenant { get; set; } = default!;
     [CascadingParameter] public Task<AuthenticationState> AuthenticationStateTask { get; set; } = default!;
@@ -86,9 +86,11 @@ public partial class InternalUserManageClaim : IDisposable
     private bool CanEdit => Claim.UserPermissionType == PermissionType.Write && !IsDeletedClaim;
 
     /// <summary>
-    /// Lead collaborators only matter to a workflow that has a collaborator step.
+    /// Lead collaborators only matter to a workflow that has a collaborator step and has not
+    /// finished yet.
     /// </summary>
-    private bool CanConfigureCollaborators => _claim.Workflow?.Steps?.Any(s => s.IsCollaboratorStep) ?? false;
+    private bool CanConfigureCollaborators => _claim.Status is ClaimStatus.Draft or ClaimStatus.Open or ClaimStatus.Queried or ClaimStatus.OnHold
+        && (_claim.Workflow?.Steps?.Any(s => s.IsCollaboratorStep) ?? false);
 
     /// <summary>
     /// The names of the agreements the claim had when editing started and the edit has taken off.
@@ -220,7 +222,6 @@ public partial class InternalUserManageClaim : IDisposable
         // changes once the save has reloaded it.
         _claimToSave = new ClaimToSave(_claim.Id, _claim.Name, ActiveTenant.Id, _claim.TradingPartnerId, _claim.Agreements);
         _editContext = new EditContext(_claimToSave);
-        _editContext.OnFieldChanged += HandleFieldChanged;
         _claimNameExists = false;
         _isEditing = true;
     }
@@ -229,15 +230,6 @@ public partial class InternalUserManageClaim : IDisposable
     {
         _isEditing = false;
         _claimNameExists = false;
-    }
-
-    private void HandleFieldChanged(object? sender, FieldChangedEventArgs e)
-    {
-        // A changed name may no longer clash, so the duplicate message waits for the next save.
-        if (e.FieldIdentifier.FieldName == nameof(ClaimToSave.Name))
-        {
-            _claimNameExists = false;
-        }
     }
 
     private void RemoveAgreement(string agreementId)
@@ -417,14 +409,6 @@ public partial class InternalUserManageClaim : IDisposable
         }
 
         await GetClaim.InvokeAsync();
-    }
-
-    public void Dispose()
-    {
-        if (_editContext is not null)
-        {
-            _editContext.OnFieldChanged -= HandleFieldChanged;
-        }
     }
 
     private void NavigateToListing()

@@ -38,7 +38,7 @@ using ManageClaim = ClaimsManagement.Languages.Features.ManageClaim.ManageClaim;
 /// actions need the Write permission on the settlement and a settlement that is not deleted.
 /// </summary>
 [Authorize]
-public partial class InternalUserManageSettlement : ComponentBase, IDisposable
+public partial class InternalUserManageSettlement : ComponentBase
 {
     private const string EditSettlementFormId = "editSettlementForm";
 
@@ -100,9 +100,11 @@ public partial class InternalUserManageSettlement : ComponentBase, IDisposable
     private bool CanEdit => Settlement.UserPermissionType == PermissionType.Write && !IsDeletedSettlement;
 
     /// <summary>
-    /// Lead collaborators only matter to a workflow that has a collaborator step.
+    /// Lead collaborators only matter to a workflow that has a collaborator step and has not
+    /// finished yet.
     /// </summary>
-    private bool CanConfigureCollaborators => _settlement.Workflow?.Steps?.Any(s => s.IsCollaboratorStep) ?? false;
+    private bool CanConfigureCollaborators => _settlement.Status is ClaimStatus.Draft or ClaimStatus.Open or ClaimStatus.Queried or ClaimStatus.OnHold
+        && (_settlement.Workflow?.Steps?.Any(s => s.IsCollaboratorStep) ?? false);
 
     /// <summary>
     /// The names of the agreements the settlement had when editing started and the edit has taken
@@ -594,7 +596,6 @@ public partial class InternalUserManageSettlement : ComponentBase, IDisposable
         // only changes once the save has reloaded it.
         _settlementToSave = new SettlementToSave(_settlement.Id, _settlement.Name, ActiveTenant.Id, _settlement.TradingPartnerId, _settlement.Agreements);
         _editContext = new EditContext(_settlementToSave);
-        _editContext.OnFieldChanged += HandleFieldChanged;
         _settlementNameExists = false;
         _isEditing = true;
     }
@@ -603,15 +604,6 @@ public partial class InternalUserManageSettlement : ComponentBase, IDisposable
     {
         _isEditing = false;
         _settlementNameExists = false;
-    }
-
-    private void HandleFieldChanged(object? sender, FieldChangedEventArgs e)
-    {
-        // A changed name may no longer clash, so the duplicate message waits for the next save.
-        if (e.FieldIdentifier.FieldName == nameof(SettlementToSave.Name))
-        {
-            _settlementNameExists = false;
-        }
     }
 
     private void RemoveAgreement(string agreementId)
@@ -801,14 +793,6 @@ public partial class InternalUserManageSettlement : ComponentBase, IDisposable
         }
 
         await GetSettlement.InvokeAsync();
-    }
-
-    public void Dispose()
-    {
-        if (_editContext is not null)
-        {
-            _editContext.OnFieldChanged -= HandleFieldChanged;
-        }
     }
 
     private void NavigateToListing()
