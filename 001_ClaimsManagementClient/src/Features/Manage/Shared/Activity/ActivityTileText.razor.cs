@@ -74,6 +74,10 @@ public class ActivityTileText : ComponentBase
             case ActivityLogEvent.ClaimDeleted:
             case ActivityLogEvent.SettlementCreated:
             case ActivityLogEvent.SettlementDeleted:
+            case ActivityLogEvent.ClaimsGeneratedForAgreement:
+            case ActivityLogEvent.ClaimsGeneratedForAgreements:
+            case ActivityLogEvent.SettlementsGeneratedForAgreement:
+            case ActivityLogEvent.SettlementsGeneratedForAgreements:
                 AddText(builder, 0, activityTileTextSingular);
                 break;
 
@@ -89,10 +93,12 @@ public class ActivityTileText : ComponentBase
                 break;
 
             case ActivityLogEvent.ClaimCommentAdded:
+            case ActivityLogEvent.ClaimInternalCommentAdded:
             case ActivityLogEvent.ClaimWorkflowStopped:
             case ActivityLogEvent.ClaimQueried:
             case ActivityLogEvent.ClaimWorkflowContinued:
             case ActivityLogEvent.SettlementCommentAdded:
+            case ActivityLogEvent.SettlementInternalCommentAdded:
             case ActivityLogEvent.SettlementWorkflowStopped:
             case ActivityLogEvent.SettlementQueried:
             case ActivityLogEvent.SettlementWorkflowContinued:
@@ -109,12 +115,17 @@ public class ActivityTileText : ComponentBase
                 break;
 
             case ActivityLogEvent.ClaimAdvancedToClosedState:
+            case ActivityLogEvent.SettlementAdvancedToClosedState:
                 AddText(builder, 9, activityTileTextSingular);
                 AddChange(builder, 10, ActivityTileStrings.Status, StatusName(data!["oldStatus"]), StatusName(data!["newStatus"]));
                 break;
 
             case ActivityLogEvent.AgreementAddedToClaim:
             case ActivityLogEvent.ClaimAgreementRemoved:
+            case ActivityLogEvent.AgreementsAddedToClaim:
+            case ActivityLogEvent.ClaimAgreementsRemoved:
+            case ActivityLogEvent.AgreementsAddedToSettlement:
+            case ActivityLogEvent.SettlementAgreementsRemoved:
                 // Kept in a field as well as passed to string.Format; the format string from the
                 // attribute is expected to have a {0} placeholder for the agreement name.
                 _agreementName = (string?)data!["agreementName"];
@@ -178,6 +189,8 @@ public class ActivityTileText : ComponentBase
 
             case ActivityLogEvent.ClaimSettled:
             case ActivityLogEvent.SettlementSettled:
+            case ActivityLogEvent.ClaimPosted:
+            case ActivityLogEvent.SettlementPosted:
                 AddText(builder, 27, activityTileTextSingular);
                 AddChange(builder, 28, ActivityTileStrings.Status, StatusName(data!["oldStatus"]), StatusName(data!["newStatus"]));
                 break;
