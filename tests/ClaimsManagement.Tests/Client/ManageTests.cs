@@ -1,0 +1,105 @@
+using Bunit;
+using ClaimsManagement.Server.Store;
+using ClaimsManagement.Shared.Features.Manage.Shared;
+using ClaimsManagement.Shared.Features.Shared;
+using ClaimsManagement.Tests.Infrastructure;
+
+namespace ClaimsManagement.Tests.Client;
+
+/// <summary>
+/// The claim page (/{tenant}/claim/{id}) for internal users and collaborators, on the seeded
+/// Harbour claims: 01 Open at the category managers' step (Will Writer, Tessa Admin), 03 a Draft
+/// of Cobalt (lead collaborator Max Mercer) not yet calculated, 07 of Alpha (lead collaborator Cole
+/// Collaborator) approved and ready to post.
+/// </summary>
+public class ManageTests
+{
+    private static readonly Guid OpenClaim = Guid.Parse("90000000-0000-0000-0000-000000000001");
+    private static readonly Guid DraftClaim = Guid.Parse("90000000-0000-0000-0000-000000000003");
+    private static readonly Guid ReadyToPostClaim = Guid.Parse("90000000-0000-0000-0000-000000000007");
+    private static readonly Guid MaxMercer = Guid.Parse("20000000-0000-0000-0000-000000000008");
+
+    private static string ClaimUrl(Guid id) => $"/{AppHarness.Harbour}/claim/{id}";
+
+    private static ClaimOrSettlementEntity Item(StoreData data, Guid id) => data.ClaimsAndSettlements.Single(c => c.Id == id);
+
+    [Fact]
+    public void Internal_user_approves_a_draft_claim_with_a_lead_collaborator_and_sees_it_open()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        app.Store.Write(data => { Item(data, DraftClaim).Agreements[0].Value = 20164.38m; });
+
+        var page = app.Open(ClaimUrl(DraftClaim));
+        page.WaitForElement("#approve-claim-button", TimeSpan.FromSeconds(10)).Click();
+        page.WaitForElement("input[aria-label='Select row']").Change(true);
+        page.Find("#save-collaborators-button").Click();
+
+        page.WaitForAssertion(() => Assert.Equal("Open", page.Find("[data-status]").GetAttribute("data-status")), TimeSpan.FromSeconds(10));
+        var (status, collaborators) = app.Store.Read(data => (Item(data, DraftClaim).Status, Item(data, DraftClaim).CollaboratorIds.ToList()));
+        Assert.Equal(ClaimStatus.Open, status);
+        Assert.Equal([MaxMercer], collaborators);
+    }
+
+    [Fact]
+    public void Collaborator_adds_a_comment_to_a_claim_of_their_partner()
+    {
+        using var app = new AppHarness("Cole Collaborator");
+
+        var page = app.Open(ClaimUrl(OpenClaim));
+        page.WaitForElement("#comments", TimeSpan.FromSeconds(10)).Click();
+        page.Find("textarea#comment").Change("Volumes agreed.");
+        page.Find("#addClaimCommentForm").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains(app.Store.Read(data => Item(data, OpenClaim).Comments),
+            c => (c.CommentText, c.CommentType, c.IsExternal) == ("Volumes agreed.", CommentType.Comment, true)), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Volumes agreed.", page.Find("#scrollTo").ParentElement!.TextContent));
+    }
+
+    [Fact]
+    public void Approve_is_hidden_from_a_user_outside_the_current_step_on_a_claim_still_calculating_and_once_approved()
+    {
+        using (var reader = new AppHarness("Rita Reader"))
+        {
+            var page = reader.Open(ClaimUrl(OpenClaim));
+            page.WaitForElement("#name", TimeSpan.FromSeconds(10));
+            Assert.Empty(page.FindAll("#approve-claim-button"));
+        }
+
+        using var admin = new AppHarness("Tessa Admin");
+        var draft = admin.Open(ClaimUrl(DraftClaim));
+        draft.WaitForElement("#edit-claim-button", TimeSpan.FromSeconds(10));
+        Assert.Empty(draft.FindAll("#approve-claim-button"));
+
+        // An approved claim whose last step was the collaborator's offers that collaborator nothing.
+        using var collaborator = new AppHarness("Cole Collaborator");
+        collaborator.Store.Write(data =>
+        {
+            var workflow = Item(data, ReadyToPostClaim).Workflow!;
+            workflow.CurrentStepId = workflow.Steps.Single(s => s.IsCollaboratorStep).Id;
+        });
+        var approved = collaborator.Open(ClaimUrl(ReadyToPostClaim));
+        approved.WaitForElement("#name", TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain(approved.FindAll("button"), b => b.TextContent == "Approve");
+    }
+
+    [Fact]
+    public void Query_then_resolve_by_continuing_takes_the_claim_back_to_open_at_the_same_step()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var step = app.Store.Read(data => Item(data, OpenClaim).Workflow!.CurrentStepId);
+
+        var page = app.Open(ClaimUrl(OpenClaim));
+        page.WaitForElement("#query-claim-button", TimeSpan.FromSeconds(10)).Click();
+        page.Find("textarea#comment").Change("Please check the volume.");
+        page.Find("#addClaimCommentForm").Submit();
+        page.WaitForElement("#resolve-query-button", TimeSpan.FromSeconds(10)).Click();
+        Assert.Contains("Please check the volume.", page.WaitForElement(".modal").TextContent);
+        page.Find("#continueWorkflowComment").Change("Volume confirmed.");
+        page.Find("#continueClaimOrSettlementWorkflowCommentForm").Submit();
+
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("#approve-claim-button")), TimeSpan.FromSeconds(10));
+        var claim = app.Store.Read(data => Item(data, OpenClaim));
+        Assert.Equal((ClaimStatus.Open, step), (claim.Status, claim.Workflow!.CurrentStepId));
+        Assert.Equal([CommentType.Query, CommentType.Resolution], claim.Comments.TakeLast(2).Select(c => c.CommentType));
+    }
+}
