@@ -1,5 +1,5 @@
 using ClaimsManagement.Shared;
-using ClaimsManagement.Shared.Features.Payments.PaymentsListing.Claims.CreatePayment;
+using ClaimsManagement.Shared.Features.Payments.PaymentsListing.Settlements.CreatePayment;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using System.Net;
@@ -12,7 +12,7 @@ namespace ClaimsManagement.Client.Features.Payments.PaymentsListing.Settlements;
 /// Creates a payment on the server and returns its new id, or a localized message the screen can
 /// show directly.
 /// </summary>
-public class CreateSettlementPaymentHandler : IRequestHandler<CreateClaimPaymentRequest, Result<Guid, string>> 
+public class CreateSettlementPaymentHandler : IRequestHandler<CreateSettlementPaymentRequest, Result<Guid, string>> 
 {
     private HttpClient _httpClient;
     private ILogger<CreateSettlementPaymentHandler> _logger;
@@ -26,12 +26,12 @@ public class CreateSettlementPaymentHandler : IRequestHandler<CreateClaimPayment
     }
 
     public async Task<Result<Guid, string>> Handle(
-        CreateClaimPaymentRequest request, CancellationToken cancellationToken)
+        CreateSettlementPaymentRequest request, CancellationToken cancellationToken)
     {
         try
         {
             HttpResponseMessage response = await _httpClient.PostAsJsonAsync(
-                "api/payments/create-claim-payment", request, cancellationToken);
+                "api/payments/create-settlement-payment", request, cancellationToken);
 
             if (response.IsSuccessStatusCode)
             {
@@ -51,7 +51,7 @@ public class CreateSettlementPaymentHandler : IRequestHandler<CreateClaimPayment
         {
             // Exceptions, cancellation included, are logged and mapped to the same generic save
             // error as a failed status.
-            _logger.LogError(ex, "Error dispatching CreateClaimPaymentRequest");
+            _logger.LogError(ex, "Error dispatching CreateSettlementPaymentRequest");
             return Result<Guid, string>.Error(Languages.Features.Payments.Payments.ErrorSavingPayment);
         }
     }

@@ -100,7 +100,7 @@ public class SettlementsPaymentsListingPage : ComponentBase
     }
 
     /// <summary>
-    /// Navigates home when the tenant lacks claims write permission. `_isLoading` is raised around
+    /// Navigates home when the tenant lacks settlements write permission. `_isLoading` is raised around
     /// the permissions call so the payments area shows its loading state meanwhile.
     /// </summary>
     private async Task GetPermissions()
@@ -108,7 +108,7 @@ public class SettlementsPaymentsListingPage : ComponentBase
         _isLoading = true;
         
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
-        var hasWritePermission = permissions.HasClaimsWritePermission;
+        var hasWritePermission = permissions.HasSettlementsWritePermission;
 
         if (!hasWritePermission)
         {
