@@ -24,9 +24,7 @@ public class CheckDuplicatePermissionGroupNameOnUpdateHandler : IRequestHandler<
     {
         try
         {
-            // The route is a plain string, so the braces are sent literally and no group id is
-            // substituted; the id can only reach the server inside the posted body.
-            var response = await _httpClient.PostAsJsonAsync("api/permission-group/check-duplicate-names-on-update/{permissionGroupId}", request, cancellationToken);
+            var response = await _httpClient.PostAsJsonAsync(CheckDuplicatePermissionGroupNamesOnUpdateRequest.GetRoute(request.PermissionGroupId.ToString()), request, cancellationToken);
             // On success only the payload is kept and rewrapped; the server's own result state is
             // dropped.
             if (response.IsSuccessStatusCode)
