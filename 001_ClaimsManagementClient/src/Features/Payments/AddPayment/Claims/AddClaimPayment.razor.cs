@@ -289,7 +289,7 @@ public class AddClaimPaymentPage : ComponentBase
         _isSaving = false;
     }
 
-    private void OnTradingPartnerChange(Guid partnerId) => _selectedTradingPartner = partnerId;
+    private void OnTradingPartnerChange(Guid partnerId) => _selectedTradingPartner = _payment.TradingPartnerId = partnerId;
     
     private void OnTradingPartnerCleared() => _selectedTradingPartner = null;
 

@@ -40,7 +40,7 @@ public class AddSettlementPaymentHandler : IRequestHandler<AddSettlementPaymentR
             // A 409 Conflict is read as a duplicate payment reference; every other non-success
             // status gets the generic save error.
             var message = response.StatusCode == HttpStatusCode.Conflict
-                ? Payments.DuplicatePaymentReferenceNotification
+                ? string.Format(Payments.DuplicatePaymentReferenceNotification, request.Payment.PaymentReference)
                 : Payments.ErrorSavingPayment;
 
             return Result<Guid,string>.Error(message);

@@ -241,8 +241,6 @@ public class AddSettlementPaymentPage : ComponentBase
     private async Task AddPayment()
     {
         _isSaving = true;
-        // Copies the partner into the model only at submit time, because the picker reports its
-        // choice through callbacks, not binding.
         _payment.TradingPartnerId = _selectedTradingPartner!.Value;
 
         var result = await Mediator.Send(new AddSettlementPaymentRequest(_payment));
@@ -265,6 +263,7 @@ public class AddSettlementPaymentPage : ComponentBase
     private void OnTradingPartnerChange(Guid partnerId)
     {
         _selectedTradingPartner = partnerId;
+        _payment.TradingPartnerId = partnerId;
     }
 
     private void OnTradingPartnerCleared()

@@ -196,6 +196,7 @@ public partial class ClaimsPaymentsListingPage : ComponentBase
         {
             ToastService!.RaiseSuccess(string.Format(PaymentsList.ClaimPaymentAllocatedMessage, _selectedPayment!.Reference, selectedClaim.Name));
             
+            await SearchPayments();
             await HandleCloseAttachClaim();
         }
         else

@@ -207,6 +207,7 @@ public class SettlementsPaymentsListingPage : ComponentBase
 
             // The drawer is closed only on success. On failure it stays open with the selection
             // intact, so the user can retry.
+            await SearchPayments();
             await HandleCloseAttachClaim();
         }
         else
