@@ -239,7 +239,10 @@ public class AddClaimPaymentPage : ComponentBase
             NavigateToHomePage();
         }
         
-        await GetPermissions();
+        if (ActiveTenant is not null)
+        {
+            await GetPermissions();
+        }
         
         BreadcrumbsState.SetCurrentPage(Languages.General.Breadcrumbs.Payments, Languages.General.Breadcrumbs.Claims);
         // Uses the browser's local clock. Near midnight this can differ from the server's date.

@@ -217,7 +217,10 @@ public class AddSettlementPaymentPage : ComponentBase
         {
             NavigateToHomePage();
         }
-        await GetPermissions();
+        if (ActiveTenant is not null)
+        {
+            await GetPermissions();
+        }
         BreadcrumbsState.SetCurrentPage(Breadcrumbs.Payments, Breadcrumbs.Settlements);
         // Local time is used, so the default date follows the browser's time zone, not UTC.
         _payment.DateReceived = DateOnly.FromDateTime(DateTime.Now);
@@ -225,8 +228,7 @@ public class AddSettlementPaymentPage : ComponentBase
 
     private async Task GetPermissions()
     {
-        // Permissions are per tenant, so this relies on the cascading ActiveTenant having been set
-        // before parameters are applied.
+        // Permissions are per tenant, so this runs only once the cascading ActiveTenant is set.
         var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
         if (!permissions.HasSettlementsWritePermission)
         {

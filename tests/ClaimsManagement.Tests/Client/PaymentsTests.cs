@@ -1,0 +1,71 @@
+using AngleSharp.Dom;
+using Bunit;
+using ClaimsManagement.Client;
+using ClaimsManagement.Client.Features.Payments.PaymentsListing.Helpers;
+using ClaimsManagement.Server.Store;
+using ClaimsManagement.Shared.Features.Shared;
+using ClaimsManagement.Tests.Infrastructure;
+
+namespace ClaimsManagement.Tests.Client;
+
+public class PaymentsTests
+{
+    private static readonly Guid Alpha = new("30000000-0000-0000-0000-000000000001");
+
+    [Theory]
+    [InlineData("add-claim-payment", "claims-payments")]
+    [InlineData("add-settlement-payment", "settlements-payments")]
+    public void Added_payment_is_listed_as_not_allocated(string addPage, string listing)
+    {
+        using var app = new AppHarness("Will Writer");
+        var page = app.Open($"/harbour/{addPage}");
+
+        page.WaitForElement("#payment-value", TimeSpan.FromSeconds(10)).Change("1500");
+        page.Find("#payment-reference").Change("PAY-T-1");
+        page.WaitForElement("#partner-name", TimeSpan.FromSeconds(10)).Input("Alpha");
+        page.WaitForElement("li[role=option] button").Click();
+        page.Find("form#addClaimForm").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains("Not allocated", Row(page, "PAY-T-1").TextContent), TimeSpan.FromSeconds(10));
+        Assert.EndsWith(listing, app.Navigation.Uri);
+    }
+
+    [Theory]
+    [InlineData("claims-payments", false, "Alpha spring promotion 2026")]
+    [InlineData("settlements-payments", true, "Alpha settlement Q3 2026")]
+    public void Allocating_a_payment_shows_it_allocated(string listing, bool isSettlement, string item)
+    {
+        using var app = new AppHarness("Will Writer");
+        var payment = new PaymentEntity
+        {
+            Id = Guid.NewGuid(), TenantKey = app.Store.Read(d => d.Tenants.Single(t => t.TenantIdentifier == AppHarness.Harbour).Key),
+            IsSettlement = isSettlement, Reference = "PAY-T-2", TradingPartnerId = Alpha, Value = 500m,
+            DateReceived = new DateOnly(2026, 12, 1), CurrencyCode = "GBP",
+        };
+        app.Store.Write(d => d.Payments.Add(payment));
+        var page = app.Open($"/harbour/{listing}");
+
+        page.WaitForAssertion(() => Row(page, "PAY-T-2").QuerySelector("button span")!.Click(), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Drawer(page).QuerySelectorAll("tr").Single(r => r.TextContent.Contains(item)).QuerySelector("input")!.Change(true));
+        Drawer(page).QuerySelectorAll("button").Single(b => b.TextContent == "Save").Click();
+
+        page.WaitForAssertion(() => Assert.Contains(item, Row(page, "PAY-T-2").TextContent));
+        Assert.DoesNotContain("Not allocated", Row(page, "PAY-T-2").TextContent);
+        Assert.Equal(PaymentStatus.Allocated, app.Store.Read(_ => payment.Status));
+    }
+
+    [Fact]
+    public void Status_pill_colour_follows_each_status_and_defaults_to_allocated()
+    {
+        Assert.Equal("bg-green-10 border border-green-40", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.Allocated));
+        Assert.Equal("bg-blue-10 border border-blue-40", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.PartiallyAllocated));
+        Assert.Equal("border border-steel-20", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.Unallocated));
+        Assert.Equal("bg-green-10 border border-green-40", PaymentStatusColourHelper.GetPaymentStatusPillColour((PaymentStatus)99));
+    }
+
+    private static IElement Row(IRenderedComponent<App> page, string reference)
+        => page.FindAll("tr").Single(r => r.TextContent.Contains(reference));
+
+    private static IElement Drawer(IRenderedComponent<App> page)
+        => page.FindAll("aside.drawer").Single(a => !a.HasAttribute("hidden"));
+}
