@@ -10,6 +10,8 @@ namespace ClaimsManagement.Tests.Client;
 
 public class PaymentsTests
 {
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly Guid Harbour = new("10000000-0000-0000-0000-000000000001");
     private static readonly Guid Alpha = new("30000000-0000-0000-0000-000000000001");
 
     [Theory]
@@ -19,14 +21,16 @@ public class PaymentsTests
     {
         using var app = new AppHarness("Will Writer");
         var page = app.Open($"/harbour/{addPage}");
+        Do(page, () =>
+        {
+            page.Find("#payment-value").Change("1500");
+            page.Find("#payment-reference").Change("PAY-T-1");
+            page.Find("#partner-name").Input("Alpha");
+        });
+        Do(page, () => page.Find("li[role=option] button").Click());
+        Do(page, () => page.Find("form#addClaimForm").Submit());
 
-        page.WaitForElement("#payment-value", TimeSpan.FromSeconds(10)).Change("1500");
-        page.Find("#payment-reference").Change("PAY-T-1");
-        page.WaitForElement("#partner-name", TimeSpan.FromSeconds(10)).Input("Alpha");
-        page.WaitForElement("li[role=option] button").Click();
-        page.Find("form#addClaimForm").Submit();
-
-        page.WaitForAssertion(() => Assert.Contains("Not allocated", Row(page, "PAY-T-1").TextContent), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Not allocated", Row(page, "PAY-T-1").TextContent), Wait);
         Assert.EndsWith(listing, app.Navigation.Uri);
     }
 
@@ -38,19 +42,17 @@ public class PaymentsTests
         using var app = new AppHarness("Will Writer");
         var payment = new PaymentEntity
         {
-            Id = Guid.NewGuid(), TenantKey = app.Store.Read(d => d.Tenants.Single(t => t.TenantIdentifier == AppHarness.Harbour).Key),
-            IsSettlement = isSettlement, Reference = "PAY-T-2", TradingPartnerId = Alpha, Value = 500m,
-            DateReceived = new DateOnly(2026, 12, 1), CurrencyCode = "GBP",
+            Id = Guid.NewGuid(), TenantKey = Harbour, IsSettlement = isSettlement, Reference = "PAY-T-2",
+            TradingPartnerId = Alpha, Value = 500m, DateReceived = new DateOnly(2026, 12, 1), CurrencyCode = "GBP",
         };
         app.Store.Write(d => d.Payments.Add(payment));
         var page = app.Open($"/harbour/{listing}");
 
-        page.WaitForAssertion(() => Row(page, "PAY-T-2").QuerySelector("button span")!.Click(), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Drawer(page).QuerySelectorAll("tr").Single(r => r.TextContent.Contains(item)).QuerySelector("input")!.Change(true));
-        Drawer(page).QuerySelectorAll("button").Single(b => b.TextContent == "Save").Click();
+        Do(page, () => Row(page, "PAY-T-2").QuerySelector("button span")!.Click());
+        Do(page, () => Drawer(page).QuerySelectorAll("tr").Single(r => r.TextContent.Contains(item)).QuerySelector("input")!.Change(true));
+        Do(page, () => Drawer(page).QuerySelectorAll("button").Single(b => b.TextContent == "Save").Click());
 
-        page.WaitForAssertion(() => Assert.Contains(item, Row(page, "PAY-T-2").TextContent));
-        Assert.DoesNotContain("Not allocated", Row(page, "PAY-T-2").TextContent);
+        page.WaitForAssertion(() => Assert.Equal([item, "Allocated"], Row(page, "PAY-T-2").QuerySelectorAll("td").Select(c => c.TextContent.Trim()).Where(t => t == item || t.EndsWith("llocated"))), Wait);
         Assert.Equal(PaymentStatus.Allocated, app.Store.Read(_ => payment.Status));
     }
 
@@ -61,6 +63,27 @@ public class PaymentsTests
         Assert.Equal("bg-blue-10 border border-blue-40", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.PartiallyAllocated));
         Assert.Equal("border border-steel-20", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.Unallocated));
         Assert.Equal("bg-green-10 border border-green-40", PaymentStatusColourHelper.GetPaymentStatusPillColour((PaymentStatus)99));
+    }
+
+    /// <summary>
+    /// Finds and raises on the renderer's thread, so the page's loads cannot re-render in between;
+    /// tried again shortly while what it acts on is not (yet, or for a moment) shown.
+    /// </summary>
+    private static void Do(IRenderedComponent<App> page, Action action)
+    {
+        var until = DateTime.UtcNow + Wait;
+        while (true)
+        {
+            try
+            {
+                page.InvokeAsync(action).GetAwaiter().GetResult();
+                return;
+            }
+            catch (Exception) when (DateTime.UtcNow < until)
+            {
+                Thread.Sleep(50);
+            }
+        }
     }
 
     private static IElement Row(IRenderedComponent<App> page, string reference)

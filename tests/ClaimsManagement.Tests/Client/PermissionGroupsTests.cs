@@ -1,0 +1,76 @@
+using AngleSharp.Dom;
+using Bunit;
+using ClaimsManagement.Client;
+using ClaimsManagement.Tests.Infrastructure;
+using General = ClaimsManagement.Languages.General.General;
+
+namespace ClaimsManagement.Tests.Client;
+
+public class PermissionGroupsTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly Guid BuyersWrite = new("80000000-0000-0000-0000-000000000001");
+    private static readonly Guid FinanceViewersRead = new("80000000-0000-0000-0000-000000000002");
+
+    [Fact]
+    public void Created_group_is_listed_with_its_user_count()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open("/harbour/permission-group/create");
+        page.WaitForAssertion(() => Assert.All(new[] { "Rita Reader", "Alpha Supplies" }, text => Row(page, text)), Wait);
+        Do(page, () =>
+        {
+            page.Find("#name").Change("Rita Alpha writers");
+            page.Find("form select").Change(General.WritePermission);
+            page.Find("#claims-checkbox input").Change(true);
+            Row(page, "Rita Reader").QuerySelector("input")!.Change(true);
+            Row(page, "Alpha Supplies").QuerySelector("input")!.Change(true);
+            page.Find("form#addPermissionGroupForm").Submit();
+        });
+
+        page.WaitForAssertion(() => Assert.Equal(["Rita Alpha writers", "1"], Row(page, "Rita Alpha writers").QuerySelectorAll("td").Select(c => c.TextContent.Trim())), Wait);
+    }
+
+    [Fact]
+    public void Removing_a_users_write_group_takes_generate_out_of_their_menu()
+    {
+        using var admin = new AppHarness("Tessa Admin");
+        using var writer = new AppHarness("Will Writer");
+        admin.Store.Write(d => d.PermissionGroups.Single(g => g.Id == FinanceViewersRead).Users.Add(writer.UserKey));
+        var page = admin.Open($"/harbour/permission-group/{BuyersWrite}");
+        Do(page, () => page.Find("#delete-button").Click());
+        Do(page, () => page.Find("#confirm-delete-button").Click());
+        page.WaitForAssertion(() => Assert.Equal(["Finance viewers (read)"], page.FindAll("tbody tr").Select(r => r.QuerySelector("td")!.TextContent)), Wait);
+
+        // The writer's own stand-in now holds the groups the admin left.
+        writer.Store.Write(d => d.PermissionGroups = admin.Store.Read(a => a.PermissionGroups.ToList()));
+        var menu = writer.Open("/harbour");
+        Do(menu, () => menu.FindAll("nav button").Single(b => b.TextContent == "Claims").Click());
+        Assert.Contains("Listing", menu.Find(".navigation__submenu").TextContent);
+        Assert.DoesNotContain("Generate", menu.Find(".navigation__submenu").TextContent);
+    }
+
+    /// <summary>
+    /// Finds and raises on the renderer's thread, so the page's loads cannot re-render in between;
+    /// tried again shortly while what it acts on is not (yet, or for a moment) shown.
+    /// </summary>
+    private static void Do(IRenderedComponent<App> page, Action action)
+    {
+        var until = DateTime.UtcNow + Wait;
+        while (true)
+        {
+            try
+            {
+                page.InvokeAsync(action).GetAwaiter().GetResult();
+                return;
+            }
+            catch (Exception) when (DateTime.UtcNow < until)
+            {
+                Thread.Sleep(50);
+            }
+        }
+    }
+
+    private static IElement Row(IRenderedComponent<App> page, string text)
+        => page.FindAll("tr").Single(r => r.TextContent.Contains(text));
+}
