@@ -239,7 +239,10 @@ public class AddClaimPaymentPage : ComponentBase
             NavigateToHomePage();
         }
         
-        await GetPermissions();
+        if (ActiveTenant is not null)
+        {
+            await GetPermissions();
+        }
         
         BreadcrumbsState.SetCurrentPage(Languages.General.Breadcrumbs.Payments, Languages.General.Breadcrumbs.Claims);
         // Uses the browser's local clock. Near midnight this can differ from the server's date.
@@ -289,7 +292,7 @@ public class AddClaimPaymentPage : ComponentBase
         _isSaving = false;
     }
 
-    private void OnTradingPartnerChange(Guid partnerId) => _selectedTradingPartner = partnerId;
+    private void OnTradingPartnerChange(Guid partnerId) => _selectedTradingPartner = _payment.TradingPartnerId = partnerId;
     
     private void OnTradingPartnerCleared() => _selectedTradingPartner = null;
 
