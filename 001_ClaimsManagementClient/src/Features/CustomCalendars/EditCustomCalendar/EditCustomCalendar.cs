@@ -109,8 +109,8 @@ public class EditCustomCalendar : ComponentBase
   private string MessageToDisplayWhenDeleting =>
     _improveCalendarDeletion
       ? !CalendarHasTooManyUsages
-        ? string.Format(Languages.Features.CustomCalendars.CustomCalendars.LinkedDataWarning, _dataForCalendarReplacement!.NumberOfReferences)
-        : Languages.Features.CustomCalendars.CustomCalendars.CalendarHasTooManyUsages
+        ? string.Format(Languages.Features.CustomCalendars.CustomCalendars.LinkedDataWarning, _calendar.StartDate?.ToString("MMM d, yyyy"), _endDateToDisplay?.ToString("MMM d, yyyy"))
+        : string.Format(Languages.Features.CustomCalendars.CustomCalendars.CalendarHasTooManyUsages, _dataForCalendarReplacement!.NumberOfReferences)
       : string.Format(Languages.Features.CustomCalendars.CustomCalendars.LinkedDataWarningOld, _dataForCalendarReplacement!.NumberOfReferences);
 
   protected override void BuildRenderTree(RenderTreeBuilder builder)
