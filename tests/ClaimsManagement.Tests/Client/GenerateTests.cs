@@ -1,0 +1,76 @@
+using AngleSharp.Dom;
+using Bunit;
+using ClaimsManagement.Client;
+using ClaimsManagement.Server.Store;
+using ClaimsManagement.Shared.Features.Shared;
+using ClaimsManagement.Tests.Infrastructure;
+
+namespace ClaimsManagement.Tests.Client;
+
+public class GenerateTests
+{
+    private static readonly Guid Harbour = Guid.Parse("10000000-0000-0000-0000-000000000001");
+    private static readonly Guid Alpha = Guid.Parse("30000000-0000-0000-0000-000000000001");
+    private static readonly DateOnly[] QuarterEnds = [new(2027, 1, 31), new(2027, 2, 28), new(2027, 3, 31)];
+
+    [Theory]
+    [InlineData("/harbour/generate", "#addClaimForm", false)]
+    [InlineData("/harbour/generate-settlements", "#addSettlementForm", true)]
+    public void Generating_monthly_for_two_agreements_over_a_quarter_creates_the_items_the_preview_showed(string url, string form, bool isSettlement)
+    {
+        using var app = new AppHarness("Will Writer");
+        var kind = isSettlement ? AgreementKind.Settlement : AgreementKind.Claim;
+        app.Store.Write(data => data.Agreements.AddRange(
+            [Agreement("Q1-A", "Alpha Q1 north", kind), Agreement("Q1-B", "Alpha Q1 south", kind)]));
+        var page = app.Open(url);
+
+        page.WaitForElement("#partner-name", TimeSpan.FromSeconds(10)).Input("Alpha");
+        Pick(page, "Alpha Supplies");
+        page.WaitForElement("#agreement-name:not([disabled])").Focus();
+        Pick(page, "Alpha Q1 north");
+        Pick(page, "Alpha Q1 south");
+        // The agreements' settings (quarterly) arrive first; then the user picks monthly.
+        page.WaitForAssertion(() => Assert.Contains(QuarterEnds[^1].ToString("MMMM dd, yyyy"), page.Markup));
+        page.Find("select[name=frequency]").Change(((int)GenerationFrequency.Monthly).ToString());
+        page.Find("#name").Change("Q1 rebate");
+
+        page.WaitForAssertion(() => Assert.All(QuarterEnds, end => Assert.Contains(end.ToString("MMMM dd, yyyy"), page.Markup)));
+        page.Find(form).Submit();
+
+        List<ClaimOrSettlementEntity> created = [];
+        page.WaitForAssertion(() =>
+        {
+            created = app.Store.Read(data => data.LiveItems(Harbour, isSettlement).Where(i => i.Name.StartsWith("Q1 rebate")).ToList());
+            Assert.Equal(QuarterEnds, created.Select(i => i.EndDate).Order());
+            Assert.All(created, i => Assert.NotNull(i.Value));
+        }, TimeSpan.FromSeconds(5));
+        Assert.All(created, i => Assert.Equal(["Q1-A", "Q1-B"], i.Agreements.Select(a => a.AgreementId)));
+        Assert.Contains(created, i => i.Name == "Q1 rebate_2027-02-28" && i.StartDate == new DateOnly(2027, 2, 1));
+        // Calculated at 100 a day per agreement: two agreements over January.
+        Assert.Equal(6200m, created.Single(i => i.EndDate == QuarterEnds[0]).Value);
+    }
+
+    /// <summary>Clicks a dropdown option once it is listed; found and clicked in one renderer turn.</summary>
+    private static void Pick(IRenderedComponent<App> page, string name)
+    {
+        IElement Option() => page.FindAll("li[role=option] button").First(b => b.TextContent.Contains(name));
+        page.WaitForAssertion(() => Option());
+        page.InvokeAsync(() => Option().Click()).GetAwaiter().GetResult();
+    }
+
+    private static AgreementEntity Agreement(string id, string name, AgreementKind kind) => new()
+    {
+        Id = id,
+        TenantKey = Harbour,
+        Kind = kind,
+        Name = name,
+        Type = AgreementType.ProgramLine,
+        SubTypeId = 1,
+        CurrencyCode = "GBP",
+        AnnualValue = 36500,
+        TradingPartnerId = Alpha,
+        StartDate = QuarterEnds[0].AddDays(-30),
+        EndDate = QuarterEnds[^1],
+        Category = "Grocery",
+    };
+}
