@@ -8,6 +8,7 @@ using ClaimsManagement.Tests.Infrastructure;
 
 namespace ClaimsManagement.Tests.Client;
 
+[Collection(nameof(PageActions))]
 public class CustomCalendarsTests
 {
     private static readonly Guid Harbour = Guid.Parse("10000000-0000-0000-0000-000000000001");
@@ -21,25 +22,25 @@ public class CustomCalendarsTests
         var page = app.Open("/harbour/calendar/create");
 
         // Saving waits for the tenant, as the page's Save button does.
-        page.WaitForElement("#save-calendar:not([disabled])", TimeSpan.FromSeconds(10));
-        page.Find("#name").Change("FY27 Q1");
-        page.Find("#start-date").Change("2027-01-01");
+        page.WaitForElement("#save-calendar:not([disabled])", PageActions.Wait);
+        page.On("#name", e => e.Change("FY27 Q1"));
+        page.On("#start-date", e => e.Change("2027-01-01"));
         AddPeriods(page, "#add-period", "Jan", "2027-01-31");
         AddPeriods(page, "#bulk-add-periods", "M", "2027-03-31");
-        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("#periods-listing tbody tr").Count));
-        page.Find("#create-calendar-form").Submit();
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("#periods-listing tbody tr").Count), PageActions.Wait);
+        page.On("#create-calendar-form", e => e.Submit());
 
-        page.WaitForAssertion(() => Assert.EndsWith("/harbour/calendars", app.Navigation.Uri), TimeSpan.FromSeconds(5));
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), row => row.TextContent.Contains("FY27 Q1") && row.TextContent.Contains("Mar 31, 2027")));
+        page.WaitForAssertion(() => Assert.EndsWith("/harbour/calendars", app.Navigation.Uri), PageActions.Wait);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), row => row.TextContent.Contains("FY27 Q1") && row.TextContent.Contains("Mar 31, 2027")), PageActions.Wait);
     }
 
     private static void AddPeriods(IRenderedComponent<App> page, string opener, string label, string endDate)
     {
-        page.Find(opener).Click();
-        page.WaitForElement("#add-periods-label").Change(label);
-        page.Find("#add-periods-end-date").Change(endDate);
-        page.Find("#modal-save").Click();
-        page.WaitForAssertion(() => Assert.Empty(page.FindAll("#eds-modal")));
+        page.On(opener, e => e.Click());
+        page.On("#add-periods-label", e => e.Change(label));
+        page.On("#add-periods-end-date", e => e.Change(endDate));
+        page.On("#modal-save", e => e.Click());
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("#eds-modal")), PageActions.Wait);
     }
 
     [Fact]
@@ -54,11 +55,11 @@ public class CustomCalendarsTests
         }));
         var page = app.Open($"/harbour/calendar/{Retail445}");
 
-        page.WaitForElement("#delete-calendar:not([disabled])", TimeSpan.FromSeconds(10)).Click();
-        page.WaitForElement("[role=dialog] input[type=radio]").Change(true);
-        page.WaitForElement("[role=dialog] .eds-button--prominent:not([disabled])").Click();
+        page.On("#delete-calendar:not([disabled])", e => e.Click());
+        page.On("[role=dialog] input[type=radio]", e => e.Change(true));
+        page.On("[role=dialog] .eds-button--prominent:not([disabled])", e => e.Click());
 
-        page.WaitForAssertion(() => Assert.Null(app.Store.Read(data => data.FindCalendar(Harbour, Retail445))));
+        page.WaitForAssertion(() => Assert.Null(app.Store.Read(data => data.FindCalendar(Harbour, Retail445))), PageActions.Wait);
         var node = app.Store.Read(data => data.SettingsNodes.Single(n => n.Id == BrambleSettings));
         Assert.Equal((GenerationFrequency.UseCustomCalendar, replacement), (node.Frequency, node.CustomCalendar));
     }

@@ -1,5 +1,6 @@
 using AngleSharp.Dom;
 using Bunit;
+using Bunit.Extensions.WaitForHelpers;
 using ClaimsManagement.Client;
 using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.Shared;
@@ -7,6 +8,7 @@ using ClaimsManagement.Tests.Infrastructure;
 
 namespace ClaimsManagement.Tests.Client;
 
+[Collection(nameof(PageActions))]
 public class GenerateTests
 {
     private static readonly Guid Harbour = Guid.Parse("10000000-0000-0000-0000-000000000001");
@@ -24,18 +26,20 @@ public class GenerateTests
             [Agreement("Q1-A", "Alpha Q1 north", kind), Agreement("Q1-B", "Alpha Q1 south", kind)]));
         var page = app.Open(url);
 
-        page.WaitForElement("#partner-name", TimeSpan.FromSeconds(10)).Input("Alpha");
-        Pick(page, "Alpha Supplies");
-        page.WaitForElement("#agreement-name:not([disabled])").Focus();
-        Pick(page, "Alpha Q1 north");
-        Pick(page, "Alpha Q1 south");
-        // The agreements' settings (quarterly) arrive first; then the user picks monthly.
-        page.WaitForAssertion(() => Assert.Contains(QuarterEnds[^1].ToString("MMMM dd, yyyy"), page.Markup));
-        page.Find("select[name=frequency]").Change(((int)GenerationFrequency.Monthly).ToString());
-        page.Find("#name").Change("Q1 rebate");
+        page.On("#partner-name", e => e.Input("Alpha"));
+        Pick(page, "#partner-name", "Alpha Supplies");
+        // Each pick loads the agreements' settings (quarterly) before the next step; then the user picks monthly.
+        foreach (var agreement in new[] { "Alpha Q1 north", "Alpha Q1 south" })
+        {
+            Pick(page, "#agreement-name:not([disabled])", agreement);
+            page.WaitForAssertion(() => Assert.Contains(QuarterEnds[^1].ToString("MMMM dd, yyyy"), page.Markup), PageActions.Wait);
+        }
 
-        page.WaitForAssertion(() => Assert.All(QuarterEnds, end => Assert.Contains(end.ToString("MMMM dd, yyyy"), page.Markup)));
-        page.Find(form).Submit();
+        page.On("select[name=frequency]", e => e.Change(((int)GenerationFrequency.Monthly).ToString()));
+        page.On("#name", e => e.Change("Q1 rebate"));
+
+        page.WaitForAssertion(() => Assert.All(QuarterEnds, end => Assert.Contains(end.ToString("MMMM dd, yyyy"), page.Markup)), PageActions.Wait);
+        page.On(form, e => e.Submit());
 
         List<ClaimOrSettlementEntity> created = [];
         page.WaitForAssertion(() =>
@@ -43,19 +47,33 @@ public class GenerateTests
             created = app.Store.Read(data => data.LiveItems(Harbour, isSettlement).Where(i => i.Name.StartsWith("Q1 rebate")).ToList());
             Assert.Equal(QuarterEnds, created.Select(i => i.EndDate).Order());
             Assert.All(created, i => Assert.NotNull(i.Value));
-        }, TimeSpan.FromSeconds(5));
+        }, PageActions.Wait);
         Assert.All(created, i => Assert.Equal(["Q1-A", "Q1-B"], i.Agreements.Select(a => a.AgreementId)));
         Assert.Contains(created, i => i.Name == "Q1 rebate_2027-02-28" && i.StartDate == new DateOnly(2027, 2, 1));
         // Calculated at 100 a day per agreement: two agreements over January.
         Assert.Equal(6200m, created.Single(i => i.EndDate == QuarterEnds[0]).Value);
     }
 
-    /// <summary>Clicks a dropdown option once it is listed; found and clicked in one renderer turn.</summary>
-    private static void Pick(IRenderedComponent<App> page, string name)
+    /// <summary>
+    /// Clicks a dropdown option once the box lists it, opening the box again (as a user would) when
+    /// a reload of its items has closed it; found and clicked in one renderer turn.
+    /// </summary>
+    private static void Pick(IRenderedComponent<App> page, string box, string name)
     {
-        IElement Option() => page.FindAll("li[role=option] button").First(b => b.TextContent.Contains(name));
-        page.WaitForAssertion(() => Option());
-        page.InvokeAsync(() => Option().Click()).GetAwaiter().GetResult();
+        IElement? Option() => page.FindAll("li[role=option] button").FirstOrDefault(b => b.TextContent.Contains(name));
+        for (var attempt = 0; Option() is null && attempt < 10; attempt++)
+        {
+            page.On(box, e => e.Focus());
+            try
+            {
+                page.WaitForAssertion(() => Assert.NotNull(Option()), TimeSpan.FromSeconds(1.5));
+            }
+            catch (WaitForFailedException)
+            {
+            }
+        }
+
+        page.InvokeAsync(() => Option()!.Click()).GetAwaiter().GetResult();
     }
 
     private static AgreementEntity Agreement(string id, string name, AgreementKind kind) => new()
