@@ -398,6 +398,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
             if (!String.IsNullOrWhiteSpace(currency))
             {
                 _initiallySelectedCurrencyCode = new SingleSelectFilter.FilterRecord(currency, currency);
+                SelectedCurrency = currency;
             }
 
             if (!String.IsNullOrWhiteSpace(agreementType))
@@ -405,6 +406,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
                 // The raw query value is used as both id and name, so it must match the option id,
                 // the enum integer as a string.
                 _initiallySelectedAgreementType = new SingleSelectFilter.FilterRecord(agreementType, agreementType);
+                SelectedAgreementType = Enum.TryParse<AgreementType>(agreementType, out var type) ? type : null;
             }
 
             // Both enum names and numeric strings parse here; a missing value returns false and
@@ -412,6 +414,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
             if (Enum.TryParse<AgreementAutoSchedulerStatus>(scheduleStatus, out var status))
             {
                 _initiallySelectedScheduledStatus = new SingleSelectFilter.FilterRecord(((int)status).ToString(), status.GetDisplayName());
+                _searchClaimAgreementsRequest.AgreementAutoSchedulerStatus = status;
             }
 
             // This removes all query parameters

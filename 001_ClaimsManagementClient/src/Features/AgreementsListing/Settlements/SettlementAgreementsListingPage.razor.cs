@@ -346,11 +346,13 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
                 // Code is used as both id and name, matching the shape of the records built in
                 // LoadCurrencies.
                 _initiallySelectedCurrencyCode = new SingleSelectFilter.FilterRecord(currency, currency);
+                SelectedCurrency = currency;
             }
 
             if (!string.IsNullOrWhiteSpace(agreementType))
             {
                 _initiallySelectedAgreementType = new SingleSelectFilter.FilterRecord(agreementType, agreementType);
+                SelectedAgreementType = Enum.TryParse(agreementType, out AgreementType type) ? type : null;
             }
 
             // Enum.TryParse accepts either a member name or a numeric string; a null or unknown
@@ -358,6 +360,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
             if (Enum.TryParse(scheduledStatus, out AgreementAutoSchedulerStatus scheduleStatus))
             {
                 _initiallySelectedScheduledStatus = new SingleSelectFilter.FilterRecord(((int)scheduleStatus).ToString(), scheduleStatus.GetDisplayName());
+                _searchSettlementAgreementsRequest.AgreementAutoSchedulerStatus = scheduleStatus;
             }
             
             // Navigates to the bare listing URL once the values are captured, so the query string

@@ -95,12 +95,13 @@ public class PartnerPickerFilter : ComponentBase
     }
 
     /// <summary>
-    /// Passes through to the inner filter; it needs a first render with a tenant, since the
-    /// reference is only captured then.
+    /// Clears the inner filter and reports the clear; it needs a first render with a tenant, since
+    /// the reference is only captured then.
     /// </summary>
     public async Task Reset()
     {
         await _multiSelectFilter.Reset();
+        await OnTradingPartnersCleared.InvokeAsync();
     }
 
     private async Task GetInitialTradingPartners()
@@ -173,7 +174,18 @@ public class PartnerPickerFilter : ComponentBase
         // Selection is reported only when the filter closes, not on each click.
         _selectedTradingPartners = items;
 
-        OnMultipleTradingPartnersSelected.InvokeAsync(items.Select(i => Guid.Parse(i.Id)).ToArray());
+        // Earlier picks are cleared first, since a single pick is added to them; one partner is
+        // reported as a single pick, more as a multiple one.
+        OnTradingPartnersCleared.InvokeAsync();
+
+        if (items.Length == 1)
+        {
+            OnSingleTradingPartnersSelected.InvokeAsync(Guid.Parse(items[0].Id));
+        }
+        else if (items.Length > 1)
+        {
+            OnMultipleTradingPartnersSelected.InvokeAsync(items.Select(i => Guid.Parse(i.Id)).ToArray());
+        }
     }
 
     /// <inheritdoc />
