@@ -16,11 +16,21 @@ public class ConfirmBulkActionModal : ComponentBase
     public EventCallback ConfirmAction { get; set; }
 
     /// <summary>
-    /// A public field rather than a parameter, so the parent can set it through a component
-    /// reference without a re-render overwriting it. It is also kept in sync when the dialog closes
-    /// itself.
+    /// Set through a component reference rather than as a parameter, so a re-render of the parent
+    /// does not overwrite it; setting it re-renders the dialog, since the parent's re-render passes
+    /// unchanged parameters and does not. It is also kept in sync when the dialog closes itself.
     /// </summary>
-    public bool IsModalOpen = false;
+    public bool IsModalOpen
+    {
+        get => _isModalOpen;
+        set
+        {
+            _isModalOpen = value;
+            StateHasChanged();
+        }
+    }
+
+    private bool _isModalOpen = false;
 
     [Parameter, EditorRequired]
     public bool CanSave { get; set; }
