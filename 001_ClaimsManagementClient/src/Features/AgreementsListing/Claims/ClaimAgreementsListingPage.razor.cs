@@ -588,12 +588,13 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
         {
             await TryResetErrorStateSelector();
 
-            // In error mode the failed-reason filter stays but the status filter is dropped, and
-            // the other way round outside it, since each filter is shown in only one of the two
-            // modes.
+            // In error mode the failed-reason filter stays but the status filter is dropped;
+            // outside it the failed reasons and the status are dropped and the status selector is
+            // reset, so the search matches what the filters show.
             if (SelectedMode != AgreementListingMode.SchedulingErrors)
             {
                 _requestAutoSchedulerFailedReasons.Clear();
+                _searchClaimAgreementsRequest.AgreementAutoSchedulerStatus = null;
                 await TryResetScheduleStatusSelectorSelector();
             }
             else

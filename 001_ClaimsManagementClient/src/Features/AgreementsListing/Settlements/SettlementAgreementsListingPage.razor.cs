@@ -520,11 +520,12 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
             await TryResetErrorStateSelector();
             
             // In scheduling-errors mode the status selector is not rendered, so only its request
-            // value is cleared; in other modes the failed reasons are cleared and the status
-            // selector is reset.
+            // value is cleared; in other modes the failed reasons and the status are cleared and
+            // the status selector is reset.
             if (SelectedMode != AgreementListingMode.SchedulingErrors)
             {
                 _requestAutoSchedulerFailedReasons.Clear();
+                _searchSettlementAgreementsRequest.AgreementAutoSchedulerStatus = null;
                 await TryResetScheduleStatusSelectorSelector();
             }
             else
