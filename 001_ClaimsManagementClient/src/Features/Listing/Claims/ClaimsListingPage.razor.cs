@@ -117,14 +117,15 @@ namespace ClaimsManagement.Client.Features.Listing.Claims
 
         protected override async Task OnInitializedAsync()
         {
+            // The query is read before anything is awaited, since a tenant cascading in meanwhile
+            // starts the first search from OnParametersSetAsync. The page shows once a tenant is
+            // there, so the partner filter first renders with one and can show the query's partner.
+            HandleQueryParameters();
+
             if (ActiveTenant is not null)
             {
                 await SetupDataRelatedToTenant();
             }
-
-            HandleQueryParameters();
-
-            IsInitiallyLoading = false;
         }
 
         protected override async Task OnParametersSetAsync()

@@ -123,16 +123,15 @@ namespace ClaimsManagement.Client.Features.Listing.Settlements
 
         protected override async Task OnInitializedAsync()
         {
-            _settlementsFlag = await FeatureFlagService.IsEnabled(FeatureFlagNames.EnableSettlements);
+            // The query is read before anything is awaited, since a tenant cascading in meanwhile
+            // starts the first search from OnParametersSetAsync. The page shows once a tenant is
+            // there, so the partner filter first renders with one and can show the query's partner.
+            HandleQueryParameters();
 
             if (ActiveTenant is not null)
             {
                 await SetupDataRelatedToTenant();
             }
-
-            HandleQueryParameters();
-
-            IsInitiallyLoading = false;
         }
 
         protected override async Task OnParametersSetAsync()
@@ -168,6 +167,7 @@ namespace ClaimsManagement.Client.Features.Listing.Settlements
 
         private async Task SetupDataRelatedToTenant()
         {
+            _settlementsFlag = await FeatureFlagService.IsEnabled(FeatureFlagNames.EnableSettlements);
             _permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant!);
 
             // The same gate as the settlements menu: the feature flag and a settlements permission.
