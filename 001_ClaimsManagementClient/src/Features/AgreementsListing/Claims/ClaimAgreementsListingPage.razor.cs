@@ -171,7 +171,10 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
         
         protected override async Task OnParametersSetAsync()
         {
-            if (ActiveTenant is null) return;
+            // A tenant cascading in while initialization still reads the flags and the query waits
+            // for the call that follows it: the flags decide which modes tenant setup removes, for
+            // good, and the query the first search.
+            if (ActiveTenant is null || IsInitiallyLoading) return;
 
             // A null user type means permissions have not been fetched yet, which happens when the
             // tenant cascades in after initialization.

@@ -128,7 +128,10 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
 
         protected override async Task OnParametersSetAsync()
         {
-            if (ActiveTenant == null)
+            // A tenant cascading in while initialization still reads the flags and the query waits
+            // for the call that follows it: the flags decide which modes tenant setup removes, for
+            // good, and the query the first search.
+            if (ActiveTenant == null || IsInitiallyLoading)
                 return;
 
             // The null user type is what marks tenant setup as still pending; it covers a tenant
