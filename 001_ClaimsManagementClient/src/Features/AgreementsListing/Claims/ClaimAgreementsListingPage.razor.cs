@@ -441,6 +441,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
 
             _searchClaimAgreementsRequest.SearchString = null;
             _searchClaimAgreementsRequest.PartnerIds.Clear();
+            // The selectors' Reset raises no FilterClosed, so the values they fed are cleared here.
+            SelectedCurrency = null;
+            SelectedAgreementType = null;
             await _partnerPickerFilter.Reset();
             await _currencySelector.Reset();
             await _agreementTypeSelector.Reset();

@@ -388,6 +388,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
 
             _searchSettlementAgreementsRequest.SearchString = null;
             _searchSettlementAgreementsRequest.PartnerIds.Clear();
+            // The selectors' Reset raises no FilterClosed, so the values they fed are cleared here.
+            SelectedCurrency = null;
+            SelectedAgreementType = null;
             await _partnerPickerFilter!.Reset();
             await _currencySelector!.Reset();
             await _agreementTypeSelector!.Reset();
