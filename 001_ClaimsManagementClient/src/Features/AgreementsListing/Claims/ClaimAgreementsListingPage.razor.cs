@@ -171,7 +171,10 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
         
         protected override async Task OnParametersSetAsync()
         {
-            if (ActiveTenant is null) return;
+            // A tenant cascading in while initialization still reads the flags and the query waits
+            // for the call that follows it: the flags decide which modes tenant setup removes, for
+            // good, and the query the first search.
+            if (ActiveTenant is null || IsInitiallyLoading) return;
 
             // A null user type means permissions have not been fetched yet, which happens when the
             // tenant cascades in after initialization.
@@ -398,6 +401,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
             if (!String.IsNullOrWhiteSpace(currency))
             {
                 _initiallySelectedCurrencyCode = new SingleSelectFilter.FilterRecord(currency, currency);
+                SelectedCurrency = currency;
             }
 
             if (!String.IsNullOrWhiteSpace(agreementType))
@@ -405,6 +409,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
                 // The raw query value is used as both id and name, so it must match the option id,
                 // the enum integer as a string.
                 _initiallySelectedAgreementType = new SingleSelectFilter.FilterRecord(agreementType, agreementType);
+                SelectedAgreementType = Enum.TryParse<AgreementType>(agreementType, out var type) ? type : null;
             }
 
             // Both enum names and numeric strings parse here; a missing value returns false and
@@ -412,6 +417,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
             if (Enum.TryParse<AgreementAutoSchedulerStatus>(scheduleStatus, out var status))
             {
                 _initiallySelectedScheduledStatus = new SingleSelectFilter.FilterRecord(((int)status).ToString(), status.GetDisplayName());
+                _searchClaimAgreementsRequest.AgreementAutoSchedulerStatus = status;
             }
 
             // This removes all query parameters
@@ -435,6 +441,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
 
             _searchClaimAgreementsRequest.SearchString = null;
             _searchClaimAgreementsRequest.PartnerIds.Clear();
+            // The selectors' Reset raises no FilterClosed, so the values they fed are cleared here.
+            SelectedCurrency = null;
+            SelectedAgreementType = null;
             await _partnerPickerFilter.Reset();
             await _currencySelector.Reset();
             await _agreementTypeSelector.Reset();
@@ -585,12 +594,13 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
         {
             await TryResetErrorStateSelector();
 
-            // In error mode the failed-reason filter stays but the status filter is dropped, and
-            // the other way round outside it, since each filter is shown in only one of the two
-            // modes.
+            // In error mode the failed-reason filter stays but the status filter is dropped;
+            // outside it the failed reasons and the status are dropped and the status selector is
+            // reset, so the search matches what the filters show.
             if (SelectedMode != AgreementListingMode.SchedulingErrors)
             {
                 _requestAutoSchedulerFailedReasons.Clear();
+                _searchClaimAgreementsRequest.AgreementAutoSchedulerStatus = null;
                 await TryResetScheduleStatusSelectorSelector();
             }
             else

@@ -128,7 +128,10 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
 
         protected override async Task OnParametersSetAsync()
         {
-            if (ActiveTenant == null)
+            // A tenant cascading in while initialization still reads the flags and the query waits
+            // for the call that follows it: the flags decide which modes tenant setup removes, for
+            // good, and the query the first search.
+            if (ActiveTenant == null || IsInitiallyLoading)
                 return;
 
             // The null user type is what marks tenant setup as still pending; it covers a tenant
@@ -346,11 +349,13 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
                 // Code is used as both id and name, matching the shape of the records built in
                 // LoadCurrencies.
                 _initiallySelectedCurrencyCode = new SingleSelectFilter.FilterRecord(currency, currency);
+                SelectedCurrency = currency;
             }
 
             if (!string.IsNullOrWhiteSpace(agreementType))
             {
                 _initiallySelectedAgreementType = new SingleSelectFilter.FilterRecord(agreementType, agreementType);
+                SelectedAgreementType = Enum.TryParse(agreementType, out AgreementType type) ? type : null;
             }
 
             // Enum.TryParse accepts either a member name or a numeric string; a null or unknown
@@ -358,6 +363,7 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
             if (Enum.TryParse(scheduledStatus, out AgreementAutoSchedulerStatus scheduleStatus))
             {
                 _initiallySelectedScheduledStatus = new SingleSelectFilter.FilterRecord(((int)scheduleStatus).ToString(), scheduleStatus.GetDisplayName());
+                _searchSettlementAgreementsRequest.AgreementAutoSchedulerStatus = scheduleStatus;
             }
             
             // Navigates to the bare listing URL once the values are captured, so the query string
@@ -382,6 +388,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
 
             _searchSettlementAgreementsRequest.SearchString = null;
             _searchSettlementAgreementsRequest.PartnerIds.Clear();
+            // The selectors' Reset raises no FilterClosed, so the values they fed are cleared here.
+            SelectedCurrency = null;
+            SelectedAgreementType = null;
             await _partnerPickerFilter!.Reset();
             await _currencySelector!.Reset();
             await _agreementTypeSelector!.Reset();
@@ -517,11 +526,12 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Settlements
             await TryResetErrorStateSelector();
             
             // In scheduling-errors mode the status selector is not rendered, so only its request
-            // value is cleared; in other modes the failed reasons are cleared and the status
-            // selector is reset.
+            // value is cleared; in other modes the failed reasons and the status are cleared and
+            // the status selector is reset.
             if (SelectedMode != AgreementListingMode.SchedulingErrors)
             {
                 _requestAutoSchedulerFailedReasons.Clear();
+                _searchSettlementAgreementsRequest.AgreementAutoSchedulerStatus = null;
                 await TryResetScheduleStatusSelectorSelector();
             }
             else
