@@ -29,19 +29,19 @@ public partial class CreateApprovalWorkflow
 
     protected override void OnInitialized()
     {
-        BreadcrumbsState.SetCurrentPage(Breadcrumbs.CreateWorkflowGroup, Breadcrumbs.Config);
+        BreadcrumbsState.SetCurrentPage(Breadcrumbs.CreateApprovalWorkflow, Breadcrumbs.Config);
     }
 
     protected override async Task OnParametersSetAsync()
     {
+        // Runs before the first await so the name field is bound to the draft step before the
+        // first render that uses it.
+        SelectStep(0);
+
         _paymentWithholdingEnabled = await FeatureFlagService.IsEnabled(FeatureFlagNames.PaymentWithholding);
 
         await GetPermissions();
         await GetWorkflowGroups(string.Empty);
-
-        // Runs after loading so the name field is bound to the draft step before the first render
-        // that uses it.
-        SelectStep(0);
     }
 
     private async Task GetPermissions()

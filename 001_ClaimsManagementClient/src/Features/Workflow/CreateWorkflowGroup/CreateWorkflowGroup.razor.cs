@@ -61,7 +61,7 @@ public partial class CreateWorkflowGroup
 
 	protected override void OnInitialized()
 	{
-		BreadcrumbsState.SetCurrentPage(ClaimsManagement.Languages.General.Breadcrumbs.CreateApprovalWorkflow, ClaimsManagement.Languages.General.Breadcrumbs.Config);
+		BreadcrumbsState.SetCurrentPage(ClaimsManagement.Languages.General.Breadcrumbs.CreateWorkflowGroup, ClaimsManagement.Languages.General.Breadcrumbs.Config);
 	}
 
 	/// <summary>

@@ -60,6 +60,7 @@ public partial class ManageApprovalWorkflow : ComponentBase {
 
     protected override void OnInitialized() {
         BreadcrumbsState.SetCurrentPage(Breadcrumbs.ManageApprovalWorkflow, Breadcrumbs.Config);
+        SelectStep(0);
     }
     
     /// <summary>
@@ -231,11 +232,10 @@ public partial class ManageApprovalWorkflow : ComponentBase {
     }
 
     /// <summary>
-    /// Submitting the form saves directly. The confirmation dialog reaches the same save through
-    /// SaveConfirmed.
+    /// Submitting the form only opens the confirmation dialog; the save runs from SaveConfirmed.
     /// </summary>
-    private async Task CheckSave() {
-        await SaveWorkflow();
+    private void CheckSave() {
+        _showSaveCheck = true;
     }
 
     private void SaveCancelled() {
