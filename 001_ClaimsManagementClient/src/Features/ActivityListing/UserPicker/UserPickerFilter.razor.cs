@@ -63,6 +63,7 @@ namespace ClaimsManagement.Client.Features.ActivityListing.UserPicker
         public async Task Reset()
         {
             await _multiSelectFilter.Reset();
+            await OnUsersCleared.InvokeAsync();
         }
 
         private async Task GetInitialUsers()
@@ -98,7 +99,7 @@ namespace ClaimsManagement.Client.Features.ActivityListing.UserPicker
         
         /// <summary>
         /// Marks the option through the filter component before storing it, then reports its Guid
-        /// to OnInitialUserSelection without awaiting the callback.
+        /// to OnInitialUserSelection and OnSingleUsersSelected without awaiting the callbacks.
         /// </summary>
         private void SelectUser(MultiSelectFilter.FilterRecord user)
         {
@@ -108,6 +109,7 @@ namespace ClaimsManagement.Client.Features.ActivityListing.UserPicker
 
             string userId = user.Id;
             OnInitialUserSelection.InvokeAsync(Guid.Parse(userId));
+            OnSingleUsersSelected.InvokeAsync(Guid.Parse(userId));
         }
 
         /// <summary>
