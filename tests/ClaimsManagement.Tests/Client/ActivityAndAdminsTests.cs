@@ -1,0 +1,123 @@
+using Bunit;
+using ClaimsManagement.Client;
+using ClaimsManagement.Server.Store;
+using ClaimsManagement.Shared.Features.Permissions;
+using ClaimsManagement.Shared.Features.Shared;
+using ClaimsManagement.Tests.Infrastructure;
+
+namespace ClaimsManagement.Tests.Client;
+
+public class ActivityAndAdminsTests
+{
+    private static readonly Guid HarbourKey = Guid.Parse("10000000-0000-0000-0000-000000000001");
+    private static readonly Guid AlphaSupplies = Guid.Parse("30000000-0000-0000-0000-000000000001");
+
+    [Fact]
+    public void An_event_filter_narrows_the_activity_log()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open("/harbour/activity-listing");
+        var all = app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey));
+        page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
+        Settle(page);
+
+        page.Find(".single-select-filter > button").Click();
+        page.WaitForElement(".single-select-filter .filter-option");
+        page.FindAll(".single-select-filter .filter-option").Single(o => o.TextContent == "Claim comment added").Click();
+        page.Find("form.filter-container").Submit();
+
+        page.WaitForAssertion(() => Assert.Equal("Claim comment added", page.Find("tbody tr td").TextContent));
+        Assert.Equal(
+            app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey && a.Event == ActivityLogEvent.ClaimCommentAdded)),
+            page.FindAll("tbody tr").Count);
+        Assert.True(page.FindAll("tbody tr").Count < all);
+    }
+
+    [Fact]
+    public void Activity_rows_open_the_claim_the_settlement_or_the_calendars_they_are_about()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var claim = app.Store.Read(d => d.ClaimsAndSettlements.First(c => c.TenantKey == HarbourKey && !c.IsSettlement));
+        var settlementId = app.Store.Read(d => d.Activities.First(a => a.Event == ActivityLogEvent.SettlementPosted).ClaimOrSettlementId);
+        app.Store.Write(d => d.LogActivity(HarbourKey, app.UserKey, ActivityLogEvent.ClaimCreated, claim));
+        var visited = new List<string>();
+        app.Navigation.LocationChanged += (_, e) => visited.Add(e.Location);
+        var page = app.Open("/harbour/activity-listing");
+
+        foreach (var (row, path) in new[]
+        {
+            ("Claim created", $"/harbour/claim/{claim.Id}"),
+            ("Settlement posted", $"/harbour/settlement/{settlementId}"),
+            ("Custom calendar created", "/harbour/calendars"),
+        })
+        {
+            // The manage pages are not in this build, so their not-found view sends the layout home.
+            Settle(page);
+            app.Navigation.NavigateTo("/harbour/activity-listing");
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")), TimeSpan.FromSeconds(10));
+            Settle(page);
+            page.FindAll("tbody tr").First(r => r.QuerySelector("td")!.TextContent == row).Click();
+            page.WaitForAssertion(() => Assert.Contains(visited, v => v.EndsWith(path)));
+        }
+    }
+
+    [Fact]
+    public void Saved_lead_collaborators_are_read_back()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open("/harbour");
+        page.WaitForAssertion(() => Assert.Contains("Hello Tessa", page.Markup), TimeSpan.FromSeconds(10));
+
+        void OpenAlphaSupplies()
+        {
+            app.Navigation.NavigateTo("/harbour/collaborators");
+            page.WaitForElement("#partner-name");
+            Settle(page);
+            page.Find("#partner-name").Input("Alpha");
+            page.WaitForAssertion(() => page.FindAll("li[role=option] button").Single(b => b.TextContent == "Alpha Supplies").Click());
+            page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        }
+
+        OpenAlphaSupplies();
+        page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Carl Contributor")).QuerySelector("input")!.Change(true);
+        page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
+        page.FindAll("button").Single(b => b.TextContent == "Save").Click();
+        page.WaitForAssertion(() => Assert.Equal(2, app.Store.Read(d => d.FindPartner(HarbourKey, AlphaSupplies)!.LeadCollaboratorUserIds.Count)));
+
+        app.Navigation.NavigateTo("/harbour");
+        page.WaitForAssertion(() => Assert.Contains("Hello Tessa", page.Markup));
+        OpenAlphaSupplies();
+        page.WaitForAssertion(() => Assert.All(page.FindAll("tbody tr input"), i => Assert.True(i.HasAttribute("checked"))));
+    }
+
+    [Fact]
+    public void The_platform_admin_makes_a_user_a_tenant_admin()
+    {
+        using var app = new AppHarness("Paula Platform");
+        var page = app.Open("/harbour");
+        page.WaitForAssertion(() => Assert.Contains("Hello Paula", page.Markup), TimeSpan.FromSeconds(10));
+        app.Navigation.NavigateTo("/harbour/admin-users");
+        page.WaitForAssertion(() => Assert.Contains("1 selected", page.Markup));
+        Settle(page);
+
+        page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Rita Reader")).QuerySelector("input")!.Change(true);
+        page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
+        page.Find("#save-button").Click();
+
+        page.WaitForAssertion(() => Assert.EndsWith("/harbour", app.Navigation.Uri));
+        var types = app.Store.Read(d => d.Users.Where(u => u.Name is "Rita Reader" or "Tessa Admin" or "Will Writer")
+            .ToDictionary(u => u.Name, u => d.UserTypeIn(u.Key, HarbourKey)));
+        Assert.Equal(UserType.TenantAdmin, types["Rita Reader"]);
+        Assert.Equal(UserType.TenantAdmin, types["Tessa Admin"]);
+        Assert.Equal(UserType.User, types["Will Writer"]);
+    }
+
+    /// <summary>Waits until the page stops re-rendering (its loads run again as the cascaded tenant settles).</summary>
+    private static void Settle(IRenderedComponent<App> page)
+    {
+        for (var (markup, still) = ("", 0); still < 3; Thread.Sleep(200))
+        {
+            (markup, still) = (page.Markup, markup == page.Markup ? still + 1 : 0);
+        }
+    }
+}
