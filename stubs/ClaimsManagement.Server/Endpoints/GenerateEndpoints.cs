@@ -202,7 +202,7 @@ public static class GenerateEndpoints
                 startDate = item.StartDate,
                 endDate = item.EndDate,
                 frequency = (int)criteria.Frequency,
-            });
+            }, $"partnerId={item.TradingPartnerId}&name={Uri.EscapeDataString(item.Name)}");
             if (scheduled)
             {
                 data.LogActivity(caller, isSettlement ? ActivityLogEvent.SettlementScheduled : ActivityLogEvent.ClaimScheduled, item, new { generationDate = item.GenerationDate });

@@ -34,24 +34,24 @@ public class ActivityAndAdminsTests
     }
 
     [Fact]
-    public void Activity_rows_open_the_claim_the_settlement_or_the_calendars_they_are_about()
+    public void Activity_rows_open_the_listing_the_settlement_or_the_calendars_they_are_about()
     {
         using var app = new AppHarness("Tessa Admin");
         var claim = app.Store.Read(d => d.ClaimsAndSettlements.First(c => c.TenantKey == HarbourKey && !c.IsSettlement));
         var settlementId = app.Store.Read(d => d.Activities.First(a => a.Event == ActivityLogEvent.SettlementPosted).ClaimOrSettlementId);
-        app.Store.Write(d => d.LogActivity(HarbourKey, app.UserKey, ActivityLogEvent.ClaimCreated, claim));
+        app.Store.Write(d => d.LogActivity(HarbourKey, app.UserKey, ActivityLogEvent.ClaimCreated, claim, urlData: $"name={Uri.EscapeDataString(claim.Name)}"));
         var visited = new List<string>();
         app.Navigation.LocationChanged += (_, e) => visited.Add(e.Location);
         var page = app.Open("/harbour/activity-listing");
 
         foreach (var (row, path) in new[]
         {
-            ("Claim created", $"/harbour/claim/{claim.Id}"),
+            ("Claim created", $"/harbour/claims-listing?name={Uri.EscapeDataString(claim.Name)}"),
             ("Settlement posted", $"/harbour/settlement/{settlementId}"),
             ("Custom calendar created", "/harbour/calendars"),
         })
         {
-            // The manage pages are not in this build, so their not-found view sends the layout home.
+            // Each row takes the app away from the log, so the log is opened again for the next one.
             Settle(page);
             app.Navigation.NavigateTo("/harbour/activity-listing");
             page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")), TimeSpan.FromSeconds(10));

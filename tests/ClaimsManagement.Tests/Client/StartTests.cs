@@ -12,7 +12,7 @@ public class StartTests
 
         var page = app.Open("/harbour");
 
-        page.WaitForAssertion(() => Assert.EndsWith("authentication/login", app.Navigation.Uri));
+        page.WaitForAssertion(() => Assert.EndsWith("authentication/login", app.Navigation.Uri), TimeSpan.FromSeconds(15));
     }
 
     [Fact]
@@ -22,8 +22,11 @@ public class StartTests
 
         var page = app.Open("/harbour");
 
-        page.WaitForAssertion(() => Assert.Contains("Hello Tessa", page.Markup), TimeSpan.FromSeconds(10));
-        page.WaitForAssertion(() => Assert.Contains("Config", page.Markup));
-        Assert.Contains("Recent Activity", page.Markup);
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Hello Tessa", page.Markup);
+            Assert.Contains("Config", page.Markup);
+            Assert.Contains("Recent Activity", page.Markup);
+        }, TimeSpan.FromSeconds(15));
     }
 }

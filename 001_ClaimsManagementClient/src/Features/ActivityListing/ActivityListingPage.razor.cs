@@ -423,18 +423,18 @@ public class ActivityListingPage : ComponentBase
 
     private void NavigateToClickThroughEvent(GetActivityListingRequest.Activity activity)
     {
-        // Claim and settlement events open the claim or settlement the entry names; calendar events
-        // open the calendars page or a single calendar by UrlData. Any other event falls through to
-        // HandleDefaultNavigationCase.
+        // Claim and settlement events open the matching listing with UrlData appended as the query
+        // string; calendar events open the calendars page or a single calendar by UrlData. Any
+        // other event falls through to HandleDefaultNavigationCase.
         switch (activity.Event)
         {
             case ActivityLogEvent.ClaimCreated:
             case ActivityLogEvent.ClaimEdited:
-                NavManager.NavigateTo($"/{TenantIdentifier}/claim/{activity.ClaimOrSettlementId}", false);
+                NavManager.NavigateTo($"/{TenantIdentifier}/claims-listing?{activity.UrlData}", false);
                 break;
 
             case ActivityLogEvent.SettlementCreated:
-                NavManager.NavigateTo($"/{TenantIdentifier}/settlement/{activity.ClaimOrSettlementId}", false);
+                NavManager.NavigateTo($"/{TenantIdentifier}/settlements-listing?{activity.UrlData}", false);
                 break;
 
             case ActivityLogEvent.CustomCalendarCreated:
