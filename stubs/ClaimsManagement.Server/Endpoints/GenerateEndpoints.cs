@@ -192,7 +192,7 @@ public static class GenerateEndpoints
                         SelectedTax = settings.SelectedTax is { } tax ? new TaxEntity { Code = tax.Code, Rate = tax.Rate } : null,
                     };
                 }).ToList(),
-                Workflow = Instance(template),
+                Workflow = WorkflowInstanceEntity.Of(template),
             };
             data.ClaimsAndSettlements.Add(item);
             created.Add(item);
@@ -321,23 +321,4 @@ public static class GenerateEndpoints
             ? chosen
             : data.ApprovalWorkflows.FirstOrDefault(w => w.TenantKey == tenantKey && w.IsActive && w.IsDefault);
     }
-
-    /// <summary>A copy of the template's steps, at the first (draft) step.</summary>
-    private static WorkflowInstanceEntity? Instance(ApprovalWorkflowEntity? template)
-        => template is not { Steps.Count: > 0 }
-            ? null
-            : new WorkflowInstanceEntity
-            {
-                ApprovalWorkflowId = template.Id,
-                Name = template.Name,
-                CurrentStepId = template.Steps[0].Id,
-                Steps = template.Steps.Select(s => new WorkflowInstanceStepEntity
-                {
-                    Id = s.Id,
-                    Name = s.Name,
-                    WorkflowGroupId = s.WorkflowGroupId,
-                    IsCollaboratorStep = s.IsCollaboratorStep,
-                    IsTradingPartnerStandingStep = s.IsTradingPartnerStandingStep,
-                }).ToList(),
-            };
 }

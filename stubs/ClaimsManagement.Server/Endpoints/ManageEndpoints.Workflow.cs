@@ -147,7 +147,7 @@ public static partial class ManageEndpoints
                 return error;
             }
 
-            var workflow = item!.Workflow is { Steps.Count: > 0 } ? item.Workflow : Instantiate(ApprovalWorkflowFor(data, item));
+            var workflow = item!.Workflow is { Steps.Count: > 0 } ? item.Workflow : WorkflowInstanceEntity.Of(ApprovalWorkflowFor(data, item));
             if (item.Status != ClaimStatus.Draft || workflow is null)
             {
                 return ApiResults.Status(StatusCodes.Status400BadRequest);
@@ -171,24 +171,6 @@ public static partial class ManageEndpoints
             Advance(data, caller, item, wasInDraftStep: true);
             return ApiResults.Done();
         });
-
-    private static WorkflowInstanceEntity? Instantiate(ApprovalWorkflowEntity? template)
-        => template is not { Steps.Count: > 0 }
-            ? null
-            : new WorkflowInstanceEntity
-            {
-                ApprovalWorkflowId = template.Id,
-                Name = template.Name,
-                CurrentStepId = template.Steps[0].Id,
-                Steps = template.Steps.Select(s => new WorkflowInstanceStepEntity
-                {
-                    Id = s.Id,
-                    Name = s.Name,
-                    WorkflowGroupId = s.WorkflowGroupId,
-                    IsCollaboratorStep = s.IsCollaboratorStep,
-                    IsTradingPartnerStandingStep = s.IsTradingPartnerStandingStep,
-                }).ToList(),
-            };
 
     /// <summary>
     /// The caller approves the current step of an Open item (or, onHold, the trading-partner

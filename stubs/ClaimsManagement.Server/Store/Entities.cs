@@ -344,6 +344,25 @@ public class WorkflowInstanceEntity
     public string Name { get; set; } = "";
     public Guid CurrentStepId { get; set; }
     public List<WorkflowInstanceStepEntity> Steps { get; set; } = [];
+
+    /// <summary>A copy of the template's steps, at the first (draft) step; null without steps.</summary>
+    public static WorkflowInstanceEntity? Of(ApprovalWorkflowEntity? template)
+        => template is not { Steps.Count: > 0 }
+            ? null
+            : new WorkflowInstanceEntity
+            {
+                ApprovalWorkflowId = template.Id,
+                Name = template.Name,
+                CurrentStepId = template.Steps[0].Id,
+                Steps = template.Steps.Select(s => new WorkflowInstanceStepEntity
+                {
+                    Id = s.Id,
+                    Name = s.Name,
+                    WorkflowGroupId = s.WorkflowGroupId,
+                    IsCollaboratorStep = s.IsCollaboratorStep,
+                    IsTradingPartnerStandingStep = s.IsTradingPartnerStandingStep,
+                }).ToList(),
+            };
 }
 
 public class WorkflowInstanceStepEntity
