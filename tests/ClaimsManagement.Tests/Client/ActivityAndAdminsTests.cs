@@ -99,6 +99,7 @@ public class ActivityAndAdminsTests
         app.Navigation.NavigateTo("/harbour/admin-users");
         page.WaitForAssertion(() => Assert.Contains("1 selected", page.Markup));
         Settle(page);
+        Assert.Empty(page.Find("input.listing-search").GetAttribute("value") ?? "");
 
         page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Rita Reader")).QuerySelector("input")!.Change(true);
         page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
