@@ -34,6 +34,26 @@ public class AgreementsListingTests
     }
 
     [Fact]
+    public void Clearing_the_agreement_type_lists_every_type_again()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open("/harbour/claim-agreements-listing");
+        page.WaitForAssertion(() => Assert.Contains("Cobalt volume rebate 2026-27", page.Markup), Wait);
+        var all = RowNames(page);
+        Assert.Empty(page.Find(".search-bar input").GetAttribute("value") ?? "");
+
+        Act(page, p => FilterButton(p, ".single-select-filter", "Agreement Type").Click());
+        Act(page, p => p.FindAll(".single-select-filter .filter-option").First(o => o.TextContent.Trim() == "Program line").Click());
+        Act(page, p => p.Find("form").Submit());
+        page.WaitForAssertion(() => Assert.True(RowNames(page).Count < all.Count), Wait);
+
+        Act(page, p => FilterButton(p, ".single-select-filter", "Agreement Type").Click());
+        Act(page, p => p.Find(".single-select-filter .filter-clear").Click());
+        Act(page, p => p.Find("form").Submit());
+        page.WaitForAssertion(() => Assert.Equal(all, RowNames(page)), Wait);
+    }
+
+    [Fact]
     public void Settlement_agreements_narrow_by_the_agreement_type_query_and_two_get_a_new_category()
     {
         using var app = new AppHarness("Tessa Admin");

@@ -316,14 +316,9 @@ namespace ClaimsManagement.Client.Features.AgreementsListing.Claims
             await SearchAgreements();
         }
 
-        private void HandleAgreementTypeSelected(SingleSelectFilter.FilterRecord agreementType)
+        private void HandleAgreementTypeSelected(SingleSelectFilter.FilterRecord? agreementType)
         {
-            // A cleared selection leaves the previous agreement type in place rather than setting
-            // it to null.
-            if (agreementType is not null)
-            {
-                SelectedAgreementType = (AgreementType)Int32.Parse(agreementType.Id);
-            }
+            SelectedAgreementType = agreementType is null ? null : (AgreementType)Int32.Parse(agreementType.Id);
         }
 
         private void HandlePartnersCleared()
