@@ -31,6 +31,9 @@ public class ActivityAndAdminsTests
             app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey && a.Event == ActivityLogEvent.ClaimCommentAdded)),
             page.FindAll("tbody tr").Count);
         Assert.True(page.FindAll("tbody tr").Count < all);
+
+        page.Find("form.filter-container button[type=reset]").Click();
+        page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count));
     }
 
     [Fact]

@@ -363,6 +363,7 @@ public class ActivityListingPage : ComponentBase
         _activityListingRequest.SearchString = null;
         _activityListingRequest.UserIds.Clear();
         _activityListingRequest.Events = [];
+        SelectedEvent = null;
         _activityListingRequest.StartDate = null;
         _activityListingRequest.EndDate = null;
 
