@@ -48,6 +48,25 @@ public class ListingTests
         Assert.Equal(ClaimStatus.Posted, app.Store.Read(d => d.ClaimsAndSettlements.Single(c => c.Name == "Bramble settlement Q2 2026").Status));
     }
 
+    [Theory]
+    [InlineData("/harbour/claims-listing", "claim")]
+    [InlineData("/harbour/settlements-listing", "settlement")]
+    public void Reset_after_an_end_date_before_the_start_clears_the_message(string url, string item)
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open(url);
+        page.WaitForAssertion(() => Assert.NotEmpty(RowNames(page)), Wait);
+        var message = $"The end date of the {item} must be after the start date";
+
+        Act(page, p => p.Find("input[aria-label='Start date']").Change("2026-06-01"));
+        Act(page, p => p.Find("input[aria-label='End date']").Change("2026-01-01"));
+        Act(page, p => p.Find("form").Submit());
+        page.WaitForAssertion(() => Assert.Contains(message, page.Markup), Wait);
+
+        Act(page, p => p.Find("button[type=reset]").Click());
+        page.WaitForAssertion(() => Assert.DoesNotContain(message, page.Markup), Wait);
+    }
+
     [Fact]
     public void Outstanding_from_the_home_tile_means_the_raised_unsettled_statuses_in_the_currency()
     {
