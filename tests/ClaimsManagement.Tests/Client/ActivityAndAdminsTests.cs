@@ -31,6 +31,9 @@ public class ActivityAndAdminsTests
             app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey && a.Event == ActivityLogEvent.ClaimCommentAdded)),
             page.FindAll("tbody tr").Count);
         Assert.True(page.FindAll("tbody tr").Count < all);
+
+        page.Find("form.filter-container button[type=reset]").Click();
+        page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count));
     }
 
     [Fact]
@@ -99,6 +102,7 @@ public class ActivityAndAdminsTests
         app.Navigation.NavigateTo("/harbour/admin-users");
         page.WaitForAssertion(() => Assert.Contains("1 selected", page.Markup));
         Settle(page);
+        Assert.Empty(page.Find("input.listing-search").GetAttribute("value") ?? "");
 
         page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Rita Reader")).QuerySelector("input")!.Change(true);
         page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
