@@ -39,6 +39,8 @@ public class GenerateTests
         page.On("#name", e => e.Change("Q1 rebate"));
 
         page.WaitForAssertion(() => Assert.All(QuarterEnds, end => Assert.Contains(end.ToString("MMMM dd, yyyy"), page.Markup)), PageActions.Wait);
+        Assert.Equal(isSettlement ? "Generate settlements" : "Generate claims", page.Find("main h1").TextContent);
+        Assert.Contains((isSettlement ? "Settlements" : "Claims") + " to generate: 3", page.Markup);
         page.On(form, e => e.Submit());
 
         List<ClaimOrSettlementEntity> created = [];
