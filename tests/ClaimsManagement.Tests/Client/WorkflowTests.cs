@@ -64,7 +64,7 @@ public class WorkflowTests
         page.WaitForAssertion(() => Assert.Equal("Approvers", page.Find("#name").GetAttribute("value")));
         Settle(page);
         page.Find("#delete-button").Click();
-        page.WaitForAssertion(() => Assert.Contains("Workflow group assigned to workflow", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("This workflow group is used by an approval workflow and cannot be deleted", page.Markup));
         Assert.Empty(page.FindAll("#confirm-delete-button"));
         Assert.True(app.Store.Read(d => d.WorkflowGroups.Any(g => g.Id == group.Id)));
     }
