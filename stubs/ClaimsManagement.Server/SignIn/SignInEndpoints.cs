@@ -190,6 +190,8 @@ public static class SignInEndpoints
             var target = http.Request.Query["post_logout_redirect_uri"].ToString();
             if (target != origin + SignInSettings.LogoutCallbackPath)
             {
+                // Signed out from a link (the profile menu): the browser drops the app's stored sign-in too.
+                http.Response.Headers["Clear-Site-Data"] = "\"storage\"";
                 return Results.Redirect(origin + "/");
             }
 
