@@ -23,10 +23,18 @@ public class TenantPickerAndMenuTests
 
             var tenants = page.FindAll(".profile-menu__tenants button");
             Assert.Equal(["Harbour Wholesale", "Meadow Grocers"], tenants.Select(t => t.TextContent));
-            tenants[1].Click();
+            tenants[0].Click();
+            page.WaitForAssertion(() => Assert.Contains("Alpha volume rebate", page.Markup), Wait);
+
+            // Switching on the dashboard loads the other tenant's figures in place of the first's.
+            page.On(".profile-menu__toggle", e => e.Click());
+            page.On(".profile-menu__tenants li:nth-child(2) button", e => e.Click());
             page.WaitForAssertion(() => Assert.EndsWith("/meadow", platformAdmin.Navigation.Uri), Wait);
-            // Permissions are fetched one at a time across the app: let Meadow's land before the harness goes.
-            page.WaitForAssertion(() => Assert.Contains("Hello Paula", page.Markup), Wait);
+            page.WaitForAssertion(() =>
+            {
+                Assert.Contains("Dune dairy rebate", page.Markup);
+                Assert.DoesNotContain("Alpha volume rebate", page.Markup);
+            }, Wait);
         }
 
         using var reader = new AppHarness("Rita Reader");

@@ -29,10 +29,10 @@ public partial class HomePage
     /// </summary>
     private bool _isLoading = true;
     /// <summary>
-    /// Set once HandleInitialPageLoad finishes; later parameter changes then skip the permission,
-    /// flag and data fetch.
+    /// The tenant HandleInitialPageLoad last loaded for; later parameter changes with the same
+    /// tenant then skip the permission, flag and data fetch.
     /// </summary>
-    private bool _loaded;
+    private Guid? _cachedTenantKey;
     private bool _inSettlementsMode;
     private bool _showModePicker;
     private bool _isFetchingNewData;
@@ -77,16 +77,18 @@ public partial class HomePage
     }
 
     /// <summary>
-    /// Can run again when cascading or route values change; only the first run with a tenant
-    /// fetches data.
+    /// Can run again when cascading or route values change; only a run with a tenant other than
+    /// the one loaded for fetches data.
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
         _isLoading = true;
 
-        if (ActiveTenant != null)
+        // On a tenant switch the layout cascades the new tenant before the address names it, and
+        // calls go out for the tenant in the address, so loading waits until both agree.
+        if (ActiveTenant != null && ActiveTenant.TenantIdentifier == TenantIdentifier)
         {
-            if (!_loaded)
+            if (_cachedTenantKey != ActiveTenant.Id)
             {
                 await HandleInitialPageLoad();
             }
@@ -134,7 +136,7 @@ public partial class HomePage
             await PopulateHomePageData();
         }
 
-        _loaded = true;
+        _cachedTenantKey = ActiveTenant.Id;
     }
 
     private async Task PopulateHomePageData()
