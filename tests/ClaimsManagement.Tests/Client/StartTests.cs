@@ -29,4 +29,19 @@ public class StartTests
             Assert.Contains("Recent Activity", page.Markup);
         }, TimeSpan.FromSeconds(15));
     }
+
+    /// <summary>As on a reload or a bookmark: the page is opened before the layout has the tenant.</summary>
+    [Theory]
+    [InlineData("/harbour/collaborators")]
+    [InlineData("/harbour/workflow/groups/create")]
+    [InlineData("/harbour/workflow/groups/70000000-0000-0000-0000-000000000001")]
+    public void An_admin_page_opened_at_its_address_stays_open(string url)
+    {
+        using var app = new AppHarness("Tessa Admin");
+
+        var page = app.Open(url);
+
+        page.WaitForAssertion(() => Assert.Contains("Config", page.Markup), TimeSpan.FromSeconds(15));
+        Assert.EndsWith(url, app.Navigation.Uri);
+    }
 }

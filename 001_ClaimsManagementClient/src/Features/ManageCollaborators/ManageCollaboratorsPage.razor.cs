@@ -191,7 +191,10 @@ public class ManageCollaboratorsPage : ComponentBase
         
         // Runs on every parameter set, not just once, so the permission check is repeated whenever
         // the cascading tenant or route parameter is supplied again.
-        await NavigateToHomeIfNotAdmin();
+        if (ActiveTenant is not null)
+        {
+            await NavigateToHomeIfNotAdmin();
+        }
     }
 
     private async Task NavigateToHomeIfNotAdmin()

@@ -40,7 +40,8 @@ public partial class CreateApprovalWorkflow
 
         _paymentWithholdingEnabled = await FeatureFlagService.IsEnabled(FeatureFlagNames.PaymentWithholding);
 
-        await GetPermissions();
+        if (ActiveTenant != null)
+            await GetPermissions();
         await GetWorkflowGroups(string.Empty);
     }
 

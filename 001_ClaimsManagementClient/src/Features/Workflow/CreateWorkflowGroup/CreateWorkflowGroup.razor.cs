@@ -70,7 +70,10 @@ public partial class CreateWorkflowGroup
 	/// </summary>
 	protected override async Task OnParametersSetAsync()
 	{
-		await GetPermissions();
+		if (ActiveTenant != null)
+		{
+			await GetPermissions();
+		}
 		await GetUsers();
 	}
 

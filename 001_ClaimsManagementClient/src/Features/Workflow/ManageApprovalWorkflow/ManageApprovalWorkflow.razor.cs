@@ -71,7 +71,9 @@ public partial class ManageApprovalWorkflow : ComponentBase {
         _paymentWithholdingEnabled = await FeatureFlagService.IsEnabled(FeatureFlagNames.PaymentWithholding);
         _isLoading = true;
 
-        await GetPermissions();
+        if (ActiveTenant != null) {
+            await GetPermissions();
+        }
 
         if (!ApprovalWorkflowId.HasValue) {
             NavigateToListing();

@@ -292,7 +292,8 @@ public class ManageWorkflowGroup : ComponentBase
     {
         // Order matters: permissions first so a non-admin is redirected early, then users, then
         // the group, because the group step matches its member ids against _allUsers.
-        await GetPermissions();
+        if (ActiveTenant != null)
+            await GetPermissions();
         await SearchUsers();
         await GetWorkflowGroup();
     }
