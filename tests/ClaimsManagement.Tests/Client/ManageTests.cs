@@ -56,6 +56,27 @@ public class ManageTests
     }
 
     [Fact]
+    public void Delete_asks_again_after_cancel_and_a_comment_is_deleted_once_confirmed()
+    {
+        using var app = new AppHarness("Will Writer");
+
+        var page = app.Open(ClaimUrl(OpenClaim));
+        for (var attempt = 0; attempt < 2; attempt++)
+        {
+            page.WaitForElement("#delete-claim-button", TimeSpan.FromSeconds(10)).Click();
+            page.WaitForElement(".modal .eds-button--secondary").Click();
+        }
+
+        page.Find("#comments").Click();
+        page.Find("#delete-comment").Click();
+        page.WaitForElement(".modal .eds-button--prominent").Click();
+
+        page.WaitForAssertion(() => Assert.Empty(app.Store.Read(data => Item(data, OpenClaim).Comments)), TimeSpan.FromSeconds(10));
+        // Cancelled twice, the claim itself stays.
+        Assert.Null(app.Store.Read(data => Item(data, OpenClaim).DeletedOn));
+    }
+
+    [Fact]
     public void Approve_is_hidden_from_a_user_outside_the_current_step_on_a_claim_still_calculating_and_once_approved()
     {
         using (var reader = new AppHarness("Rita Reader"))

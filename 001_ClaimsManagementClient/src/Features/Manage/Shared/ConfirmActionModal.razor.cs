@@ -17,10 +17,21 @@ public class ConfirmActionModal : ComponentBase
     [Parameter, EditorRequired] public bool CanSave { get; set; }
     [Parameter, EditorRequired] public EventCallback ConfirmAction { get; set; }
     /// <summary>
-    /// A plain field rather than a parameter, so the owner can open the dialog through a component
-    /// reference without a parent re-render resetting it.
+    /// Set through a component reference rather than as a parameter, so a parent re-render does not
+    /// reset it; setting it re-renders the dialog, since the parent's re-render passes unchanged
+    /// parameters and does not.
     /// </summary>
-    public bool IsModalOpen = false;
+    public bool IsModalOpen
+    {
+        get => _isModalOpen;
+        set
+        {
+            _isModalOpen = value;
+            StateHasChanged();
+        }
+    }
+
+    private bool _isModalOpen = false;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
