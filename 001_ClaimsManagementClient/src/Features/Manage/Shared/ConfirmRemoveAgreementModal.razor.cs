@@ -20,10 +20,21 @@ public class ConfirmRemoveAgreementModal : ComponentBase
     [Parameter, EditorRequired] public EventCallback ConfirmAction { get; set; }
 
     /// <summary>
-    /// Set to true by the owner to open the dialog. SaveDialog writes it back to false through
-    /// EnabledChanged.
+    /// Set to true by the owner to open the dialog; setting it re-renders the dialog itself, as in
+    /// ConfirmActionModal, rather than waiting for the owner's re-render to pass it on. SaveDialog
+    /// writes it back to false through EnabledChanged.
     /// </summary>
-    public bool IsModalOpen = false;
+    public bool IsModalOpen
+    {
+        get => _isModalOpen;
+        set
+        {
+            _isModalOpen = value;
+            StateHasChanged();
+        }
+    }
+
+    private bool _isModalOpen = false;
     string? Heading
     {
         get
