@@ -3,6 +3,7 @@ using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
+using General = ClaimsManagement.Languages.General.General;
 
 namespace ClaimsManagement.Tests.Client;
 
@@ -10,7 +11,7 @@ namespace ClaimsManagement.Tests.Client;
 /// The claim page (/{tenant}/claim/{id}) for internal users and collaborators, on the seeded
 /// Harbour claims: 01 Open at the category managers' step (Will Writer, Tessa Admin), 03 a Draft
 /// of Cobalt (lead collaborator Max Mercer) not yet calculated, 07 of Alpha (lead collaborator Cole
-/// Collaborator) approved and ready to post.
+/// Collaborator) approved and ready to post; settlement 01 of Alpha is at the same step as claim 01.
 /// </summary>
 public class ManageTests
 {
@@ -40,18 +41,30 @@ public class ManageTests
         Assert.Equal([MaxMercer], collaborators);
     }
 
-    [Fact]
-    public void Collaborator_adds_a_comment_to_a_claim_of_their_partner()
+    [Theory]
+    [InlineData("claim", "90000000-0000-0000-0000-000000000001")]
+    [InlineData("settlement", "91000000-0000-0000-0000-000000000001")]
+    public void Collaborator_queries_an_item_of_their_partner_at_their_step_then_adds_a_comment(string itemPage, string id)
     {
         using var app = new AppHarness("Cole Collaborator");
+        var item = Guid.Parse(id);
+        app.Store.Write(data =>
+        {
+            var workflow = Item(data, item).Workflow!;
+            workflow.CurrentStepId = workflow.Steps.Single(s => s.IsCollaboratorStep).Id;
+        });
 
-        var page = app.Open(ClaimUrl(OpenClaim));
-        page.WaitForElement("#comments", TimeSpan.FromSeconds(10)).Click();
-        page.Find("textarea#comment").Change("Volumes agreed.");
+        var page = app.Open($"/{AppHarness.Harbour}/{itemPage}/{item}");
+        page.WaitForElement($"button[aria-label='{General.Query}']", TimeSpan.FromSeconds(10)).Click();
+        page.Find("textarea#comment").Change("Please check the volume.");
         page.Find("#addClaimCommentForm").Submit();
+        // The reload shows the item as queried: no Query or Cancel Query is offered any more.
+        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent == General.Query || b.TextContent == General.CancelQuery), TimeSpan.FromSeconds(10));
+        page.On("textarea#comment", e => e.Change("Volumes agreed."));
+        page.On("#addClaimCommentForm", e => e.Submit());
 
-        page.WaitForAssertion(() => Assert.Contains(app.Store.Read(data => Item(data, OpenClaim).Comments),
-            c => (c.CommentText, c.CommentType, c.IsExternal) == ("Volumes agreed.", CommentType.Comment, true)), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal([("Please check the volume.", CommentType.Query), ("Volumes agreed.", CommentType.Comment)],
+            app.Store.Read(data => Item(data, item).Comments.TakeLast(2).Select(c => (c.CommentText, c.CommentType)).ToList())), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains("Volumes agreed.", page.Find("#scrollTo").ParentElement!.TextContent));
     }
 

@@ -291,6 +291,15 @@ public partial class CollaboratorManageClaim {
         _activityLogVisible = false;
     }
 
+    /// <summary>
+    /// A sent query leaves query mode; the reload shows the claim as Queried.
+    /// </summary>
+    private async Task AfterQuery()
+    {
+        _isQuerying = false;
+        await GetClaim.InvokeAsync();
+    }
+
     private string GetQueriedMessage()
     {
         // Only rendered while the claim is Queried. First throws if the current step id matches no

@@ -181,9 +181,9 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             builder.AddComponentParameter(59, "ClaimOrSettlementId", (Guid?)_settlement.Id);
             builder.AddComponentParameter(60, "ClaimOrSettlementName", _settlement.Name);
             builder.AddComponentParameter(61, "IsQuerying", _isQuerying);
-            // After a query is submitted, the parent reloads the settlement so the status becomes
-            // Queried and the action buttons disappear.
-            builder.AddComponentParameter(62, "AfterQuery", EventCallback.Factory.Create(this, GetSettlement));
+            // After a query is submitted, query mode ends and the parent reloads the settlement so
+            // the status becomes Queried and the action buttons disappear.
+            builder.AddComponentParameter(62, "AfterQuery", EventCallback.Factory.Create(this, AfterQuery));
             builder.CloseComponent();
             builder.CloseElement();
 
@@ -529,6 +529,15 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
 
         _isQuerying = true;
         _activityLogVisible = false;
+    }
+
+    /// <summary>
+    /// A sent query leaves query mode; the reload shows the settlement as Queried.
+    /// </summary>
+    private async Task AfterQuery()
+    {
+        _isQuerying = false;
+        await GetSettlement.InvokeAsync();
     }
 
     private string GetQueriedMessage()
