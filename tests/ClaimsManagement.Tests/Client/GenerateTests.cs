@@ -2,6 +2,7 @@ using AngleSharp.Dom;
 using Bunit;
 using Bunit.Extensions.WaitForHelpers;
 using ClaimsManagement.Client;
+using ClaimsManagement.Languages.Features.GenerateClaim;
 using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
@@ -52,6 +53,27 @@ public class GenerateTests
         Assert.Contains(created, i => i.Name == "Q1 rebate_2027-02-28" && i.StartDate == new DateOnly(2027, 2, 1));
         // Calculated at 100 a day per agreement: two agreements over January.
         Assert.Equal(6200m, created.Single(i => i.EndDate == QuarterEnds[0]).Value);
+    }
+
+    [Theory]
+    [InlineData("/harbour/generate", "#generate-claim-save-button", false, "Alpha volume rebate 2025-26")]
+    [InlineData("/harbour/generate-settlements", "#generate-settlement-save-button", true, "Alpha settlement terms 2026")]
+    public void Two_agreements_of_which_one_has_items_cannot_be_saved(string url, string save, bool isSettlement, string agreementWithItems)
+    {
+        using var app = new AppHarness("Will Writer");
+        app.Store.Write(data => data.Agreements.Add(Agreement("Q1-A", "Alpha Q1 north", isSettlement ? AgreementKind.Settlement : AgreementKind.Claim)));
+        var page = app.Open(url);
+
+        page.On("#partner-name", e => e.Input("Alpha"));
+        Pick(page, "#partner-name", "Alpha Supplies");
+        Pick(page, "#agreement-name:not([disabled])", agreementWithItems);
+        page.WaitForAssertion(() => Assert.Contains(isSettlement ? PreviewTimeline.ExistingSettlementsHelpText : PreviewTimeline.ExistingClaimsHelpText, page.Markup), PageActions.Wait);
+        Pick(page, "#agreement-name:not([disabled])", "Alpha Q1 north");
+        page.On("#name", e => e.Change("Blocked"));
+
+        // The preview says the existing items block generation, and Save agrees.
+        page.WaitForElement("eds-info-message[status=error]", PageActions.Wait);
+        page.WaitForAssertion(() => Assert.True(page.Find(save).HasAttribute("disabled")), PageActions.Wait);
     }
 
     /// <summary>

@@ -71,7 +71,8 @@ public partial class GenerateClaim
         || !_agreements.Any()
         || !CanGenerateClaims;
 
-    private bool CanGenerateClaims => _selectedAgreements is { Length: > 0 } && _validAgreementsSelection;
+    private bool CanGenerateClaims => _selectedAgreements is { Length: > 0 } && _validAgreementsSelection
+        && (_selectedAgreements.Length == 1 || MultipleAgreementsWithoutClaims);
 
     private bool MultipleAgreementsWithoutClaims =>
         _selectedAgreements.Length > 1 && _existingClaims is not null && !_existingClaims.Any();

@@ -368,7 +368,8 @@ public partial class GenerateSettlement : ComponentBase
     /// Saving is blocked while a request is in flight, and when the partner has no agreements.
     /// </summary>
     private bool SaveButtonDisabled => _isSaving || !_agreements.Any() || !CanGenerateSettlements;
-    private bool CanGenerateSettlements => _selectedAgreements is { Length: > 0 } && _validAgreementsSelection;
+    private bool CanGenerateSettlements => _selectedAgreements is { Length: > 0 } && _validAgreementsSelection
+        && (_selectedAgreements.Length == 1 || MultipleAgreementsWithoutSettlements);
     
     private bool TradingPartnerHasNoAgreements => !_agreements.Any() && _selectedTradingPartner.HasValue;
     private bool DisableAgreementSelection => _selectedTradingPartner == null || TradingPartnerHasNoAgreements;
