@@ -56,6 +56,7 @@ public class CustomCalendarsTests
         var page = app.Open($"/harbour/calendar/{Retail445}");
 
         page.On("#delete-calendar:not([disabled])", e => e.Click());
+        page.WaitForAssertion(() => Assert.Contains("delete the calendar Retail 4-4-5 2026", page.Find("[role=dialog] p").TextContent), PageActions.Wait);
         page.On("[role=dialog] input[type=radio]", e => e.Change(true));
         page.On("[role=dialog] .eds-button--prominent:not([disabled])", e => e.Click());
 

@@ -350,7 +350,7 @@ public class EditCustomCalendar : ComponentBase
         modalBuilder.AddContent(172, Languages.General.General.ConfirmDeletion);
         modalBuilder.CloseElement();
         modalBuilder.OpenElement(174, "p");
-        modalBuilder.AddContent(175, Languages.Features.CustomCalendars.CustomCalendars.DeletionQuestion);
+        modalBuilder.AddContent(175, Languages.Features.CustomCalendars.CustomCalendars.DeletionQuestion.Replace("{{calendarName}}", _calendar.Name));
         modalBuilder.CloseElement();
 
         // The warning and the replacement options only appear when the calendar has at least one
