@@ -58,6 +58,7 @@ public class CustomCalendarsTests
         page.On("#delete-calendar:not([disabled])", e => e.Click());
         page.WaitForAssertion(() => Assert.Contains("delete the calendar Retail 4-4-5 2026", page.Find("[role=dialog] p").TextContent), PageActions.Wait);
         page.On("[role=dialog] input[type=radio]", e => e.Change(true));
+        page.WaitForAssertion(() => Assert.True(page.Find("[role=dialog] input[type=radio]").HasAttribute("checked")), PageActions.Wait);
         page.On("[role=dialog] .eds-button--prominent:not([disabled])", e => e.Click());
 
         page.WaitForAssertion(() => Assert.Null(app.Store.Read(data => data.FindCalendar(Harbour, Retail445))), PageActions.Wait);

@@ -113,10 +113,11 @@ internal sealed class TableView<TItem> : ComponentBase
 
     protected override void OnParametersSet()
     {
-        if (!ReferenceEquals(SelectedItems, _selectedParameter))
+        // Without a SelectedItems from the parent, the table keeps its own selection.
+        if (SelectedItems is not null && !ReferenceEquals(SelectedItems, _selectedParameter))
         {
             _selectedParameter = SelectedItems;
-            _selected = SelectedItems?.ToList() ?? [];
+            _selected = SelectedItems.ToList();
         }
     }
 
