@@ -3,6 +3,7 @@ using Bunit;
 using ClaimsManagement.Client;
 using ClaimsManagement.Tests.Infrastructure;
 using General = ClaimsManagement.Languages.General.General;
+using ManagePermissionGroupText = ClaimsManagement.Languages.Features.PermissionGroups.ManagePermissionGroup.ManagePermissionGroup;
 
 namespace ClaimsManagement.Tests.Client;
 
@@ -39,6 +40,7 @@ public class PermissionGroupsTests
         admin.Store.Write(d => d.PermissionGroups.Single(g => g.Id == FinanceViewersRead).Users.Add(writer.UserKey));
         var page = admin.Open($"/harbour/permission-group/{BuyersWrite}");
         Do(page, () => page.Find("#delete-button").Click());
+        Do(page, () => Assert.Contains(ManagePermissionGroupText.GroupHasUsersAssignedWarning, page.Find("#confirm-deletion-panel").TextContent));
         Do(page, () => page.Find("#confirm-delete-button").Click());
         page.WaitForAssertion(() => Assert.Equal(["Finance viewers (read)"], page.FindAll("tbody tr").Select(r => r.QuerySelector("td")!.TextContent)), Wait);
 

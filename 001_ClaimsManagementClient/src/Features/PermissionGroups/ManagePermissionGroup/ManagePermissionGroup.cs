@@ -645,6 +645,7 @@ namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGrou
                 
                 _permissionGroup.Name = permissionGroupResponse.Name;
                 _permissionGroup.PermissionType = permissionGroupResponse.PermissionType;
+                _permissionGroup.Users = permissionGroupResponse.Users;
                 // Only Write changes the dropdown. Any other type leaves _readOrWritePerm as it
                 // is, which starts out as the Read option.
                 _readOrWritePerm = permissionGroupResponse.PermissionType ==  PermissionType.Write ? General.General.WritePermission : _readOrWritePerm;
