@@ -99,6 +99,8 @@ public partial class HomePage
 
     private async Task HandleInitialPageLoad()
     {
+        // A load still running when the tenant changes counts for the tenant it started for.
+        var tenantKey = ActiveTenant.Id;
         // Both calls start before the single await, so permissions, the settlements flag and
         // authentication are all awaited together.
         Task<UserPermissions> permissionsTask = PermissionsService.GetPermissionsForTenant(ActiveTenant);
@@ -136,7 +138,7 @@ public partial class HomePage
             await PopulateHomePageData();
         }
 
-        _cachedTenantKey = ActiveTenant.Id;
+        _cachedTenantKey = tenantKey;
     }
 
     private async Task PopulateHomePageData()
