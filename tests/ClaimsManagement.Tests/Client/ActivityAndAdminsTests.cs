@@ -32,7 +32,7 @@ public class ActivityAndAdminsTests
             page.FindAll("tbody tr").Count);
         Assert.True(page.FindAll("tbody tr").Count < all);
 
-        page.Find("form.filter-container button[type=reset]").Click();
+        page.On("form.filter-container button[type=reset]", e => e.Click());
         page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count));
     }
 

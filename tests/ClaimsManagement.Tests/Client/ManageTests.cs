@@ -55,9 +55,9 @@ public class ManageTests
         });
 
         var page = app.Open($"/{AppHarness.Harbour}/{itemPage}/{item}");
-        page.WaitForElement($"button[aria-label='{General.Query}']", TimeSpan.FromSeconds(10)).Click();
-        page.Find("textarea#comment").Change("Please check the volume.");
-        page.Find("#addClaimCommentForm").Submit();
+        page.On($"button[aria-label='{General.Query}']", e => e.Click());
+        page.On("textarea#comment", e => e.Change("Please check the volume."));
+        page.On("#addClaimCommentForm", e => e.Submit());
         // The reload shows the item as queried: no Query or Cancel Query is offered any more.
         page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent == General.Query || b.TextContent == General.CancelQuery), TimeSpan.FromSeconds(10));
         page.On("textarea#comment", e => e.Change("Volumes agreed."));
@@ -76,13 +76,13 @@ public class ManageTests
         var page = app.Open(ClaimUrl(OpenClaim));
         for (var attempt = 0; attempt < 2; attempt++)
         {
-            page.WaitForElement("#delete-claim-button", TimeSpan.FromSeconds(10)).Click();
-            page.WaitForElement(".modal .eds-button--secondary").Click();
+            page.On("#delete-claim-button", e => e.Click());
+            page.On(".modal .eds-button--secondary", e => e.Click());
         }
 
-        page.Find("#comments").Click();
-        page.Find("#delete-comment").Click();
-        page.WaitForElement(".modal .eds-button--prominent").Click();
+        page.On("#comments", e => e.Click());
+        page.On("#delete-comment", e => e.Click());
+        page.On(".modal .eds-button--prominent", e => e.Click());
 
         page.WaitForAssertion(() => Assert.Empty(app.Store.Read(data => Item(data, OpenClaim).Comments)), TimeSpan.FromSeconds(10));
         // Cancelled twice, the claim itself stays.
