@@ -145,7 +145,7 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
             builder.OpenElement(11, "div");
             builder.AddAttribute(12, "class", "mb-5");
             builder.OpenElement(13, "h1");
-            builder.AddContent(14, Languages.Features.SettingsHierarchy.SettingsHierarchy.SettingsHierarchyTitle);
+            builder.AddMarkupContent(14, Languages.Features.SettingsHierarchy.SettingsHierarchy.SettingsHierarchyTitle);
             builder.CloseElement();
             builder.CloseElement();
 
