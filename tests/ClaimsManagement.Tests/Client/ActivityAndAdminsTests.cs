@@ -4,6 +4,7 @@ using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.Permissions;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 
 namespace ClaimsManagement.Tests.Client;
 
@@ -21,16 +22,17 @@ public class ActivityAndAdminsTests
         page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
         Settle(page);
 
-        page.Find(".single-select-filter > button").Click();
-        page.WaitForElement(".single-select-filter .filter-option");
-        page.FindAll(".single-select-filter .filter-option").Single(o => o.TextContent == "Claim comment added").Click();
-        page.Find("form.filter-container").Submit();
+        page.On(".single-select-filter > button", e => e.Click());
+        Do(page, () => page.FindAll(".single-select-filter .filter-option").Single(o => o.TextContent == "Claim comment added").Click());
+        page.On("form.filter-container", e => e.Submit());
 
-        page.WaitForAssertion(() => Assert.Equal("Claim comment added", page.Find("tbody tr td").TextContent));
-        Assert.Equal(
-            app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey && a.Event == ActivityLogEvent.ClaimCommentAdded)),
-            page.FindAll("tbody tr").Count);
-        Assert.True(page.FindAll("tbody tr").Count < all);
+        var comments = app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey && a.Event == ActivityLogEvent.ClaimCommentAdded));
+        page.WaitForAssertion(() =>
+        {
+            Assert.Equal("Claim comment added", page.Find("tbody tr td").TextContent);
+            Assert.Equal(comments, page.FindAll("tbody tr").Count);
+        });
+        Assert.True(comments < all);
 
         page.On("form.filter-container button[type=reset]", e => e.Click());
         page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count));
@@ -59,7 +61,7 @@ public class ActivityAndAdminsTests
             app.Navigation.NavigateTo("/harbour/activity-listing");
             page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")), TimeSpan.FromSeconds(10));
             Settle(page);
-            page.FindAll("tbody tr").First(r => r.QuerySelector("td")!.TextContent == row).Click();
+            Do(page, () => page.FindAll("tbody tr").First(r => r.QuerySelector("td")!.TextContent == row).Click());
             page.WaitForAssertion(() => Assert.Contains(visited, v => v.EndsWith(path)));
         }
     }
@@ -76,15 +78,15 @@ public class ActivityAndAdminsTests
             app.Navigation.NavigateTo("/harbour/collaborators");
             page.WaitForElement("#partner-name");
             Settle(page);
-            page.Find("#partner-name").Input("Alpha");
+            page.On("#partner-name", e => e.Input("Alpha"));
             page.WaitForAssertion(() => page.FindAll("li[role=option] button").Single(b => b.TextContent == "Alpha Supplies").Click());
             page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
         }
 
         OpenAlphaSupplies();
-        page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Carl Contributor")).QuerySelector("input")!.Change(true);
+        Do(page, () => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Carl Contributor")).QuerySelector("input")!.Change(true));
         page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
-        page.FindAll("button").Single(b => b.TextContent == "Save").Click();
+        Do(page, () => page.FindAll("button").Single(b => b.TextContent == "Save").Click());
         page.WaitForAssertion(() => Assert.Equal(2, app.Store.Read(d => d.FindPartner(HarbourKey, AlphaSupplies)!.LeadCollaboratorUserIds.Count)));
 
         app.Navigation.NavigateTo("/harbour");
@@ -102,11 +104,11 @@ public class ActivityAndAdminsTests
         app.Navigation.NavigateTo("/harbour/admin-users");
         page.WaitForAssertion(() => Assert.Contains("1 selected", page.Markup));
         Settle(page);
-        Assert.Empty(page.Find("input.listing-search").GetAttribute("value") ?? "");
+        page.WaitForAssertion(() => Assert.Empty(page.Find("input.listing-search").GetAttribute("value") ?? ""));
 
-        page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Rita Reader")).QuerySelector("input")!.Change(true);
+        Do(page, () => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Rita Reader")).QuerySelector("input")!.Change(true));
         page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
-        page.Find("#save-button").Click();
+        page.On("#save-button", e => e.Click());
 
         page.WaitForAssertion(() => Assert.EndsWith("/harbour", app.Navigation.Uri));
         var types = app.Store.Read(d => d.Users.Where(u => u.Name is "Rita Reader" or "Tessa Admin" or "Will Writer")

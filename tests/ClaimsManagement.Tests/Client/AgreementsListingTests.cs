@@ -38,9 +38,13 @@ public class AgreementsListingTests
     {
         using var app = new AppHarness("Tessa Admin");
         var page = app.Open("/harbour/claim-agreements-listing");
-        page.WaitForAssertion(() => Assert.Contains("Cobalt volume rebate 2026-27", page.Markup), Wait);
-        var all = RowNames(page);
-        Assert.Empty(page.Find(".search-bar input").GetAttribute("value") ?? "");
+        List<string> all = [];
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Cobalt volume rebate 2026-27", page.Markup);
+            Assert.Empty(page.Find(".search-bar input").GetAttribute("value") ?? "");
+            all = RowNames(page);
+        }, Wait);
 
         Act(page, p => FilterButton(p, ".single-select-filter", "Agreement Type").Click());
         Act(page, p => p.FindAll(".single-select-filter .filter-option").First(o => o.TextContent.Trim() == "Program line").Click());
@@ -104,8 +108,11 @@ public class AgreementsListingTests
 
             Act(page, p => p.Find("input[aria-label='Select all']").Change(true));
 
-            page.WaitForAssertion(() => Assert.Equal(limited, page.Find("#bulk-schedule").HasAttribute("disabled")), Wait);
-            Assert.Equal(limited, page.Markup.Contains(AgreementsListing.CannotScheduleMoreThanHundredMessage));
+            page.WaitForAssertion(() =>
+            {
+                Assert.Equal(limited, page.Find("#bulk-schedule").HasAttribute("disabled"));
+                Assert.Equal(limited, page.Markup.Contains(AgreementsListing.CannotScheduleMoreThanHundredMessage));
+            }, Wait);
         }
     }
 

@@ -39,9 +39,12 @@ public class GenerateTests
         page.On("select[name=frequency]", e => e.Change(((int)GenerationFrequency.Monthly).ToString()));
         page.On("#name", e => e.Change("Q1 rebate"));
 
-        page.WaitForAssertion(() => Assert.All(QuarterEnds, end => Assert.Contains(end.ToString("MMMM dd, yyyy"), page.Markup)), PageActions.Wait);
-        Assert.Equal(isSettlement ? "Generate settlements" : "Generate claims", page.Find("main h1").TextContent);
-        Assert.Contains((isSettlement ? "Settlements" : "Claims") + " to generate: 3", page.Markup);
+        page.WaitForAssertion(() =>
+        {
+            Assert.All(QuarterEnds, end => Assert.Contains(end.ToString("MMMM dd, yyyy"), page.Markup));
+            Assert.Equal(isSettlement ? "Generate settlements" : "Generate claims", page.Find("main h1").TextContent);
+            Assert.Contains((isSettlement ? "Settlements" : "Claims") + " to generate: 3", page.Markup);
+        }, PageActions.Wait);
         page.On(form, e => e.Submit());
 
         List<ClaimOrSettlementEntity> created = [];

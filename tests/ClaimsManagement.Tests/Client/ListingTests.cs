@@ -73,10 +73,11 @@ public class ListingTests
         using var app = new AppHarness("Tessa Admin");
         var page = app.Open("/harbour/claims-listing?status=Outstanding&currency=GBP");
 
-        page.WaitForAssertion(() => Assert.Equal(
-            ["Alpha volume rebate Q3 2026", "Alpha volume rebate Q2 2026", "Alpha spring promotion 2026", "Alpha volume rebate Q1 2026"],
-            RowNames(page)), Wait);
-        Assert.EndsWith("/harbour/claims-listing", app.Navigation.Uri);
+        page.WaitForAssertion(() =>
+        {
+            Assert.Equal(["Alpha volume rebate Q3 2026", "Alpha volume rebate Q2 2026", "Alpha spring promotion 2026", "Alpha volume rebate Q1 2026"], RowNames(page));
+            Assert.EndsWith("/harbour/claims-listing", app.Navigation.Uri);
+        }, Wait);
     }
 
     [Fact]

@@ -31,9 +31,9 @@ public class ManageTests
         app.Store.Write(data => { Item(data, DraftClaim).Agreements[0].Value = 20164.38m; });
 
         var page = app.Open(ClaimUrl(DraftClaim));
-        page.WaitForElement("#approve-claim-button", TimeSpan.FromSeconds(10)).Click();
-        page.WaitForElement("input[aria-label='Select row']").Change(true);
-        page.Find("#save-collaborators-button").Click();
+        page.On("#approve-claim-button", e => e.Click());
+        page.On("input[aria-label='Select row']", e => e.Change(true));
+        page.On("#save-collaborators-button", e => e.Click());
 
         page.WaitForAssertion(() => Assert.Equal("Open", page.Find("[data-status]").GetAttribute("data-status")), TimeSpan.FromSeconds(10));
         var (status, collaborators) = app.Store.Read(data => (Item(data, DraftClaim).Status, Item(data, DraftClaim).CollaboratorIds.ToList()));
@@ -123,13 +123,13 @@ public class ManageTests
         var step = app.Store.Read(data => Item(data, OpenClaim).Workflow!.CurrentStepId);
 
         var page = app.Open(ClaimUrl(OpenClaim));
-        page.WaitForElement("#query-claim-button", TimeSpan.FromSeconds(10)).Click();
-        page.Find("textarea#comment").Change("Please check the volume.");
-        page.Find("#addClaimCommentForm").Submit();
-        page.WaitForElement("#resolve-query-button", TimeSpan.FromSeconds(10)).Click();
-        Assert.Contains("Please check the volume.", page.WaitForElement(".modal").TextContent);
-        page.Find("#continueWorkflowComment").Change("Volume confirmed.");
-        page.Find("#continueClaimOrSettlementWorkflowCommentForm").Submit();
+        page.On("#query-claim-button", e => e.Click());
+        page.On("textarea#comment", e => e.Change("Please check the volume."));
+        page.On("#addClaimCommentForm", e => e.Submit());
+        page.On("#resolve-query-button", e => e.Click());
+        page.WaitForAssertion(() => Assert.Contains("Please check the volume.", page.Find(".modal").TextContent), PageActions.Wait);
+        page.On("#continueWorkflowComment", e => e.Change("Volume confirmed."));
+        page.On("#continueClaimOrSettlementWorkflowCommentForm", e => e.Submit());
 
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("#approve-claim-button")), TimeSpan.FromSeconds(10));
         var claim = app.Store.Read(data => Item(data, OpenClaim));

@@ -5,6 +5,7 @@ using ClaimsManagement.Client.Features.Payments.PaymentsListing.Helpers;
 using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 
 namespace ClaimsManagement.Tests.Client;
 
@@ -63,27 +64,6 @@ public class PaymentsTests
         Assert.Equal("bg-blue-10 border border-blue-40", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.PartiallyAllocated));
         Assert.Equal("border border-steel-20", PaymentStatusColourHelper.GetPaymentStatusPillColour(PaymentStatus.Unallocated));
         Assert.Equal("bg-green-10 border border-green-40", PaymentStatusColourHelper.GetPaymentStatusPillColour((PaymentStatus)99));
-    }
-
-    /// <summary>
-    /// Finds and raises on the renderer's thread, so the page's loads cannot re-render in between;
-    /// tried again shortly while what it acts on is not (yet, or for a moment) shown.
-    /// </summary>
-    private static void Do(IRenderedComponent<App> page, Action action)
-    {
-        var until = DateTime.UtcNow + Wait;
-        while (true)
-        {
-            try
-            {
-                page.InvokeAsync(action).GetAwaiter().GetResult();
-                return;
-            }
-            catch (Exception) when (DateTime.UtcNow < until)
-            {
-                Thread.Sleep(50);
-            }
-        }
     }
 
     private static IElement Row(IRenderedComponent<App> page, string reference)

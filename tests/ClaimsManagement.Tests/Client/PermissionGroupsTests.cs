@@ -2,6 +2,7 @@ using AngleSharp.Dom;
 using Bunit;
 using ClaimsManagement.Client;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 using General = ClaimsManagement.Languages.General.General;
 using ManagePermissionGroupText = ClaimsManagement.Languages.Features.PermissionGroups.ManagePermissionGroup.ManagePermissionGroup;
 
@@ -47,30 +48,7 @@ public class PermissionGroupsTests
         // The writer's own stand-in now holds the groups the admin left.
         writer.Store.Write(d => d.PermissionGroups = admin.Store.Read(a => a.PermissionGroups.ToList()));
         var menu = writer.Open("/harbour");
-        Do(menu, () => menu.FindAll("nav button").Single(b => b.TextContent == "Claims").Click());
-        Assert.Contains("Listing", menu.Find(".navigation__submenu").TextContent);
-        Assert.DoesNotContain("Generate", menu.Find(".navigation__submenu").TextContent);
-    }
-
-    /// <summary>
-    /// Finds and raises on the renderer's thread, so the page's loads cannot re-render in between;
-    /// tried again shortly while what it acts on is not (yet, or for a moment) shown.
-    /// </summary>
-    private static void Do(IRenderedComponent<App> page, Action action)
-    {
-        var until = DateTime.UtcNow + Wait;
-        while (true)
-        {
-            try
-            {
-                page.InvokeAsync(action).GetAwaiter().GetResult();
-                return;
-            }
-            catch (Exception) when (DateTime.UtcNow < until)
-            {
-                Thread.Sleep(50);
-            }
-        }
+        Assert.DoesNotContain("Generate", menu.SubMenu("Claims", "Listing"));
     }
 
     private static IElement Row(IRenderedComponent<App> page, string text)

@@ -19,11 +19,16 @@ public class TenantPickerAndMenuTests
         using (var platformAdmin = new AppHarness("Paula Platform"))
         {
             var page = platformAdmin.Open("/");
-            page.WaitForAssertion(() => page.Find(".profile-menu__toggle").Click(), Wait);
+            page.WaitForAssertion(() =>
+            {
+                if (page.FindAll(".profile-menu__panel").Count == 0)
+                {
+                    page.Find(".profile-menu__toggle").Click();
+                }
 
-            var tenants = page.FindAll(".profile-menu__tenants button");
-            Assert.Equal(["Harbour Wholesale", "Meadow Grocers"], tenants.Select(t => t.TextContent));
-            tenants[0].Click();
+                Assert.Equal(["Harbour Wholesale", "Meadow Grocers"], page.FindAll(".profile-menu__tenants button").Select(t => t.TextContent));
+            }, Wait);
+            page.On(".profile-menu__tenants li:nth-child(1) button", e => e.Click());
             page.WaitForAssertion(() => Assert.Contains("Alpha volume rebate", page.Markup), Wait);
 
             // Switching on the dashboard loads the other tenant's figures in place of the first's.
@@ -40,11 +45,7 @@ public class TenantPickerAndMenuTests
         using var reader = new AppHarness("Rita Reader");
         var home = reader.Open("/");
         home.WaitForAssertion(() => Assert.Contains("Hello Rita", home.Markup), Wait);
-        home.WaitForAssertion(() => home.FindAll(".navigation__links button").Single(b => b.TextContent == "Claims").Click(), Wait);
-
-        var claimsMenu = home.FindAll(".navigation__submenu a").Select(a => a.TextContent).ToList();
-        Assert.Contains("Listing", claimsMenu);
-        Assert.DoesNotContain("Generate", claimsMenu);
+        Assert.DoesNotContain("Generate", home.SubMenu("Claims", "Listing"));
         Assert.DoesNotContain(home.FindAll(".navigation__links button"), b => b.TextContent == "Config");
         home.WaitForAssertion(() => Assert.Contains("Harbour Wholesale", home.Find(".profile-menu__toggle").TextContent), Wait);
     }

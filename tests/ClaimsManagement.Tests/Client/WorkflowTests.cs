@@ -2,6 +2,7 @@ using AngleSharp.Dom;
 using Bunit;
 using ClaimsManagement.Client;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 
 namespace ClaimsManagement.Tests.Client;
 
@@ -15,15 +16,15 @@ public class WorkflowTests
         IElement Button(string text) => page.FindAll("button").First(b => b.TextContent.Contains(text));
 
         page.WaitForAssertion(() => Assert.Contains("Category managers", page.Find("#WorkflowGroupsListing").TextContent), TimeSpan.FromSeconds(10));
-        Button("Create workflow group").Click();
+        Do(page, () => Button("Create workflow group").Click());
         page.WaitForAssertion(() => Assert.Equal(4, page.FindAll("tbody tr input[type=checkbox]").Count));
         Settle(page);
-        page.Find("#name").Change("Approvers");
-        page.FindAll("tbody tr input[type=checkbox]")[1].Change(true);
+        page.On("#name", e => e.Change("Approvers"));
+        Do(page, () => page.FindAll("tbody tr input[type=checkbox]")[1].Change(true));
         page.WaitForAssertion(() => Assert.Contains("1 selected", page.Markup));
-        page.FindAll("tbody tr input[type=checkbox]")[3].Change(true);
+        Do(page, () => page.FindAll("tbody tr input[type=checkbox]")[3].Change(true));
         page.WaitForAssertion(() => Assert.Contains("2 selected", page.Markup));
-        page.Find("form#addWorkflowGroupForm").Submit();
+        page.On("form#addWorkflowGroupForm", e => e.Submit());
         page.WaitForAssertion(() => Assert.EndsWith("/harbour/workflow", app.Navigation.Uri));
         var group = app.Store.Read(d => d.WorkflowGroups.Single(g => g.Name == "Approvers"));
         Assert.Equal(2, group.Users.Count);
@@ -31,25 +32,25 @@ public class WorkflowTests
         page.WaitForAssertion(() => Button("Create approval workflow").Click());
         page.WaitForElement("#stepName");
         Settle(page);
-        page.Find("#name").Change("Two step");
-        page.Find("#stepName").Change("Draft");
-        page.Find("button[create-workflow-step]").Click();
-        page.WaitForElement(".step-button button").Click();
+        page.On("#name", e => e.Change("Two step"));
+        page.On("#stepName", e => e.Change("Draft"));
+        page.On("button[create-workflow-step]", e => e.Click());
+        page.On(".step-button button", e => e.Click());
         page.WaitForElement(".step-button.selected");
-        page.Find("#stepName").Change("Group approval");
-        page.Find("#workflowGroup").Click();
-        page.WaitForElement(".modal input[type=search]").Focus();
+        page.On("#stepName", e => e.Change("Group approval"));
+        page.On("#workflowGroup", e => e.Click());
+        page.On(".modal input[type=search]", e => e.Focus());
         page.WaitForAssertion(() => page.FindAll("li[role=option] button").First(b => b.TextContent == "Approvers").Click());
         page.WaitForAssertion(() => Assert.Contains("Will Writer", page.Find(".modal").TextContent));
-        page.Find(".modal-controls button.eds-button--prominent").Click();
+        page.On(".modal-controls button.eds-button--prominent", e => e.Click());
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".modal")));
-        page.Find("button[create-workflow-step]").Click();
+        page.On("button[create-workflow-step]", e => e.Click());
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".step-button").Count));
-        page.FindAll(".step-button")[1].QuerySelector("button")!.Click();
+        Do(page, () => page.FindAll(".step-button")[1].QuerySelector("button")!.Click());
         page.WaitForAssertion(() => Assert.Contains("selected", page.FindAll(".step-button")[1].ClassName));
-        page.Find("#stepName").Change("Lead collaborators");
-        page.Find("input[name=CollaboratorStep]").Change(true);
-        page.Find("form#addWorkflowForm").Submit();
+        page.On("#stepName", e => e.Change("Lead collaborators"));
+        page.On("input[name=CollaboratorStep]", e => e.Change(true));
+        page.On("form#addWorkflowForm", e => e.Submit());
 
         page.WaitForAssertion(() => Assert.Matches("/harbour/workflow/[0-9a-f-]{36}$", app.Navigation.Uri));
         var steps = app.Store.Read(d => d.ApprovalWorkflows.Single(w => w.Name == "Two step").Steps);
@@ -60,12 +61,15 @@ public class WorkflowTests
         page.WaitForAssertion(() => Assert.Contains("Two step", page.Find("table").TextContent));
         page.WaitForAssertion(() => Assert.Contains("Approvers", page.Find("#WorkflowGroupsListing").TextContent));
         Settle(page);
-        page.FindAll("#WorkflowGroupsListing tbody tr").First(r => r.TextContent.Contains("Approvers")).Click();
+        Do(page, () => page.FindAll("#WorkflowGroupsListing tbody tr").First(r => r.TextContent.Contains("Approvers")).Click());
         page.WaitForAssertion(() => Assert.Equal("Approvers", page.Find("#name").GetAttribute("value")));
         Settle(page);
-        page.Find("#delete-button").Click();
-        page.WaitForAssertion(() => Assert.Contains("This workflow group is used by an approval workflow and cannot be deleted", page.Markup));
-        Assert.Empty(page.FindAll("#confirm-delete-button"));
+        page.On("#delete-button", e => e.Click());
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("This workflow group is used by an approval workflow and cannot be deleted", page.Markup);
+            Assert.Empty(page.FindAll("#confirm-delete-button"));
+        });
         Assert.True(app.Store.Read(d => d.WorkflowGroups.Any(g => g.Id == group.Id)));
     }
 
