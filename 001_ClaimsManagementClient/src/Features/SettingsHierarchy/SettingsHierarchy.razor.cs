@@ -710,7 +710,7 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
                 content.AddAttribute(322, "class", "my-5");
                 content.OpenElement(323, "p");
                 content.AddAttribute(324, "class", "block");
-                content.AddContent(325, ActiveTenant.ShowSettlementsInsteadOfClaims
+                content.AddMarkupContent(325, ActiveTenant.ShowSettlementsInsteadOfClaims
                     ? Languages.Features.SettingsHierarchy.SettingsHierarchy.SettlementAllocationDescription
                     : Languages.Features.SettingsHierarchy.SettingsHierarchy.ClaimAllocationDescription);
                 content.CloseElement();
