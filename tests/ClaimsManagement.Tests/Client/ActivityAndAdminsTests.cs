@@ -19,7 +19,7 @@ public class ActivityAndAdminsTests
         using var app = new AppHarness("Tessa Admin");
         var page = app.Open("/harbour/activity-listing");
         var all = app.Store.Read(d => d.Activities.Count(a => a.TenantKey == HarbourKey));
-        page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal(all, page.FindAll("tbody tr").Count), Wait);
         Settle(page);
 
         page.On(".single-select-filter > button", e => e.Click());
@@ -59,7 +59,7 @@ public class ActivityAndAdminsTests
             // Each row takes the app away from the log, so the log is opened again for the next one.
             Settle(page);
             app.Navigation.NavigateTo("/harbour/activity-listing");
-            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")), TimeSpan.FromSeconds(10));
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr")), Wait);
             Settle(page);
             Do(page, () => page.FindAll("tbody tr").First(r => r.QuerySelector("td")!.TextContent == row).Click());
             page.WaitForAssertion(() => Assert.Contains(visited, v => v.EndsWith(path)));
@@ -71,7 +71,7 @@ public class ActivityAndAdminsTests
     {
         using var app = new AppHarness("Tessa Admin");
         var page = app.Open("/harbour");
-        page.WaitForAssertion(() => Assert.Contains("Hello Tessa", page.Markup), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Hello Tessa", page.Markup), Wait);
 
         void OpenAlphaSupplies()
         {
@@ -100,7 +100,7 @@ public class ActivityAndAdminsTests
     {
         using var app = new AppHarness("Paula Platform");
         var page = app.Open("/harbour");
-        page.WaitForAssertion(() => Assert.Contains("Hello Paula", page.Markup), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Hello Paula", page.Markup), Wait);
         app.Navigation.NavigateTo("/harbour/admin-users");
         page.WaitForAssertion(() => Assert.Contains("1 selected", page.Markup));
         Settle(page);

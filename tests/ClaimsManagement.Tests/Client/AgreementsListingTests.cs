@@ -5,14 +5,13 @@ using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.AgreementsListing.Shared;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 using AgreementsListing = ClaimsManagement.Languages.Features.AgreementsListing.AgreementsListing;
 
 namespace ClaimsManagement.Tests.Client;
 
 public class AgreementsListingTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
     [Fact]
     public void Claim_agreements_narrow_by_partner_and_two_get_a_new_category()
     {

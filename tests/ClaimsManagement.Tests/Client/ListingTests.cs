@@ -3,13 +3,12 @@ using Bunit;
 using ClaimsManagement.Client;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 
 namespace ClaimsManagement.Tests.Client;
 
 public class ListingTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
     [Fact]
     public void Claims_listing_narrows_by_partner_and_settles_two_claims()
     {

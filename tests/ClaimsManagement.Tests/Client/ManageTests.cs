@@ -3,6 +3,7 @@ using ClaimsManagement.Server.Store;
 using ClaimsManagement.Shared.Features.Manage.Shared;
 using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
+using static ClaimsManagement.Tests.Client.PageActions;
 using General = ClaimsManagement.Languages.General.General;
 
 namespace ClaimsManagement.Tests.Client;
@@ -35,7 +36,7 @@ public class ManageTests
         page.On("input[aria-label='Select row']", e => e.Change(true));
         page.On("#save-collaborators-button", e => e.Click());
 
-        page.WaitForAssertion(() => Assert.Equal("Open", page.Find("[data-status]").GetAttribute("data-status")), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal("Open", page.Find("[data-status]").GetAttribute("data-status")), Wait);
         var (status, collaborators) = app.Store.Read(data => (Item(data, DraftClaim).Status, Item(data, DraftClaim).CollaboratorIds.ToList()));
         Assert.Equal(ClaimStatus.Open, status);
         Assert.Equal([MaxMercer], collaborators);
@@ -59,12 +60,12 @@ public class ManageTests
         page.On("textarea#comment", e => e.Change("Please check the volume."));
         page.On("#addClaimCommentForm", e => e.Submit());
         // The reload shows the item as queried: no Query or Cancel Query is offered any more.
-        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent == General.Query || b.TextContent == General.CancelQuery), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent == General.Query || b.TextContent == General.CancelQuery), Wait);
         page.On("textarea#comment", e => e.Change("Volumes agreed."));
         page.On("#addClaimCommentForm", e => e.Submit());
 
         page.WaitForAssertion(() => Assert.Equal([("Please check the volume.", CommentType.Query), ("Volumes agreed.", CommentType.Comment)],
-            app.Store.Read(data => Item(data, item).Comments.TakeLast(2).Select(c => (c.CommentText, c.CommentType)).ToList())), TimeSpan.FromSeconds(10));
+            app.Store.Read(data => Item(data, item).Comments.TakeLast(2).Select(c => (c.CommentText, c.CommentType)).ToList())), Wait);
         page.WaitForAssertion(() => Assert.Contains("Volumes agreed.", page.Find("#scrollTo").ParentElement!.TextContent));
     }
 
@@ -84,7 +85,7 @@ public class ManageTests
         page.On("#delete-comment", e => e.Click());
         page.On(".modal .eds-button--prominent", e => e.Click());
 
-        page.WaitForAssertion(() => Assert.Empty(app.Store.Read(data => Item(data, OpenClaim).Comments)), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Empty(app.Store.Read(data => Item(data, OpenClaim).Comments)), Wait);
         // Cancelled twice, the claim itself stays.
         Assert.Null(app.Store.Read(data => Item(data, OpenClaim).DeletedOn));
     }
@@ -95,13 +96,13 @@ public class ManageTests
         using (var reader = new AppHarness("Rita Reader"))
         {
             var page = reader.Open(ClaimUrl(OpenClaim));
-            page.WaitForElement("#name", TimeSpan.FromSeconds(10));
+            page.WaitForElement("#name", Wait);
             Assert.Empty(page.FindAll("#approve-claim-button"));
         }
 
         using var admin = new AppHarness("Tessa Admin");
         var draft = admin.Open(ClaimUrl(DraftClaim));
-        draft.WaitForElement("#edit-claim-button", TimeSpan.FromSeconds(10));
+        draft.WaitForElement("#edit-claim-button", Wait);
         Assert.Empty(draft.FindAll("#approve-claim-button"));
 
         // An approved claim whose last step was the collaborator's offers that collaborator nothing.
@@ -112,7 +113,7 @@ public class ManageTests
             workflow.CurrentStepId = workflow.Steps.Single(s => s.IsCollaboratorStep).Id;
         });
         var approved = collaborator.Open(ClaimUrl(ReadyToPostClaim));
-        approved.WaitForElement("#name", TimeSpan.FromSeconds(10));
+        approved.WaitForElement("#name", Wait);
         Assert.DoesNotContain(approved.FindAll("button"), b => b.TextContent == "Approve");
     }
 
@@ -131,7 +132,7 @@ public class ManageTests
         page.On("#continueWorkflowComment", e => e.Change("Volume confirmed."));
         page.On("#continueClaimOrSettlementWorkflowCommentForm", e => e.Submit());
 
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("#approve-claim-button")), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("#approve-claim-button")), Wait);
         var claim = app.Store.Read(data => Item(data, OpenClaim));
         Assert.Equal((ClaimStatus.Open, step), (claim.Status, claim.Workflow!.CurrentStepId));
         Assert.Equal([CommentType.Query, CommentType.Resolution], claim.Comments.TakeLast(2).Select(c => c.CommentType));

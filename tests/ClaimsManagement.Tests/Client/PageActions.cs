@@ -17,14 +17,12 @@ internal static class PageActions
     public static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
     /// <summary>
-    /// Waits for the element, then finds it and acts on it in one renderer turn, so a re-render in
-    /// between cannot replace its handlers.
+    /// Finds the element and acts on it in one renderer turn, so a re-render in between cannot
+    /// replace its handlers; tried again, as <see cref="Do"/>, while the element is not (yet, or for
+    /// a moment) shown.
     /// </summary>
     public static void On<T>(this IRenderedComponent<T> page, string css, Action<IElement> act) where T : IComponent
-    {
-        page.WaitForElement(css, Wait);
-        page.InvokeAsync(() => act(page.Find(css))).GetAwaiter().GetResult();
-    }
+        => Do(page, () => act(page.Find(css)));
 
     /// <summary>
     /// Finds and raises on the renderer's thread, so the page's loads cannot re-render in between;

@@ -11,7 +11,6 @@ namespace ClaimsManagement.Tests.Client;
 
 public class PaymentsTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private static readonly Guid Harbour = new("10000000-0000-0000-0000-000000000001");
     private static readonly Guid Alpha = new("30000000-0000-0000-0000-000000000001");
 

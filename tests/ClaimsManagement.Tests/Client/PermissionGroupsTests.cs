@@ -10,7 +10,6 @@ namespace ClaimsManagement.Tests.Client;
 
 public class PermissionGroupsTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private static readonly Guid BuyersWrite = new("80000000-0000-0000-0000-000000000001");
     private static readonly Guid FinanceViewersRead = new("80000000-0000-0000-0000-000000000002");
 

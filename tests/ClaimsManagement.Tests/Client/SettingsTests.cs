@@ -4,13 +4,12 @@ using ClaimsManagement.Shared.Features.Shared;
 using ClaimsManagement.Tests.Infrastructure;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
+using static ClaimsManagement.Tests.Client.PageActions;
 
 namespace ClaimsManagement.Tests.Client;
 
 public class SettingsTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
     /// <summary>
     /// The pages reload their settings each time the layout passes the tenant down, the last time
     /// when the menu is built, and these loads overlap: the field shows when the first ends, and a

@@ -6,13 +6,12 @@ using ClaimsManagement.Shared.Features.Permissions;
 using ClaimsManagement.Shared.Infrastructure.FeatureFlags;
 using ClaimsManagement.Tests.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
+using static ClaimsManagement.Tests.Client.PageActions;
 
 namespace ClaimsManagement.Tests.Client;
 
 public class TenantPickerAndMenuTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
     [Fact]
     public void Picker_lists_the_users_tenants_and_the_menu_follows_permissions()
     {

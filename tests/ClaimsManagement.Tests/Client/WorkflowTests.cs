@@ -15,7 +15,7 @@ public class WorkflowTests
         var page = app.Open("/harbour/workflow");
         IElement Button(string text) => page.FindAll("button").First(b => b.TextContent.Contains(text));
 
-        page.WaitForAssertion(() => Assert.Contains("Category managers", page.Find("#WorkflowGroupsListing").TextContent), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Category managers", page.Find("#WorkflowGroupsListing").TextContent), Wait);
         Do(page, () => Button("Create workflow group").Click());
         page.WaitForAssertion(() => Assert.Equal(4, page.FindAll("tbody tr input[type=checkbox]").Count));
         Settle(page);

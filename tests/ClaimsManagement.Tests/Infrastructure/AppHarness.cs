@@ -30,7 +30,7 @@ public sealed class AppHarness : BunitContext
     public AppHarness(string? userName, params (string Key, string Value)[] serverSettings)
     {
         // A wait given no time of its own allows for a busy machine, as the ones given a time do.
-        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        DefaultWaitTimeout = Client.PageActions.Wait;
         _server = ServerApp.Build([], builder =>
         {
             builder.WebHost.UseTestServer();
