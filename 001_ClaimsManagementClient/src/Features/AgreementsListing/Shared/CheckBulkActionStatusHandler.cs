@@ -24,9 +24,9 @@ public class CheckBulkActionStatusHandler(HttpClient httpClient, ILogger<CheckBu
             if(response.IsSuccessStatusCode)
             {
                 var bulkActionResult = await response.Content.ReadFromJsonAsync<Result<CheckBulkActionStatusRequest.BulkActionStatusResult>>(cancellationToken: cancellationToken);
-                // Only the payload of the server's result is kept, so an error flag inside a
-                // successful response body is not passed on to the caller.
-                return Result<CheckBulkActionStatusRequest.BulkActionStatusResult>.Success(bulkActionResult!.Payload);
+                // The server's result is passed on as it is, so an error flag inside a
+                // successful response body reaches the caller; an empty body throws and is caught below.
+                return bulkActionResult;
             }
 
             return Result<CheckBulkActionStatusRequest.BulkActionStatusResult>.Error();
