@@ -287,7 +287,11 @@ public partial class GenerateSettlement : ComponentBase
 
         var result = await GenerateSettlementsForMultipleAgreements();
         // Null means generation was skipped; the information toast has already been shown.
-        if (result is null) return;
+        if (result is null)
+        {
+            _isSaving = false;
+            return;
+        }
         
         if (result.Value.IsSuccess)
         {
