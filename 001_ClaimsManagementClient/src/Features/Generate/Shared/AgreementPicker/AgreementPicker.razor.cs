@@ -290,10 +290,18 @@ public class AgreementPicker : ComponentBase
         }
         else
         {
+            if (_tradingPartnerId != TradingPartnerId)
+            {
+                _agreements = Array.Empty<AutoFillSearch.DropdownItem>();
+                _agreementsWithData = Array.Empty<Agreement>();
+                _initialAgreements = Array.Empty<Agreement>();
+            }
+
             ToastService.RaiseError(GenerateClaim.UnableToRetrieveAgreementsMessage);
+            return;
         }
 
-        // This runs even when the request fails, so a failed load for a new partner is not retried
+        // This runs only when the request succeeds, so a failed load for a new partner is retried
         // on the next parameter update.
         _tradingPartnerId = TradingPartnerId;
     }
