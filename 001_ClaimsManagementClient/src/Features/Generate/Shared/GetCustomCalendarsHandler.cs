@@ -29,10 +29,9 @@ public class GetCustomCalendarsHandler : IRequestHandler<GetCustomCalendarsReque
             if (response.IsSuccessStatusCode)
             {
                 Result<GetCustomCalendarsRequest.CustomCalendar[]> result = await response.Content.ReadFromJsonAsync<Result<GetCustomCalendarsRequest.CustomCalendar[]>>(cancellationToken);
-                // Only the payload is kept. Any error state in the server's result is replaced by
-                // Success, and if the body is JSON null, reading Payload throws and ends up in the
-                // catch below.
-                return Result<GetCustomCalendarsRequest.CustomCalendar[]>.Success(result.Payload);
+                // The server's result is passed on as is, error state included, and if the body is
+                // JSON null, reading it throws and ends up in the catch below.
+                return result;
             }
 
             return Result<GetCustomCalendarsRequest.CustomCalendar[]>.Error();
