@@ -38,10 +38,9 @@ public class NotificationService : INotificationService, IDisposable
 
     private async Task StartNotifications()
     {
-        // The user id and token are captured here once; the token provider keeps returning this
-        // same value, even on reconnect.
+        // The user id is captured here once; the token provider requests a fresh token on every
+        // connect, including reconnects.
         _userId = await GetUserId();
-        var token = await GetAccessToken();
 
         // Without a configured hub URL no connection is built, and Start then fails on the null
         // connection.
@@ -57,17 +56,26 @@ public class NotificationService : INotificationService, IDisposable
             _hubConnection = new HubConnectionBuilder()
                 .WithUrl(_signalRHubUrl, options =>
                 {
-                    options.AccessTokenProvider = () => Task.FromResult(token);
+                    options.AccessTokenProvider = async () => await GetAccessToken();
                 })
                 .Build();
             RegisterHandlers();
             await SetObjectForJs();
-            // Reconnects after a random 0-4 second delay unless Stop cleared the running flag.
+            // Retries after a random 0-4 second delay until connected or Stop cleared the running flag.
             _hubConnection.Closed += async (error) =>
             {
-                if (!_running) return;
-                await Task.Delay(new Random().Next(0, 5) * 1000);
-                await _hubConnection.StartAsync();
+                while (_running && _hubConnection.State == HubConnectionState.Disconnected)
+                {
+                    await Task.Delay(new Random().Next(0, 5) * 1000);
+                    try
+                    {
+                        await _hubConnection.StartAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("Error restarting SignalR connection: " + ex.Message);
+                    }
+                }
             };
         }
     }
