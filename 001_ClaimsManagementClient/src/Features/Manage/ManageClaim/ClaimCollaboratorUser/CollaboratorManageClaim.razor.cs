@@ -155,6 +155,10 @@ public partial class CollaboratorManageClaim {
                 .SelectMany(s => s.WorkflowGroup?.Users ?? s.LeadCollaborators)
                 .ToArray();
         }
+        else
+        {
+            _approvalWorkflowStepApprovers = Array.Empty<WorkflowUser>();
+        }
     }
 
     private bool HideApproveButton()
