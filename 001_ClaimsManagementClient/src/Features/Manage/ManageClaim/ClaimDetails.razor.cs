@@ -497,5 +497,6 @@ public class ClaimDetails : ComponentBase
         // This mutates the shared agreement in place. TotalPreTaxValue reads adjustments live on
         // the next render.
         agreementToChange.AdjustmentValue = adjustmentValue;
+        _totalTaxValue = GetSumOfTaxFromAgreements(Claim.Agreements.ToArray());
     }
 }
