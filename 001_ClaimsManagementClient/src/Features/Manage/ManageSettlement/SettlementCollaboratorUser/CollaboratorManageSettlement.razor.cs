@@ -59,6 +59,7 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
 
     private bool _activityLogVisible = true;
     private bool _isApproving;
+    private bool _isSubmittingApproval;
     private TenantDetails _tenantDetails;
     private bool _settlementExists;
     private ActivityData[] _activityData;
@@ -336,6 +337,11 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
 
     private async Task ApproveWorkflowStep()
     {
+        if (_isSubmittingApproval)
+        {
+            return;
+        }
+
         _isApproving = true;
         // A settlement without a value does not go through approval. In that case the method
         // returns with _isApproving still true, so the confirmation overlay stays open until it is
@@ -346,6 +352,7 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
             return;
         }
 
+        _isSubmittingApproval = true;
         var respose = await Mediator.Send(new ApproveOpenWorkflowStepRequest(Settlement.Id));
         if (respose.IsSuccess)
         {
@@ -367,6 +374,7 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
         // The overlay closes only after the reload completes, so it stays up while the reload
         // runs.
         _isApproving = false;
+        _isSubmittingApproval = false;
     }
     
     private void SetCurrentWorkflowStepApprovers()
