@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq.Expressions;
 using ClaimsManagement.Client.Infrastructure.FeatureFlags;
 using ClaimsManagement.Client.Infrastructure.Toast;
@@ -348,7 +349,7 @@ public class ClaimOrSettlementAdjustmentModal : ComponentBase
 
         // Partial input such as "-" does not parse; this returns leaving the total field read-only
         // and the last good values unchanged until valid input arrives.
-        if (!decimal.TryParse(e.Value!.ToString(), out var adjustmentValue))
+        if (!decimal.TryParse(e.Value!.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var adjustmentValue))
         {
             return;
         }
@@ -377,7 +378,7 @@ public class ClaimOrSettlementAdjustmentModal : ComponentBase
             return;
         }
 
-        if (!decimal.TryParse(e.Value!.ToString(), out var claimOrSettlementNewValue))
+        if (!decimal.TryParse(e.Value!.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var claimOrSettlementNewValue))
         {
             return;
         }
