@@ -70,6 +70,7 @@ public partial class ApproveWorkflowPanel
         if (UserCanSelectCollaborators && !_collaboratorsToAdd.Any())
         {
             ToastService.RaiseWarning(ManageClaim.SelectAtLeastOneCollaboratorMessage);
+            return;
         }
 
         // A null Workflow makes this false, but a workflow with no steps makes First() throw, so
