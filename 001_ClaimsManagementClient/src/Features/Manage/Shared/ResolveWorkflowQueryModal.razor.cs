@@ -134,7 +134,7 @@ public partial class ResolveWorkflowQueryModal
             var remainingBalance = adjustedTotalValue - maxAdjustedTotalValue;
 
             // 2. If adjusted total: total value - adjusted total = 0 then Button is NOT enabled.
-            _canAdjustClaimOrSettlement = remainingBalance != 0;
+            _canAdjustClaimOrSettlement = remainingBalance != 0 && !_adjustmentValueIsBlank.Any(a => a);
         }
         else
         {
