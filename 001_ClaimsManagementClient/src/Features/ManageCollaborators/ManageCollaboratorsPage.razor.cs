@@ -244,7 +244,7 @@ public class ManageCollaboratorsPage : ComponentBase
             // Leads are taken as items from _allUsers rather than built from the returned ids, so
             // the grid's selected items are the same instances it displays; ids with no matching
             // collaborator are dropped.
-            _selectedUsers = _allUsers!.Where(u => result.Payload!.Contains(u.Id)).ToList();
+            _selectedUsers = _allUsers?.Where(u => result.Payload!.Contains(u.Id)).ToList() ?? new();
         }
         else
         {
