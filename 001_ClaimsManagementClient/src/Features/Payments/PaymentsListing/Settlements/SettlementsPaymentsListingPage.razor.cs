@@ -225,6 +225,7 @@ public class SettlementsPaymentsListingPage : ComponentBase
         _searchPaymentRequest.SearchString = null;
         _searchPaymentRequest.PartnerIds.Clear();
         _searchPaymentRequest.Status = null;
+        SelectedStatus = null;
         _searchPaymentRequest.StartDate = null;
         _searchPaymentRequest.EndDate = null;
         await _partnerPickerFilter.Reset();
