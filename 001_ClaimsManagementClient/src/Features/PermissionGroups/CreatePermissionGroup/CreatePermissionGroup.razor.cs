@@ -655,6 +655,9 @@ public class CreatePermissionGroup : ComponentBase
     /// </summary>
     private void HandleAppliesToAllLogic()
     {
+        _permissionGroup.HasAccessToAllTradingPartners = _appliesToAllTradingPartners && _appliesToFutureTradingPartners;
+        _permissionGroup.HasAccessToAllCategories = _appliesToAllCategories && _appliesToFutureCategories;
+
         if (_appliesToAllTradingPartners)
         {
             if (_appliesToFutureTradingPartners)
