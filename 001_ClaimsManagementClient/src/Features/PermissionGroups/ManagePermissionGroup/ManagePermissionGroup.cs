@@ -618,7 +618,10 @@ namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGrou
                         SearchCategories()
                     );
                     
-                    await GetPermissionGroup();
+                    if (_errorRetrievingUsers == false && _errorRetrievingTradingPartners == false && _errorRetrievingCategories == false)
+                    {
+                        await GetPermissionGroup();
+                    }
 
                     _hasPageLoaded = true;
                 }
@@ -814,6 +817,19 @@ namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGrou
                 return;
             }
             
+            if (_appliesToAllTradingPartners && _appliesToFutureTradingPartners == false &&
+                string.IsNullOrEmpty(_searchTradingPartnersTerm) == false)
+            {
+                _searchTradingPartnersTerm = string.Empty;
+                await SearchTradingPartners();
+
+                if (_errorRetrievingTradingPartners)
+                {
+                    _isSaving = false;
+                    return;
+                }
+            }
+
             HandleAppliesToAllLogic();            
             
             _permissionGroup.Users = _selectedUsers.Select(u => u.Id);
