@@ -681,10 +681,10 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
                 // workflow. The stored _selectedWorkflow is left untouched, so it reappears when
                 // pre-approval is turned back on.
                 content.AddComponentParameter(310, "SelectedOption", _preApprovalRequired ? _selectedWorkflow : Guid.Empty);
-                // This is disabled whenever inheriting, with no tenant-level exception unlike the
-                // other fields. _inheritWorkflowSettings is left as last loaded, since the
+                // This is disabled while inheriting below tenant level, like the other fields.
+                // _inheritWorkflowSettings is left as last loaded, since the
                 // checkbox that changes it is not rendered at tenant level.
-                content.AddComponentParameter(311, "Disable", !_preApprovalRequired || _inheritWorkflowSettings);
+                content.AddComponentParameter(311, "Disable", !_preApprovalRequired || (_inheritWorkflowSettings && !IsTenantLevelSetting));
                 content.AddComponentParameter(312, "Value", _selectedWorkflow);
                 content.AddComponentParameter(313, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, value => { _selectedWorkflow = value; }));
                 content.AddComponentParameter(314, "ValueExpression", (Expression<Func<Guid?>>)(() => _selectedWorkflow));
@@ -1123,7 +1123,7 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
             _settings.PreApprovalRequired = _inheritWorkflowSettings && !IsTenantLevelSetting ? null : _preApprovalRequired;
             _settings.CustomCalendar = UseCustomCalendarInsteadOfFrequency(_selectedFrequency) ? _selectedCalendar : null;
             _settings.PostingRequired = _inheritRequiresPostingSettings && !IsTenantLevelSetting ? null : _requiresPosting;
-            _settings.GranularityLevel = (GranularityLevel)_selectedGranularityLevel;
+            _settings.GranularityLevel = _inheritGranularitySettings && !IsTenantLevelSetting ? null : (GranularityLevel?)_selectedGranularityLevel;
             _settings.DimensionGranularity = _inheritGranularitySettings && !IsTenantLevelSetting ? null : _selectedGranularityDimension;
 
             // The scheduling fields above were already filled from the selections; this block
@@ -1240,7 +1240,7 @@ namespace ClaimsManagement.Client.Features.SettingsHierarchy
         /// </summary>
         private void AttemptToSelectWorkflowFromSettings()
         {
-            if (_settingsFromRequest == null || _tenantDetails == null || !_tenantDetails.WorkflowGroups.Any())
+            if (_settingsFromRequest == null || _tenantDetails == null || !TenantHasWorkflowConfigured)
             {
                 return;
             }
