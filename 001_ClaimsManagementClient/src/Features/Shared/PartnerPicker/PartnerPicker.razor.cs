@@ -131,8 +131,8 @@ public class PartnerPicker : ComponentBase
         }
         else
         {
-            // A failed lookup disables the picker until a later search succeeds.
-            _errorRetrievingTradingPartners = true;
+            // A failed lookup leaves the picker enabled so another search can run.
+            _errorRetrievingTradingPartners = false;
             ToastService.RaiseError(General.Shared.UnableToLoadTradingPartnersText);
         }
     }
