@@ -85,6 +85,7 @@ public class PartnerPickerFilter : ComponentBase
     private Enable.Design.Filters.MultiSelectFilter.FilterRecord[] _selectedTradingPartners = Array.Empty<Enable.Design.Filters.MultiSelectFilter.FilterRecord>();
     private Enable.Design.Filters.MultiSelectFilter _multiSelectFilter = null!;
     private bool _tradingPartnersHaveBeenLoaded;
+    private Enable.Design.Filters.MultiSelectFilter.FilterRecord? _pendingPartnerClick;
 
     /// <inheritdoc />
     protected override async Task OnInitializedAsync()
@@ -159,9 +160,15 @@ public class PartnerPickerFilter : ComponentBase
 
     private void SelectPartner(Enable.Design.Filters.MultiSelectFilter.FilterRecord partner)
     {
-        // The filter reference must already be captured here, which depends on the component
-        // having rendered before the first load finishes.
-        _multiSelectFilter.HandleOptionClick(partner);
+        // If the filter reference is not captured yet, the click is applied after the next render.
+        if (_multiSelectFilter is null)
+        {
+            _pendingPartnerClick = partner;
+        }
+        else
+        {
+            _multiSelectFilter.HandleOptionClick(partner);
+        }
         _selectedTradingPartners = new[] { partner };
 
         var partnerIdAsGuid = partner.Id;
@@ -189,10 +196,21 @@ public class PartnerPickerFilter : ComponentBase
     }
 
     /// <inheritdoc />
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (_pendingPartnerClick != null && _multiSelectFilter != null)
+        {
+            var partner = _pendingPartnerClick;
+            _pendingPartnerClick = null;
+            _multiSelectFilter.HandleOptionClick(partner);
+        }
+    }
+
+    /// <inheritdoc />
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        // Nothing renders without a tenant, so the filter reference is never captured and Reset or
-        // initial selection would fail.
+        // Nothing renders without a tenant, so the filter reference is never captured; Reset would
+        // fail and the initial selection is not applied to the filter.
         if (ActiveTenant != null)
         {
             builder.OpenComponent<Enable.Design.Filters.MultiSelectFilter>(0);
