@@ -30,9 +30,8 @@ public class CheckDuplicateWorkflowGroupNameOnManageHandler : IRequestHandler<Ch
             if (response.IsSuccessStatusCode)
             {
                 var result = await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken);
-                // Only the payload is kept; if the server result was itself an error, that status
-                // is replaced by Success.
-                return Result<bool>.Success(result.Payload);
+                // The server result is returned as is, so an error status from the server is kept.
+                return result;
             }
 
             // A non-success HTTP status gives an error result with no payload.
