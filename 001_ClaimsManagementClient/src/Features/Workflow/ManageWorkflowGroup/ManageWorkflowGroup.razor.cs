@@ -294,6 +294,7 @@ public class ManageWorkflowGroup : ComponentBase
         // the group, because the group step matches its member ids against _allUsers.
         if (ActiveTenant != null)
             await GetPermissions();
+        _searchTerm = string.Empty;
         await SearchUsers();
         await GetWorkflowGroup();
     }
@@ -327,12 +328,12 @@ public class ManageWorkflowGroup : ComponentBase
             _assignedToWorkflow = result.Payload.AssignedToWorkflow;
 
             // Runs after SearchUsers in OnParametersSetAsync, so _allUsers is already loaded.
-            // Members outside the current result set are dropped from the selection; a search term
-            // set during an earlier parameter pass narrows the set that can be kept. If the user
+            // Members outside the current result set are dropped from the selection; the search
+            // term is cleared before each parameter pass so the full set is searched. If the user
             // search failed, _allUsers may still be null here.
-            _selectedUsers = _allUsers
+            _selectedUsers = _allUsers?
                 .Where(u => result.Payload.Users.Contains(u.Id))
-                .ToList();
+                .ToList() ?? new();
         }
         else
         {
