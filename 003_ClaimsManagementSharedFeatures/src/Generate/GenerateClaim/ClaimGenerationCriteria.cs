@@ -80,9 +80,9 @@ public class ClaimGenerationCriteria(
             RuleFor(x => x.OneOffEndDate)
                 .Must((criteria, oneOffEndDate) =>
                 {
-                    // With no earliest start date the comparison is false, so any one-off end date
-                    // fails this rule.
-                    if (oneOffEndDate.HasValue)
+                    // With no earliest start date there is nothing to compare, so any one-off end date
+                    // passes this rule.
+                    if (oneOffEndDate.HasValue && criteria.EarliestStartDate.HasValue)
                     {
                         return oneOffEndDate >= criteria.EarliestStartDate;
                     }
