@@ -69,14 +69,14 @@ public class SettlementGenerationCriteria(
             RuleFor(x => x.Frequency)
                 .NotNull().WithMessage(General.FrequencyIsEmpty);
 
-            // When EarliestStartDate is null, the lifted comparison is false, so any set end date
-            // fails this rule.
+            // When EarliestStartDate is null, there is no lower bound, so any set end date
+            // passes this rule.
             RuleFor(x => x.OneOffEndDate)
                 .Must((criteria, oneOffEndDate) =>
                 {
                     if (oneOffEndDate is not null)
                     {
-                        return oneOffEndDate >= criteria.EarliestStartDate;
+                        return criteria.EarliestStartDate is null || oneOffEndDate >= criteria.EarliestStartDate;
                     }
 
                     return true;
