@@ -394,6 +394,10 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
                 .SelectMany(s => s.WorkflowGroup?.Users ?? s.LeadCollaborators)
                 .ToArray();
         }
+        else
+        {
+            _approvalWorkflowStepApprovers = Array.Empty<WorkflowUser>();
+        }
     }
     
 
