@@ -53,6 +53,7 @@ public partial class CollaboratorManageClaim {
     private bool _claimExists;
     private bool _activityLogVisible = true;
     private bool _isApproving;
+    private bool _isSubmittingApproval;
 
     [Inject] private BreadcrumbsState BreadcrumbsState { get; set; } = default!;
     [Inject] private IFeatureFlagService FeatureFlagService { get; set; } = default!;
@@ -119,9 +120,15 @@ public partial class CollaboratorManageClaim {
 
     private async Task ApproveWorkflowStep()
     {
+        if (_isSubmittingApproval)
+        {
+            return;
+        }
+
         _isApproving = true;
         if(_claim.Value == null) return;
         
+        _isSubmittingApproval = true;
         var approveWorkflowStepResult = await Mediator.Send(new ApproveOpenWorkflowStepRequest(Claim.Id));
         if (approveWorkflowStepResult.IsSuccess)
         {
@@ -139,6 +146,7 @@ public partial class CollaboratorManageClaim {
             await GetClaim.InvokeAsync();
         }
         _isApproving = false;
+        _isSubmittingApproval = false;
     }
 
     private void SetCurrentWorkflowStepApprovers()
