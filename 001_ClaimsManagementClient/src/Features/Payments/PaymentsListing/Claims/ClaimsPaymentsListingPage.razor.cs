@@ -235,6 +235,7 @@ public partial class ClaimsPaymentsListingPage : ComponentBase
         _searchPaymentRequest.SearchString = null;
         _searchPaymentRequest.PartnerIds!.Clear();
         _searchPaymentRequest.Status = null;
+        SelectedStatus = null;
         _searchPaymentRequest.StartDate = null;
         _searchPaymentRequest.EndDate = null;
 
