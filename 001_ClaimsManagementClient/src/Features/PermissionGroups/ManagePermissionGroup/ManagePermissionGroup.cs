@@ -990,6 +990,9 @@ namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGrou
         /// </summary>
         private void HandleAppliesToAllLogic()
         {
+            _permissionGroup.HasAccessToAllTradingPartners = _appliesToAllTradingPartners && _appliesToFutureTradingPartners;
+            _permissionGroup.HasAccessToAllCategories = _appliesToAllCategories && _appliesToFutureCategories;
+
             if (_appliesToAllTradingPartners == true && _appliesToFutureTradingPartners == true)
             {
                 _permissionGroup.HasAccessToAllTradingPartners = true;
