@@ -43,9 +43,8 @@ public class CheckDuplicateClaimNameOnGenerateHandler : IRequestHandler<CheckDup
             if (apiResponse.IsSuccessStatusCode)
             {
                 var result = await apiResponse.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken);
-                // Only the payload is carried over; any status or message in the backend's result
-                // is replaced by a fresh success wrapping the flag.
-                return Result<bool>.Success(result.Payload);
+                // The backend's result is returned as is, so its status is kept.
+                return result;
             }
 
             // A non-success status code is not logged; only thrown exceptions reach the logger.

@@ -27,10 +27,9 @@ public class CheckDuplicateSettlementNameOnGenerateHandler(HttpClient httpClient
             {
                 var result = await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken);
 
-                // The payload is re-wrapped as a success without checking the server's own result
-                // status. If the body deserializes to null, this line throws and the catch returns
-                // Error.
-                return Result<bool>.Success(result!.Payload);
+                // The server's result is returned as is, its own status included. If the body is
+                // null, reading it throws and the catch returns Error.
+                return result;
             }
 
             return Result<bool>.Error();

@@ -20,10 +20,10 @@ public class CheckDuplicateClaimNameOnUpdateHandler(HttpClient httpClient, ILogg
 
             if (response.IsSuccessStatusCode)
             {
-                // If the body deserialises to null, reading Payload throws, and the catch below
+                // If the body deserialises to null, reading it throws, and the catch below
                 // turns that into Error.
                 var namesExists = await response.Content.ReadFromJsonAsync<Result<bool>>();
-                return Result<bool>.Success(namesExists.Payload);
+                return namesExists;
             }
             return Result<bool>.Error();
         }

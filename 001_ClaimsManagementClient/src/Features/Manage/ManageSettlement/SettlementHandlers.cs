@@ -55,9 +55,8 @@ public class CheckDuplicateSettlementNameOnUpdateHandler
             if (response.IsSuccessStatusCode)
             {
                 var result = await response.Content.ReadFromJsonAsync<Result<bool>>();
-                // Only Payload is carried over. Any status inside the server's Result is dropped
-                // and the value is rewrapped as Success whenever the HTTP status succeeded.
-                return Result<bool>.Success(result!.Payload);
+                // The server's Result is returned as is, so a status inside it is kept.
+                return result;
             }
 
             // A non-success HTTP status returns Error without logging. Only exceptions are logged.

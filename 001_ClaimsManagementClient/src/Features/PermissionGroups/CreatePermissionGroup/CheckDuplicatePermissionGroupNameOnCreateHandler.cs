@@ -34,8 +34,8 @@ public class CheckDuplicatePermissionGroupNameOnCreateHandler : IRequestHandler<
             if (response.IsSuccessStatusCode)
             {
                 var result = await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken);
-                // Only the payload is carried over into a new Success result.
-                return Result<bool>.Success(result.Payload);
+                // The server's result is returned as is, so an error status from the server is kept.
+                return result;
             }
             return Result<bool>.Error();
         }

@@ -25,10 +25,9 @@ public class CheckDuplicatePermissionGroupNameOnUpdateHandler : IRequestHandler<
         try
         {
             var response = await _httpClient.PostAsJsonAsync(CheckDuplicatePermissionGroupNamesOnUpdateRequest.GetRoute(request.PermissionGroupId.ToString()), request, cancellationToken);
-            // On success only the payload is kept and rewrapped; the server's own result state is
-            // dropped.
+            // On success the server's result is returned as is, so its own error state is kept.
             if (response.IsSuccessStatusCode)
-                return Result<bool>.Success((await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken: cancellationToken)).Payload);
+                return await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken: cancellationToken);
             else
                 return Result<bool>.Error();
         }

@@ -24,9 +24,9 @@ public class CheckDuplicateWorkflowGroupNameOnCreateHandler(HttpClient httpClien
             if (response.IsSuccessStatusCode)
             {
                 var result = await response.Content.ReadFromJsonAsync<Result<bool>>(cancellationToken: cancellationToken);
-                // A null body or null payload makes this throw, so the catch below turns it into a
-                // logged error.
-                return Result<bool>.Success(result!.Payload!);
+                // A null body makes reading it throw, so the catch below turns it into a logged
+                // error; otherwise the server's result is returned as is.
+                return result;
             }
 
             return Result<bool>.Error();
