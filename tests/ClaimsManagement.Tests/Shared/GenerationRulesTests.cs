@@ -73,4 +73,15 @@ public class GenerationRulesTests
             Assert.Equal([message], new GenerateSettlementsRequestValidator().Validate(new GenerateSettlementsRequest(settlements)).Errors.Select(e => e.ErrorMessage));
         }
     }
+
+    [Fact]
+    public void A_one_off_end_date_without_an_earliest_start_date_is_accepted_for_claims_and_settlements()
+    {
+        var end = new DateOnly(2026, 3, 31);
+        var claims = new ClaimGenerationCriteria("Q1", Guid.NewGuid(), 5, GenerationFrequency.OneOff, null, ["A"], oneOffEndDate: end);
+        var settlements = new SettlementGenerationCriteria("Q1", Guid.NewGuid(), 5, GenerationFrequency.OneOff, null, ["A"], oneOffEndDate: end);
+
+        Assert.Empty(new GenerateClaimsRequestValidator().Validate(new GenerateClaimsRequest(claims)).Errors);
+        Assert.Empty(new GenerateSettlementsRequestValidator().Validate(new GenerateSettlementsRequest(settlements)).Errors);
+    }
 }
