@@ -56,6 +56,29 @@ public class PaymentsTests
         Assert.Equal(PaymentStatus.Allocated, app.Store.Read(_ => payment.Status));
     }
 
+    [Theory]
+    [InlineData("claims-payments", false)]
+    [InlineData("settlements-payments", true)]
+    public void Reset_after_a_status_search_lists_payments_of_every_status_again(string listing, bool isSettlement)
+    {
+        using var app = new AppHarness("Will Writer");
+        app.Store.Write(d => d.Payments.Add(new PaymentEntity
+        {
+            Id = Guid.NewGuid(), TenantKey = Harbour, IsSettlement = isSettlement, Reference = "PAY-T-3",
+            TradingPartnerId = Alpha, Value = 500m, DateReceived = new DateOnly(2026, 12, 1), CurrencyCode = "GBP",
+        }));
+        var page = app.Open($"/harbour/{listing}");
+        page.WaitForAssertion(() => Row(page, "PAY-T-3"), Wait);
+
+        page.On(".single-select-filter > button", e => e.Click());
+        Do(page, () => page.FindAll(".filter-option").Single(b => b.TextContent.Trim() == "Allocated").Click());
+        page.On("button[type=reset]", e => e.Closest("form")!.Submit());
+        page.WaitForAssertion(() => Assert.DoesNotContain("PAY-T-3", page.Markup), Wait);
+        page.On("button[type=reset]", e => e.Click());
+
+        page.WaitForAssertion(() => Row(page, "PAY-T-3"), Wait);
+    }
+
     [Fact]
     public void Status_pill_colour_follows_each_status_and_defaults_to_allocated()
     {
