@@ -12,6 +12,8 @@ public class PermissionGroupsTests
 {
     private static readonly Guid BuyersWrite = new("80000000-0000-0000-0000-000000000001");
     private static readonly Guid FinanceViewersRead = new("80000000-0000-0000-0000-000000000002");
+    private static readonly Guid Harbour = new("10000000-0000-0000-0000-000000000001");
+    private static readonly Guid Alpha = new("30000000-0000-0000-0000-000000000001");
 
     [Fact]
     public void Created_group_is_listed_with_its_user_count()
@@ -48,6 +50,28 @@ public class PermissionGroupsTests
         writer.Store.Write(d => d.PermissionGroups = admin.Store.Read(a => a.PermissionGroups.ToList()));
         var menu = writer.Open("/harbour");
         Assert.DoesNotContain("Generate", menu.SubMenu("Claims", "Listing"));
+    }
+
+    [Fact]
+    public void Ticking_all_partners_after_a_partner_search_saves_every_partner_of_the_tenant()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        app.Store.Write(d =>
+        {
+            var group = d.PermissionGroups.Single(g => g.Id == FinanceViewersRead);
+            group.HasAccessToAllTradingPartners = false;
+            group.TradingPartners = [Alpha];
+        });
+        var partners = app.Store.Read(d => d.TradingPartners.Where(p => p.TenantKey == Harbour).Select(p => p.Id).Order().ToList());
+        var page = app.Open($"/harbour/permission-group/{FinanceViewersRead}");
+        page.WaitForAssertion(() => Row(page, "Bramble Beverages"), Wait);
+
+        Do(page, () => page.FindAll("input.listing-search").Single(i => i.Closest(".rounded-xl")!.TextContent.Contains("Bramble Beverages")).Input("Alpha"));
+        page.WaitForAssertion(() => Assert.DoesNotContain("Bramble Beverages", page.Markup), Wait);
+        page.On("#trading-partner-select-all", e => e.Change(true));
+        page.On("form#addPermissionGroupForm", e => e.Submit());
+
+        page.WaitForAssertion(() => Assert.Equal(partners, app.Store.Read(d => d.PermissionGroups.Single(g => g.Id == FinanceViewersRead).TradingPartners.Order().ToList())), Wait);
     }
 
     private static IElement Row(IRenderedComponent<App> page, string text)
