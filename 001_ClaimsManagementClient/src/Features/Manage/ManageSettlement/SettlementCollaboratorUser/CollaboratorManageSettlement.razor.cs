@@ -353,8 +353,8 @@ public partial class CollaboratorManageSettlement : ComponentBase, IDisposable
         }
 
         _isSubmittingApproval = true;
-        var respose = await Mediator.Send(new ApproveOpenWorkflowStepRequest(Settlement.Id));
-        if (respose.IsSuccess)
+        var response = await Mediator.Send(new ApproveOpenWorkflowStepRequest(Settlement.Id));
+        if (response.IsSuccess)
         {
             ToastService.RaiseSuccess(ManageClaim.SettlementApprovedSuccessMessage);
         }
