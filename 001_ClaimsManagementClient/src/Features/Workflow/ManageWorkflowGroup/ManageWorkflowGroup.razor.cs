@@ -303,8 +303,8 @@ public class ManageWorkflowGroup : ComponentBase
     {
         // Only TenantAdmin and PlatformAdmin may stay on this page. Everyone else is sent to the tenant
         // home page, but the loads that follow still run.
-        var settingChanged = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
-        UserType type = settingChanged.UserType;
+        var permissions = await PermissionsService.GetPermissionsForTenant(ActiveTenant);
+        UserType type = permissions.UserType;
         if (type != UserType.PlatformAdmin && type != UserType.TenantAdmin)
             NavigateToHome();
     }
