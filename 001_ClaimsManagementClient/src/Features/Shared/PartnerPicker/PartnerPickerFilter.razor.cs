@@ -171,9 +171,7 @@ public class PartnerPickerFilter : ComponentBase
         }
         _selectedTradingPartners = new[] { partner };
 
-        var partnerIdAsGuid = partner.Id;
-
-        OnInitialPartnerSelection.InvokeAsync(Guid.Parse(partnerIdAsGuid));
+        OnInitialPartnerSelection.InvokeAsync(Guid.Parse(partner.Id));
     }
 
     private void HandleMultiplePartnerSelection(Enable.Design.Filters.MultiSelectFilter.FilterRecord[] items)
