@@ -316,8 +316,7 @@ public partial class GenerateClaim
             _claimGeneration.CalendarId = null;
         }
 
-        Result<List<Guid>>? generationResult = null;
-        generationResult = await GenerateClaimsForMultipleAgreements();
+        var generationResult = await GenerateClaimsForMultipleAgreements();
         // Null means generation was skipped because every selected agreement is already covered;
         // no request was made.
         if (generationResult == null)
