@@ -595,6 +595,19 @@ public class CreatePermissionGroup : ComponentBase
             return;
         }
 
+        if (_appliesToAllTradingPartners && _appliesToFutureTradingPartners == false &&
+            string.IsNullOrEmpty(_searchTradingPartnersTerm) == false)
+        {
+            _searchTradingPartnersTerm = string.Empty;
+            await SearchTradingPartners();
+
+            if (_errorRetrievingTradingPartners)
+            {
+                _isSaving = false;
+                return;
+            }
+        }
+
         // This must run before the request is sent, because it fills in the trading partner and
         // category fields of the group.
         HandleAppliesToAllLogic();
@@ -649,8 +662,8 @@ public class CreatePermissionGroup : ComponentBase
 
     /// <summary>
     /// "All" plus "future" sets only the access-to-all flag and sends no ids. "All" without
-    /// "future" sends a snapshot of the list as last loaded, which reflects the current search
-    /// term. Otherwise only the selected items are sent. Categories are sent by name, trading
+    /// "future" sends a snapshot of the list as last loaded; for trading partners, AddPermissionGroup
+    /// loads it again without a search term first. Otherwise only the selected items are sent. Categories are sent by name, trading
     /// partners by id.
     /// </summary>
     private void HandleAppliesToAllLogic()
