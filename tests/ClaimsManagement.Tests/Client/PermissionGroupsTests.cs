@@ -74,6 +74,27 @@ public class PermissionGroupsTests
         page.WaitForAssertion(() => Assert.Equal(partners, app.Store.Read(d => d.PermissionGroups.Single(g => g.Id == FinanceViewersRead).TradingPartners.Order().ToList())), Wait);
     }
 
+    [Fact]
+    public void Creating_a_group_for_all_partners_after_a_partner_search_saves_every_partner_of_the_tenant()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var partners = app.Store.Read(d => d.TradingPartners.Where(p => p.TenantKey == Harbour).Select(p => p.Id).Order().ToList());
+        var page = app.Open("/harbour/permission-group/create");
+        page.WaitForAssertion(() => Row(page, "Bramble Beverages"), Wait);
+
+        Do(page, () => page.FindAll("input.listing-search").Single(i => i.Closest(".rounded-xl")!.TextContent.Contains("Bramble Beverages")).Input("Alpha"));
+        page.WaitForAssertion(() => Assert.DoesNotContain("Bramble Beverages", page.Markup), Wait);
+        Do(page, () =>
+        {
+            page.Find("#name").Change("All partners");
+            page.Find("#claims-checkbox input").Change(true);
+            page.FindAll("div.checkbox").Single(c => c.TextContent.Contains(ClaimsManagement.Languages.General.Shared.AppliesAllTradingPartners)).QuerySelector("input")!.Change(true);
+        });
+        page.On("form#addPermissionGroupForm", e => e.Submit());
+
+        page.WaitForAssertion(() => Assert.Equal(partners, app.Store.Read(d => d.PermissionGroups.Single(g => g.Name == "All partners").TradingPartners.Order().ToList())), Wait);
+    }
+
     private static IElement Row(IRenderedComponent<App> page, string text)
         => page.FindAll("tr").Single(r => r.TextContent.Contains(text));
 }
