@@ -21,6 +21,7 @@ public partial class ApproveWorkflowPanel
     private GetLeadCollaboratorsIfStepExistsRequest.CollaboratorModel[] _collaboratorModels = [];
     private List<GetLeadCollaboratorsIfStepExistsRequest.CollaboratorModel> _collaboratorsToAdd = [];
     private bool _workflowHasCollaboratorStep;
+    private bool _isSubmittingApproval;
     private string _searchTerm = string.Empty;
 
     [Inject] private EnableToastService ToastService { get; set; } = null!;
@@ -67,6 +68,11 @@ public partial class ApproveWorkflowPanel
 
     private async Task ApproveWorkflowStep()
     {
+        if (_isSubmittingApproval)
+        {
+            return;
+        }
+
         if (UserCanSelectCollaborators && !_collaboratorsToAdd.Any())
         {
             ToastService.RaiseWarning(ManageClaim.SelectAtLeastOneCollaboratorMessage);
@@ -82,6 +88,7 @@ public partial class ApproveWorkflowPanel
         };
 
         Result<bool, string> response;
+        _isSubmittingApproval = true;
 
         // The draft check runs first, so the on-hold approval only applies to workflows that have
         // already started.
@@ -113,6 +120,7 @@ public partial class ApproveWorkflowPanel
         // panel is gone.
         await GetClaimOrSettlement.InvokeAsync();
         await CloseWorkflowPanel();
+        _isSubmittingApproval = false;
     }
 
     private async Task SearchLeadCollaborators()
