@@ -668,8 +668,8 @@ public class CreatePermissionGroup : ComponentBase
     /// </summary>
     private void HandleAppliesToAllLogic()
     {
-        _permissionGroup.HasAccessToAllTradingPartners = _appliesToAllTradingPartners && _appliesToFutureTradingPartners;
-        _permissionGroup.HasAccessToAllCategories = _appliesToAllCategories && _appliesToFutureCategories;
+        _permissionGroup.HasAccessToAllTradingPartners = false;
+        _permissionGroup.HasAccessToAllCategories = false;
 
         if (_appliesToAllTradingPartners)
         {

@@ -990,8 +990,8 @@ namespace ClaimsManagement.Client.Features.PermissionGroups.ManagePermissionGrou
         /// </summary>
         private void HandleAppliesToAllLogic()
         {
-            _permissionGroup.HasAccessToAllTradingPartners = _appliesToAllTradingPartners && _appliesToFutureTradingPartners;
-            _permissionGroup.HasAccessToAllCategories = _appliesToAllCategories && _appliesToFutureCategories;
+            _permissionGroup.HasAccessToAllTradingPartners = false;
+            _permissionGroup.HasAccessToAllCategories = false;
 
             if (_appliesToAllTradingPartners == true && _appliesToFutureTradingPartners == true)
             {

@@ -132,7 +132,6 @@ public class PartnerPicker : ComponentBase
         else
         {
             // A failed lookup leaves the picker enabled so another search can run.
-            _errorRetrievingTradingPartners = false;
             ToastService.RaiseError(General.Shared.UnableToLoadTradingPartnersText);
         }
     }
