@@ -39,6 +39,31 @@ public class ActivityAndAdminsTests
     }
 
     [Fact]
+    public void Activity_and_calendar_times_read_in_GMT_in_a_browser_outside_it()
+    {
+        // The browser's time zone is the process's here; test collections run one at a time.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Pacific/Auckland");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            using var app = new AppHarness("Tessa Admin");
+            var (activity, calendar) = app.Store.Read(d => (d.Activities.Where(a => a.TenantKey == HarbourKey).Max(a => a.Timestamp),
+                d.CustomCalendars.First(c => c.TenantKey == HarbourKey).CreatedAt));
+            var page = app.Open("/harbour/activity-listing");
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr td p"), p => p.TextContent == activity.ToString("R")), Wait);
+
+            app.Navigation.NavigateTo("/harbour/calendars");
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr td p"), p => p.TextContent == calendar.ToString("R")), Wait);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    [Fact]
     public void Activity_rows_open_the_listing_the_settlement_or_the_calendars_they_are_about()
     {
         using var app = new AppHarness("Tessa Admin");

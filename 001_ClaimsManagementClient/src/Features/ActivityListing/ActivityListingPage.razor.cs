@@ -264,11 +264,10 @@ public class ActivityListingPage : ComponentBase
                     columnsBuilder.AddAttribute(120, "ChildContent", (RenderFragment<GetActivityListingRequest.Activity>)(context => cellBuilder =>
                     {
                         cellBuilder.OpenElement(121, "p");
-                        // The tooltip gives a short day-first local time, while the cell text uses
-                        // the RFC1123 "R" format. Both are taken from the browser's local time
-                        // zone.
+                        // The tooltip gives a short day-first time in the browser's local time
+                        // zone, while the cell text uses the RFC1123 "R" format, which is GMT.
                         cellBuilder.AddAttribute(122, "title", context.Timestamp.LocalDateTime.ToString("dd/MM/yyyy HH:mm"));
-                        cellBuilder.AddContent(123, context.Timestamp.LocalDateTime.ToString("R"));
+                        cellBuilder.AddContent(123, context.Timestamp.ToString("R"));
                         cellBuilder.CloseElement();
                     }));
                     columnsBuilder.CloseComponent();
