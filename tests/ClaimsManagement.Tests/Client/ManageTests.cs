@@ -118,6 +118,19 @@ public class ManageTests
     }
 
     [Fact]
+    public void A_reader_downloads_the_claims_file_and_its_calculation_evidence()
+    {
+        using var app = new AppHarness("Rita Reader");
+        var page = app.Open(ClaimUrl(OpenClaim));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("button[title='Download file']").Count), Wait);
+
+        Do(page, () => page.FindAll("button[title='Download file']")[0].Click());
+        Do(page, () => page.FindAll("button[title='Download file']")[1].Click());
+        page.WaitForAssertion(() => Assert.Equal(["supporting-figures.csv", "calculation-evidence.csv"],
+            app.JSInterop.Invocations["triggerFileDownload"].Select(i => i.Arguments[0])));
+    }
+
+    [Fact]
     public void Query_then_resolve_by_continuing_takes_the_claim_back_to_open_at_the_same_step()
     {
         using var app = new AppHarness("Tessa Admin");

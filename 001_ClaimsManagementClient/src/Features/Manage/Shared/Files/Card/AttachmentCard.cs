@@ -70,16 +70,11 @@ public class AttachmentCard : ComponentBase
     }
 
     /// <summary>
-    /// Opening a file is blocked for ReadOnly cards and for attachments still pending; only
+    /// Opening a file is blocked for attachments still pending, whatever the variant; only
     /// otherwise does the parent callback run.
     /// </summary>
     public async Task HandleFileClicked()
     {
-        if (Variant == AttachmentCardVariant.ReadOnly)
-        {
-            return;
-        }
-
         if (Attachment.IsPending())
         {
             return;
