@@ -73,6 +73,38 @@ public class WorkflowTests
         Assert.True(app.Store.Read(d => d.WorkflowGroups.Any(g => g.Id == group.Id)));
     }
 
+    [Fact]
+    public void Moving_the_step_beside_the_selected_one_keeps_the_selection_on_it_when_creating_and_managing()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open("/harbour/workflow/create");
+        page.WaitForElement("#stepName", Wait);
+        Settle(page);
+        foreach (var name in new[] { "A", "B" })
+        {
+            page.On("button[create-workflow-step]", e => e.Click());
+            Do(page, () => page.FindAll(".step-button > button:first-child").Last().Click());
+            page.On("#stepName", e => e.Change(name));
+        }
+        KeepsSelectionWhenTheNextStepMovesUpAndBack(page, "A");
+
+        app.Navigation.NavigateTo("/harbour/workflow/71000000-0000-0000-0000-000000000001");
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".step-button").Count), Wait);
+        Settle(page);
+        KeepsSelectionWhenTheNextStepMovesUpAndBack(page, "Category manager review");
+    }
+
+    /// <summary>Selects step 1, moves step 2 up past it and then down again.</summary>
+    private static void KeepsSelectionWhenTheNextStepMovesUpAndBack(IRenderedComponent<App> page, string selected)
+    {
+        Do(page, () => page.FindAll(".step-button > button:first-child")[0].Click());
+        page.WaitForAssertion(() => Assert.Contains(selected, page.Find(".step-button.selected").TextContent));
+        Do(page, () => page.FindAll(".step-button button[aria-label='Move up']")[1].Click());
+        page.WaitForAssertion(() => Assert.Contains(selected, page.Find(".step-button.selected").TextContent));
+        Do(page, () => page.FindAll(".step-button button[aria-label='Move down']")[0].Click());
+        page.WaitForAssertion(() => Assert.Contains(selected, page.Find(".step-button.selected").TextContent));
+    }
+
     /// <summary>Waits until the page stops re-rendering (its loads run again as the cascaded tenant settles).</summary>
     private static void Settle(IRenderedComponent<App> page)
     {

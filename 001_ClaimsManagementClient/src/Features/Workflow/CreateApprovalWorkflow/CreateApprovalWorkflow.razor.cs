@@ -180,10 +180,12 @@ public partial class CreateApprovalWorkflow
 
         (_currentSteps[stepToMove - 1], _currentSteps[stepToMove]) = (_currentSteps[stepToMove], _currentSteps[stepToMove - 1]);
 
-        // Keeps the selection on the moved step: if step 3 is selected and moves up, the selection
-        // becomes 2.
+        // Keeps the selection on the selected step: if step 3 is selected and moves up, the
+        // selection becomes 2; if step 2 is selected and step 3 moves up past it, it becomes 3.
         if (_selectedStep == stepToMove)
             _selectedStep--;
+        else if (_selectedStep == stepToMove - 1)
+            _selectedStep++;
     }
 
     private void MoveStepDown(int stepToMove)
@@ -196,6 +198,8 @@ public partial class CreateApprovalWorkflow
 
         if (_selectedStep == stepToMove)
             _selectedStep++;
+        else if (_selectedStep == stepToMove + 1)
+            _selectedStep--;
     }
 
     private async Task SaveWorkflow()

@@ -201,7 +201,8 @@ public partial class ManageApprovalWorkflow : ComponentBase {
 
     /// <summary>
     /// Step 0 is the fixed draft step and index 1 is the highest a movable step can go, so both
-    /// return unchanged. For example, moving index 3 swaps it with index 2.
+    /// return unchanged. For example, moving index 3 swaps it with index 2. The selection index
+    /// follows the selected step, whichever of the two it is.
     /// </summary>
     private void MoveStepUp(int stepToMove) {
 
@@ -213,12 +214,14 @@ public partial class ManageApprovalWorkflow : ComponentBase {
 
         if (_selectedStep == stepToMove) {
             _selectedStep--;
+        } else if (_selectedStep == stepToMove - 1) {
+            _selectedStep++;
         }
     }
 
     /// <summary>
     /// Refuses the last step, which has nowhere to go, and step 0, which never moves. The selection
-    /// index follows the moved step so the editor pane stays on it.
+    /// index follows the selected step, moved or displaced, so the editor pane stays on it.
     /// </summary>
     private void MoveStepDown(int stepToMove) {
 
@@ -230,6 +233,8 @@ public partial class ManageApprovalWorkflow : ComponentBase {
 
         if (_selectedStep == stepToMove) {
             _selectedStep++;
+        } else if (_selectedStep == stepToMove + 1) {
+            _selectedStep--;
         }
     }
 
