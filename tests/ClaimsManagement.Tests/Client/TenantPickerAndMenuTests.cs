@@ -50,6 +50,15 @@ public class TenantPickerAndMenuTests
     }
 
     [Fact]
+    public void An_address_naming_no_tenant_of_the_user_lands_on_their_only_tenant()
+    {
+        using var app = new AppHarness("Tessa Admin");
+        var page = app.Open("/meadow");
+        page.WaitForAssertion(() => Assert.EndsWith("/harbour", app.Navigation.Uri), Wait);
+        page.WaitForAssertion(() => Assert.Contains("Harbour Wholesale", page.Find(".profile-menu__toggle").TextContent), Wait);
+    }
+
+    [Fact]
     public void Permissions_and_flags_fall_back_when_the_stand_in_refuses()
     {
         using var app = new AppHarness("Tessa Admin");

@@ -99,9 +99,9 @@ public partial class TenantPicker : ComponentBase
 
     private async Task SetTenant()
     {
-        // An empty identifier picks the only tenant when exactly one exists; with several, the
-        // active tenant is left blank for the user to choose.
-        if (TenantIdentifier == string.Empty)
+        // An empty, unset or unknown identifier picks the only tenant when exactly one exists;
+        // with several, the active tenant is left blank for the user to choose.
+        if (!_tenants.Any(x => x.TenantIdentifier == TenantIdentifier))
         {
             if (_tenants.Length == 1)
             {
@@ -114,7 +114,6 @@ public partial class TenantPicker : ComponentBase
         }
         else
         {
-            // Throws if the identifier matches no loaded tenant, since First has no default.
             await TriggerOnTenantChanged();
         }
     }
