@@ -145,8 +145,14 @@ public class NotificationService : INotificationService, IDisposable
             catch (Exception ex)
             {
                 Console.WriteLine("Error starting SignalR connection: " + ex.Message);
-                // On startup failure, history is not loaded and the clear-all handlers are not
-                // attached.
+                // A failed start raises no Closed event, so it is tried again here after the same
+                // random delay until it connects or Stop cleared the running flag; history and the
+                // clear-all handlers follow once it has connected.
+                await Task.Delay(new Random().Next(0, 5) * 1000);
+                if (_running)
+                {
+                    await Start();
+                }
                 return;
             }
             await LoadNotifications();
